@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface AdventureCollissionListenerController
+{
+	void OnTriggerEnter(Collider other);
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class BeesEyeTrafficController : MonoBehaviour {
+
+    public AdventureBeesEyeTileController TileController;
+
+    private void OnTriggerEnter(Collider other) {
+        TileController.Hit(transform, other.transform);
+    }
+
+}

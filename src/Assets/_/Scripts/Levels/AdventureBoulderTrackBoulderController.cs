@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class AdventureBoulderTrackBoulderController : AdventureBoulderController
+{
+	public AdventureBoulderTrackTileController TileController;
+
+	void OnTriggerEnter(Collider other)
+	{
+		if (other.name == "Bug")
+		{
+			TileController.BoulderApproached();
+		}
+	}
+}

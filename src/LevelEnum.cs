@@ -1,0 +1,9 @@
+public enum LevelEnum
+{
+	NONE = 0,
+	WoodLevel = 1,
+	CopperLevel = 2,
+	SilverLevel = 3,
+	PlatinumLevel = 4,
+	GoldLevel = 5
+};

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public interface ParallaxController
+{
+	ParallaxManager ParallaxManager { get; set; }
+	void UpdateParallax(Vector3 cameraPosition, float cameraZoom);
+}

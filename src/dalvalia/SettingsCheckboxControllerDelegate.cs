@@ -1,0 +1,5 @@
+namespace com.galbevex.toolkit.settings {
+	public interface SettingsCheckboxControllerDelegate {
+		void CheckboxChanged(SettingsCheckboxController checkbox);
+	}
+}

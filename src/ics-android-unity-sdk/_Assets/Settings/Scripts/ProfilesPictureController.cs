@@ -1,0 +1,10 @@
+using UnityEngine;
+using com.galbevex.toolkit.common;
+
+namespace com.galbevex.toolkit.profiles
+{
+	public class ProfilesPictureController : MonoBehaviour
+	{	
+		public ProfileManager.PictureEnum Picture;
+	}
+}
