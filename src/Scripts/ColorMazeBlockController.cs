@@ -47,7 +47,7 @@ public class ColorMazeBlockController : MonoBehaviour
         borderRandomize(BorderLeft);
         borderRandomize(BorderRight);
         borderRandomize(BorderBottom);
-        borderRandomize(BorderBottom);
+        borderRandomize(BorderTop);
         HasBorderBottom = false;
         HasBorderLeft = false;
     }
@@ -312,6 +312,7 @@ public class ColorMazeBlockController : MonoBehaviour
 
     public void CountDown(float duration)
     {
+        BlockTimer.OnExpired -= new System.Action(OnTimerExpired);
         BlockTimer.OnExpired += new System.Action(OnTimerExpired);
         BlockTimer.CountDown(duration);
     }

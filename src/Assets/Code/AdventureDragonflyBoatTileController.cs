@@ -133,7 +133,7 @@ public class AdventureDragonflyBoatTileController : AdventureTileEmptyController
       yield return StartCoroutine(HelperPathShow(path, -30));
     } else if (Boat.HasExited == false) {
       Vector2 endCell = new Vector2(PondMaze.Maze.Solution.EndCellPosition.x, PondMaze.Maze.Solution.EndCellPosition.y);
-      StartCoroutine(HelperPathShowTo(PondMaze, endCell, kCameraShowDuration, false));
+      StartCoroutine(HelperPathShowTo(PondMaze, endCell, -30, false));
     } else {
       Vector3 exitPosition = CellPosition(ExitPosition.X, ExitPosition.Y);
 

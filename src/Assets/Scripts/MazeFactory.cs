@@ -1,5 +1,5 @@
 using System;
-using MazeGenerator;
+using static MazeGenerator;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;

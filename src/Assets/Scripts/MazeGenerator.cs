@@ -185,10 +185,10 @@ public class MazeGenerator
 			int wall = Random.Range (0, 4);
 
 			int tries = 0;
-			while (walls[wall] == 0 || (RowIndex==0 && wall==MazeGenerator.kWestWall) 
-                || (RowIndex==maze.Height-1 && wall==MazeGenerator.kEastWall) 
-                || (ColumnIndex==0 && wall==MazeGenerator.kSouthWall) 
-                || (ColumnIndex==maze.Width-1 && wall==MazeGenerator.kNorthWall))
+			while (walls[wall] == 0 || (RowIndex==0 && wall==MazeGenerator.kSouthWall) 
+                || (RowIndex==maze.Height-1 && wall==MazeGenerator.kNorthWall) 
+                || (ColumnIndex==0 && wall==MazeGenerator.kWestWall) 
+                || (ColumnIndex==maze.Width-1 && wall==MazeGenerator.kEastWall))
 			{
 				if (tries++ > 100)
 					return -1;

@@ -400,6 +400,7 @@ public class NumberMazeBlockController : MonoBehaviour {
 
     public void CountDown(float duration)
     {
+        BlockTimer.OnExpired -= OnTimerExpired;
         BlockTimer.OnExpired += OnTimerExpired;
         BlockTimer.CountDown(duration);
     }

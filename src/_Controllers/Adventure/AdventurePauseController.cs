@@ -142,7 +142,7 @@ public class AdventurePauseController : PauseController
 
 		yield return StartCoroutine(gameController.Explore.StopExploring());
 		
-		gameController.ShowHelp();
+		yield return StartCoroutine(gameController.ShowHelp());
 	}
 	
 	IEnumerator goHome()

@@ -82,6 +82,7 @@ public class ColorMazeTileController : AdventureTileController {
             print ("entry cell " + startX + "," + startY);
             print ("exit cell " + endX + "," + endY);
             Application.LoadLevel ("Main");
+            return;
         }
         
         maze.Solution.StartCellPosition = new MazeGenerator.CellPosition (startX, startY);

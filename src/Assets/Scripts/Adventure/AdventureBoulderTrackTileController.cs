@@ -303,12 +303,12 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 		//Pan to the exit gate
 		Vector3 fromPosition = this.cameraController.transform.position;
 		Vector3 toPosition = this.cameraController.ConstrainPosition(this.CellPosition(this.exitPosition.X, this.exitPosition.Y));
-		yield return StartCoroutine(this.cameraController.MoveTo(toPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad));
+		yield return StartCoroutine(this.cameraController.MoveTo(toPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad, 0f, false));
 
 		yield return StartCoroutine(this.gate.Open(false));
 
 		//Pan back
-		yield return StartCoroutine(this.cameraController.MoveTo(fromPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad));
+		yield return StartCoroutine(this.cameraController.MoveTo(fromPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad, 0f, false));
 
 		//Start up again
 		this.gameController.IsTracking = true;

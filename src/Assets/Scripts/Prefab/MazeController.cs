@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MazeGenerator;
+using static MazeGenerator;
 
 public class MazeController : MonoBehaviour
 {
@@ -85,9 +85,9 @@ public class MazeController : MonoBehaviour
         
         return new Vector2(
             Mathf.Clamp(Mathf.FloorToInt(localPosition.x / CellWidth),
-                        0, maze.Width),
+                        0, maze.Width - 1),
             Mathf.Clamp(Mathf.FloorToInt(localPosition.y / CellHeight),
-                        0, maze.Height)
+                        0, maze.Height - 1)
         );
     }
     

@@ -251,10 +251,7 @@ public static class Localization {
 			if (localTextKey == null) {
 				localTextKey = textMesh.text;
 			}
-			if (prefix != null) {
-				localTextKey = prefix + localTextKey;
-			}
-			textMesh.text = LocalizedString(localTextKey);
+			textMesh.text = LocalizedString(prefix, localTextKey);
 			
 			if (nonEnglishColor.Equals(Color.clear)) {
 				textMesh.renderer.material.color = originalColor;
@@ -268,10 +265,7 @@ public static class Localization {
 			if (localTextKey == null) {
 				localTextKey = textMesh.text;
 			}
-			if (prefix != null) {
-				localTextKey = prefix + localTextKey;
-			}
-			textMesh.text = LocalizedString(localTextKey);
+			textMesh.text = LocalizedString(prefix, localTextKey);
 		}
 		
 		if (maxWidth > 0) {

@@ -7,7 +7,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
 {
     public static TileMetaDataStruct MetaData
     {
-        get { return new TileMetaDataStruct(TileIdEnum.BeesEyeTileId, TileIdEnum.BeesEyeTileId, 1, LevelEnum.CopperLevel, false, true, true, "FastStyle"); }
+        get { return new TileMetaDataStruct(TileIdEnum.RolliePenTileId, TileIdEnum.RolliePenTileId, 1, LevelEnum.CopperLevel, false, true, true, "FastStyle"); }
     }
 
     public WalkingBugController RollieWithKey;
@@ -188,7 +188,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
 
     protected override IEnumerator OnTileStart()
     {
-        base.OnTileStart();
+        yield return StartCoroutine(base.OnTileStart());
         
         gameController.Bug.GetComponent<BugHitController>().CollisionEnter += BugCollisionEnter;
 
@@ -215,7 +215,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
 
     protected override IEnumerator OnTileExited()
     {
-        base.OnTileExited();
+        yield return StartCoroutine(base.OnTileExited());
         gameController.Bug.GetComponent<BugHitController>().CollisionEnter -= BugCollisionEnter;
         yield break;
     }

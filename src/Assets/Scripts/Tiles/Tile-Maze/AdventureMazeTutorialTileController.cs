@@ -325,11 +325,11 @@ public class AdventureMazeTutorialTileController : AdventureMazeTileController
     // Метод, pauseWithRealtime
 	private IEnumerator pauseWithRealtime(float duration)
 	{
-		float		startTime		= Time.time;
+		float		startTime		= Time.realtimeSinceStartup;
 		float		elapsedTime		= 0.0f;
 		while (elapsedTime < duration)
 		{
-			elapsedTime			= Time.time - startTime;
+			elapsedTime			= Time.realtimeSinceStartup - startTime;
 			yield return null;
 		}
 	}

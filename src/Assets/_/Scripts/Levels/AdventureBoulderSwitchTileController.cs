@@ -445,7 +445,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 		gameController.IsTracking = false;
 		gameController.IsEnabled = false;
 
-		yield return StartCoroutine(gameController.CameraController.MoveTo(path[0], kTileSpacing, Vector3Easing.EaseTypeEnum.EaseInQuad));
+		yield return StartCoroutine(gameController.CameraController.MoveTo(path[0], kTileSpacing, Vector3Easing.EaseTypeEnum.EaseInQuad, 0f, false));
 
 		FireParticle.SetActive(true);
 		FireParticle.transform.position = path[0];
@@ -496,7 +496,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 
 		boulder.SetActive(false);
 
-		yield return StartCoroutine(gameController.CameraController.MoveTo(GameController.Bug.transform.position, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad));
+		yield return StartCoroutine(gameController.CameraController.MoveTo(GameController.Bug.transform.position, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad, 0f, false));
 
 		gameController.IsTracking = true;
 		gameController.IsEnabled = true;

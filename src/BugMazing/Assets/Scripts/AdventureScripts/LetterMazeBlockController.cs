@@ -77,7 +77,7 @@ public class LetterMazeBlockController : MonoBehaviour
        BorderLeft.Translate(0,0,-Random.value);
        BorderRight.Translate(0,0,-Random.value);
        BorderBottom.Translate(0,0,-Random.value);
-       BorderBottom.Translate(0,0,-Random.value);
+       BorderTop.Translate(0,0,-Random.value);
        
        // Corner weeds
        if (Random.value < kChanceOfCornerWeed)

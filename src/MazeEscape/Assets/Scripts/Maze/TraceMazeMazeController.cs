@@ -71,6 +71,7 @@ public class TraceMazeMazeController : MazeController {
 		var barrier = (GameObject)Instantiate(BarrierPrefab);
 		barrier.name = "Barrier";
 		barrier.transform.parent = barrierTransform;
+		barrier.GetComponent<MazeBarrierController>().Connect(fromPosition, toPosition, kBarrierWidth);
 	}
 	
 	public override void Build(Vector2 size, MazeGenerator.Maze maze)

@@ -19,6 +19,7 @@ namespace com.galbevex.toolkit.catalog
         private const string kPrefKeyLastDownloadTime       = "CatalogLDT";
         private const string kPrefImpressionHistory         = "CatalogIH";
         private const float  kRecentDurationInSeconds       = 86400.0f; // 24 hours
+        public const string  kPrefKeyCatalogUrl             = "CatalogUrl"; // when set, the catalog is downloaded from there
 
         public static System.Action<Product>    OnProductChanged = null;
         public static string                    ImpressionProductId = null;
@@ -57,7 +58,7 @@ namespace com.galbevex.toolkit.catalog
         {
             get
             {
-                return "http://files.catalogserver.example/catalog/google/catalog.xml";
+                return PlayerPrefs.GetString(kPrefKeyCatalogUrl, "http://files.catalogserver.example/catalog/google/catalog.xml");
             }
         }
 
@@ -418,7 +419,7 @@ namespace com.galbevex.toolkit.catalog
                     if (matchingFiles.Length == 1)
                     {
                         string fullPath = matchingFiles[0];
-                        string[] fileComponents = fullPath.Split('-');
+                        string[] fileComponents = Path.GetFileName(fullPath).Split('-');
                         if (fileComponents.Length == 3)
                         {
                             string[] extensionComponents = fileComponents[2].Split('.');

@@ -837,9 +837,9 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 			
 			Vector3 fromPosition = this.cameraController.transform.position;
 			Vector3 toPosition = this.CellPosition(this.exitPosition.X, this.exitPosition.Y);
-			yield return StartCoroutine(this.cameraController.MoveTo(toPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad));
+			yield return StartCoroutine(this.cameraController.MoveTo(toPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad, 0f, false));
 			yield return StartCoroutine(this.gate.Open(false));
-			yield return StartCoroutine(this.cameraController.MoveTo(fromPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad)); 
+			yield return StartCoroutine(this.cameraController.MoveTo(fromPosition, kCameraPanSpeed, Vector3Easing.EaseTypeEnum.EaseInOutQuad, 0f, false)); 
 	
 			this.gameController.IsTracking = true;
 			
@@ -923,7 +923,7 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 							
 			yield return StartCoroutine(this.HelperPathShow(path));					
 		}
-		else if (!this.isTrackCompleted)
+		else if (!this.gate.IsOpen)
 		{
 			Vector3[] navigationGrid = PathController.NavigationGridCreate(this.BottomLeft, this.Size, 
 				new Vector2(kTrackCellWidth, kTrackCellHeight));		

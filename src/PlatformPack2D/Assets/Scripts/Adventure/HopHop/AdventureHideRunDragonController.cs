@@ -133,7 +133,7 @@ public class AdventureHideRunDragonController : MonoBehaviour
 
 		Transform transformRef = transform;
 
-		float angle = transformRef.eulerAngles.z - 90.0F;
+		float angle = (transformRef.eulerAngles.z - 90.0F) * Mathf.Deg2Rad;
 		
 		Transform cameraTransform = cameraController.transform;
 		Vector3 cameraPosition = cameraTransform.position;

@@ -1,5 +1,5 @@
 using System;
-using MazeGenerator;
+using static MazeGenerator;
 
 public class AdventureEntryTileController : AdventureTileController 
 {

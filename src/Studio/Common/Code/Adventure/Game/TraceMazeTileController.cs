@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Vectrosity;
 
-using MazeGenerator;
+using static MazeGenerator;
 
 public class TraceMazeTileController : AdventureTileController
 {
@@ -573,7 +573,7 @@ public class TraceMazeTileController : AdventureTileController
             {
                 isDizzy = true;
                 gameController.Bug.Actor.HitController.ShowStars();
-                gameController.Bug.Actor.RespondDizzy();
+                StartCoroutine(gameController.Bug.Actor.RespondDizzy());
                 yield return new WaitForSeconds(2f);
                 gameController.Bug.Actor.HitController.HideStars();
                 isDizzy = false;

@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 
-using MazeGenerator;
+using static MazeGenerator;
 
 public class AdventureGuardMazeTileController : AdventureTileController {
 

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections;
 
-using MazeGenerator;
+using static MazeGenerator;
 
 public class GuardCampSleeperController : MonoBehaviour {
 

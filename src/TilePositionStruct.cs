@@ -1,0 +1,11 @@
+public struct TilePositionStruct
+{
+	public int X;
+	public int Y;
+
+	public TilePositionStruct(int x, int y)
+	{
+		X = x;
+		Y = y;
+	}
+}

@@ -1,0 +1,49 @@
+// Stand-in for Unity's Mathf: float maths as Unity defines it.
+using System;
+
+namespace UnityEngine
+{
+	public static class Mathf
+	{
+		public const float PI = (float)Math.PI;
+		public const float Deg2Rad = PI / 180f;
+		public const float Rad2Deg = 180f / PI;
+
+		public static float Abs(float f) { return Math.Abs(f); }
+		public static int Abs(int value) { return Math.Abs(value); }
+		public static int Min(int a, int b) { return a < b ? a : b; }
+		public static float Sqrt(float f) { return (float)Math.Sqrt(f); }
+		public static float Sin(float f) { return (float)Math.Sin(f); }
+		public static float Cos(float f) { return (float)Math.Cos(f); }
+		public static float Atan2(float y, float x) { return (float)Math.Atan2(y, x); }
+		public static float Round(float f) { return (float)Math.Round(f); }
+		public static int RoundToInt(float f) { return (int)Math.Round(f); }
+		public static int FloorToInt(float f) { return (int)Math.Floor(f); }
+
+		public static float Clamp(float value, float min, float max) { return value < min ? min : (value > max ? max : value); }
+		public static int Clamp(int value, int min, int max) { return value < min ? min : (value > max ? max : value); }
+		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
+
+		public static float Lerp(float from, float to, float t) { return from + (to - from) * Clamp01(t); }
+
+		public static float InverseLerp(float from, float to, float value)
+		{
+			if (from == to) return 0f;
+			return Clamp01((value - from) / (to - from));
+		}
+
+		public static float DeltaAngle(float current, float target)
+		{
+			float delta = Repeat(target - current, 360f);
+			if (delta > 180f) delta -= 360f;
+			return delta;
+		}
+
+		public static float LerpAngle(float a, float b, float t)
+		{
+			return a + DeltaAngle(a, b) * Clamp01(t);
+		}
+
+		internal static float Repeat(float t, float length) { return t - (float)Math.Floor(t / length) * length; }
+	}
+}
