@@ -68,6 +68,13 @@ namespace com.galbevex.toolkit.common
 			zoomMax = 2.0f;
 		}
 
+		// forces the camera to recalculate the screen size
+		public void ReinitializeCamera()
+		{
+			aspectRatio = 0;
+			InitializeCamera();
+		}
+
 		public float AspectScaleY
 		{
 			get { return aspectScaleY; }
@@ -327,6 +334,11 @@ namespace com.galbevex.toolkit.common
 				SetPosition(easingDelegate(fromPosition, toPosition, time));
 				yield return null;
 			}
+		}
+
+		public virtual IEnumerator MoveTo(Vector3 toPosition, float duration)
+		{
+			return MoveTo(toPosition, duration, Vector3Easing.EaseTypeEnum.EaseInOutQuad);
 		}
 
 		public virtual IEnumerator MoveTo(Vector3 toPosition, 

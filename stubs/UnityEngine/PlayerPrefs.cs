@@ -17,7 +17,7 @@ namespace UnityEngine
 
 		public static void SetInt(string key, int value) { values[key] = value; }
 		public static void SetFloat(string key, float value) { values[key] = value; }
-		public static void SetString(string key, string value) { values[key] = value; }
+		public static void SetString(string key, string value) { values[key] = value ?? ""; }
 
 		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int defaultValue) { object value; return values.TryGetValue(key, out value) && value is int ? (int)value : defaultValue; }

@@ -248,6 +248,7 @@ namespace UnityEngine
 			RunInvocations();
 			ResumeCoroutines(null);
 			SendToStarted("LateUpdate");
+			SendToStarted("OnGUI");
 			ResumeCoroutines(typeof(WaitForEndOfFrame));
 			ProcessDestroys();
 			if (pendingLevel != null) LoadPendingLevel();

@@ -1,4 +1,4 @@
-// Stand-in for 2D Toolkit's tk2dBaseSprite: a sprite showing one of its collection's sprites, flippable; draws nothing.
+// Stand-in for 2D Toolkit's tk2dBaseSprite: a sprite showing one of its collection's sprites, flippable and tinted; draws nothing.
 using UnityEngine;
 
 public class tk2dBaseSprite : MonoBehaviour
@@ -9,6 +9,7 @@ public class tk2dBaseSprite : MonoBehaviour
 	public int spriteId;
 	public bool FlipX;
 	public bool FlipY;
+	public Color color = Color.white;
 
 	public int GetSpriteIdByName(string name) { return CurrentCollection.GetSpriteIdByName(name); }
 

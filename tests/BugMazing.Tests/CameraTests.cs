@@ -95,12 +95,11 @@ public class CameraTests
 		var controller = camera(2048, 1536);
 		Time.timeScale = 0f;
 
-		controller.StartCoroutine(controller.MoveTo(new Vector3(3000f, 768f, 0f), 0.5f, Vector3Easing.EaseTypeEnum.Linear));
-		Host.RunFor(1f);
-		near(1024f, 768f, controller.Center);
-
-		controller.StopAllCoroutines();
 		controller.StartCoroutine(controller.MoveToWithRealtime(new Vector3(3000f, 768f, 0f), 0.5f, Vector3Easing.EaseTypeEnum.Linear));
+		Host.RunFor(1f);
+		near(3000f, 768f, controller.Center);
+
+		controller.StartCoroutine(controller.MoveTo(new Vector3(1024f, 768f, 0f), 0.5f, Vector3Easing.EaseTypeEnum.Linear));
 		Host.RunFor(1f);
 		near(3000f, 768f, controller.Center);
 	}

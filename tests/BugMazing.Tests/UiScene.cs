@@ -36,6 +36,34 @@ public static class UiScene
 		return box;
 	}
 
+	public static GameObject Inactive(string name, Transform parent)
+	{
+		var child = Child(name, parent, Vector3.zero);
+		child.SetActive(false);
+		return child;
+	}
+
+	// the loader that each scene holds under a camera, with its coins, blobs and closure panel
+	public static LoaderController Loader(Transform camera)
+	{
+		var root = Inactive("Loader", camera);
+		var loader = root.AddComponent<LoaderController>();
+		loader.LoaderCoin = Inactive("LoaderCoin", root.transform);
+		loader.LoaderMiniCoin = Inactive("LoaderMiniCoin", root.transform);
+		loader.LoaderBlobPrefab = Host.Prefab("LoaderBlob");
+		loader.ClosurePanel = Inactive("ClosurePanel", root.transform);
+		loader.ClosureLightBurst = Inactive("LightBurst", loader.ClosurePanel.transform);
+		loader.ClosureGoodTryEN = Inactive("GoodTryEN", loader.ClosurePanel.transform);
+		loader.ClosureText = Text("Text", loader.ClosurePanel.transform, Vector3.zero);
+		loader.ClosureTextShadow = Text("TextShadow", loader.ClosurePanel.transform, Vector3.zero);
+		loader.ClosureText.gameObject.SetActive(false);
+		loader.ClosureTextShadow.gameObject.SetActive(false);
+		Sound("Success", root.transform);
+		Sound("Failure", root.transform);
+		root.SetActive(true);
+		return loader;
+	}
+
 	// a sound as the scene holds it: an AudioSource with its clip, not playing on its own
 	public static AudioSource Sound(string name, Transform parent)
 	{
@@ -45,9 +73,12 @@ public static class UiScene
 		return source;
 	}
 
+	// a text mesh with the renderer that draws it
 	public static TextMesh Text(string name, Transform parent, Vector3 localPosition)
 	{
-		return Child(name, parent, localPosition).AddComponent<TextMesh>();
+		var text = Child(name, parent, localPosition).AddComponent<TextMesh>();
+		text.gameObject.AddComponent<Renderer>();
+		return text;
 	}
 
 	// a tk2d sprite with the renderer that draws it
@@ -56,6 +87,11 @@ public static class UiScene
 		var sprite = Child(name, parent, localPosition).AddComponent<tk2dSprite>();
 		sprite.gameObject.AddComponent<Renderer>();
 		return sprite;
+	}
+
+	public static void Near(Vector3 expected, Vector3 actual)
+	{
+		Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + " but was " + actual);
 	}
 
 	// a finger down and up on a world point, seen through the main camera
@@ -69,11 +105,17 @@ public static class UiScene
 		Tap(target.transform.position, fingerId);
 	}
 
+	// a finger down and up on an interface object, seen through its own camera
+	public static void Tap(Camera camera, Component target, int fingerId = 0)
+	{
+		TapScreen(camera.WorldToScreenPoint(target.transform.position), fingerId);
+	}
+
 	public static void TapScreen(Vector3 screen, int fingerId = 0)
 	{
-		Host.Touch(fingerId, screen, TouchPhase.Began);
+		Host.Touch(fingerId, new Vector2(screen.x, screen.y), TouchPhase.Began);
 		Host.Frame();
-		Host.Touch(fingerId, screen, TouchPhase.Ended);
+		Host.Touch(fingerId, new Vector2(screen.x, screen.y), TouchPhase.Ended);
 		Host.Frame();
 	}
 }

@@ -13,6 +13,18 @@ public class MazeGenerator
 	public const int kSouthWall = 1;
 	public const int kEastWall  = 2;
 	public const int kWestWall  = 3;
+	public const int NORTH = kNorthWall;
+	public const int SOUTH = kSouthWall;
+	public const int EAST = kEastWall;
+	public const int WEST = kWestWall;
+	
+	public static class CellDirection
+	{
+		public const int North = kNorthWall;
+		public const int South = kSouthWall;
+		public const int East = kEastWall;
+		public const int West = kWestWall;
+	}
 	
 	public struct CellPosition
 	{
@@ -69,6 +81,19 @@ public class MazeGenerator
 	
 	public class Cell
 	{
+		public const int NorthWall = kNorthWall;
+		public const int SouthWall = kSouthWall;
+		public const int EastWall = kEastWall;
+		public const int WestWall = kWestWall;
+		
+		public enum WallsEnum
+		{
+			wallTop = kNorthWall,
+			wallBottom = kSouthWall,
+			wallRight = kEastWall,
+			wallLeft = kWestWall
+		}
+		
 		private int[] walls = {1, 1, 1, 1};
 		private int rowIndex;
 		private int columnIndex;

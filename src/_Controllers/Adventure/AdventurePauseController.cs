@@ -152,6 +152,6 @@ public class AdventurePauseController : PauseController
 		
 		IsEnabled = false;
 		
-		LoaderController.Loader.LoadLevel("Main", true, true);
+		LoaderController.Loader.LoadLevel("Main", true, true, null);
 	}
 }

@@ -155,7 +155,7 @@ public class NarrationController : MonoBehaviour
 	}	
 	
 	// MazeScene
-	public IEnumerator JesterSaved(float delay)
+	public IEnumerator JesterSaved(float delay = 0f)
 	{			
 		yield return new WaitForSeconds(delay);
 	
@@ -393,7 +393,7 @@ public class NarrationController : MonoBehaviour
 	// WriteScene
 	
 	static int goodJobIndex = -1;
-	public IEnumerator GoodJob(float delay) 
+	public IEnumerator GoodJob(float delay = 0f) 
 	{				
 		yield return new WaitForSeconds(delay);
 		

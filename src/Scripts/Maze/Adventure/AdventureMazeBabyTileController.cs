@@ -31,7 +31,7 @@ public class AdventureMazeBabyTileController : AdventureMazeTileController {
 
 		// baby
 		MazeGenerator.CellPosition babyCellPosition = mazeController.Maze.RandomNonsolutionCellPosition();
-		if (gameController.Adventure.Level > AdventureLevelEnum.KashiLevel) {
+		if (gameController.Adventure.Level > LevelEnum.CopperLevel) {
 			babyCellPosition = MazeFactory.FindDistantNonsolutionCell(mazeController.Maze);
 		}
 		Vector3 babyPosition = CellPosition(babyCellPosition.x, babyCellPosition.y);

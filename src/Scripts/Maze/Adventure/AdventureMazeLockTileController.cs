@@ -40,7 +40,7 @@ public class AdventureMazeLockTileController : AdventureMazeTileController {
 		
 		// random cell, not entrance
 		MazeGenerator.CellPosition keyCell = mazeController.Maze.RandomNonsolutionCellPosition();
-		if (gameController.Adventure.Level > AdventureLevelEnum.KashiLevel) {
+		if (gameController.Adventure.Level > LevelEnum.CopperLevel) {
 			keyCell = MazeFactory.FindDistantNonsolutionCell(mazeController.Maze);
 		}
 		Vector3 keyPosition = CellPositionLocal(keyCell.x, keyCell.y);
@@ -75,7 +75,7 @@ public class AdventureMazeLockTileController : AdventureMazeTileController {
 	}
 	
 	public void GateSignApproached(AdventureSignController signController) {
-		if (!hasKey && gameController.Adventure.Level < AdventureLevelEnum.SeniorLevel) {
+		if (!hasKey && gameController.Adventure.Level < LevelEnum.PlatinumLevel) {
 			StartCoroutine(locateKey());
 		}
 	}

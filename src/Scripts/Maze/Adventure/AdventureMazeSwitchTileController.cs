@@ -23,7 +23,7 @@ public class AdventureMazeSwitchTileController : AdventureMazeTileController {
 		base.OnTileBuild();
 		
 		switchCellPosition = mazeController.Maze.RandomNonsolutionCellPosition();
-		if (gameController.Adventure.Level > AdventureLevelEnum.KashiLevel) {
+		if (gameController.Adventure.Level > LevelEnum.CopperLevel) {
 			switchCellPosition = MazeFactory.FindDistantNonsolutionCell(mazeController.Maze);
 		}
 		
@@ -106,7 +106,7 @@ public class AdventureMazeSwitchTileController : AdventureMazeTileController {
 	}
 	
 	public void GateSignApproached(AdventureSignController signController) {
-		if (!switchController.IsSwitched && gameController.Adventure.Level < AdventureLevelEnum.SeniorLevel) {
+		if (!switchController.IsSwitched && gameController.Adventure.Level < LevelEnum.PlatinumLevel) {
 			StartCoroutine(locateSwitch());
 		}
 	}

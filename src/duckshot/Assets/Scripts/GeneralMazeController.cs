@@ -156,7 +156,7 @@ public class GeneralMazeController : MonoBehaviour {
 			for (int x = 0; x < maze.Width; x++) {
 				lastColumn = x == maze.Width-1;
 				MazeGenerator.Cell cell = maze.CellAt(x,y);
-				bool hasWall = cell.HasWall(MazeGenerator.Cell.WallOrientation.North);
+				bool hasWall = cell.HasWall(MazeGenerator.kNorthWall);
 				
 				bool startRun = hasWall && !runStarted;
 				bool endRun = (runStarted || hasWall) && (!hasWall || lastColumn);
@@ -184,7 +184,7 @@ public class GeneralMazeController : MonoBehaviour {
 			for (int y = 0; y < maze.Height; y++) {
 				lastRow = y == maze.Height-1;
 				MazeGenerator.Cell cell = maze.CellAt(x,y);
-				bool hasWall = cell.HasWall(MazeGenerator.Cell.WallOrientation.East);
+				bool hasWall = cell.HasWall(MazeGenerator.kEastWall);
 				
 				bool startRun = hasWall && !runStarted;
 				bool endRun = (runStarted || hasWall) && (!hasWall || lastRow);

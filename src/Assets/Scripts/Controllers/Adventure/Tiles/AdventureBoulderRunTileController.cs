@@ -98,7 +98,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 		
 		// Get points for boulders
 		Transform enemiesPositionsTransform = transform.FindChild("Content/EnemyPoints");
-		enemyPositions = GetPositions(enemiesPositionsTransform, false, true);
+		enemyPositions = GetPositions(enemiesPositionsTransform, false, true, false);
 
 		// Create boulders
 		enemies = new AdventureBoulderRideBoulderController[levelingEnemyCount];

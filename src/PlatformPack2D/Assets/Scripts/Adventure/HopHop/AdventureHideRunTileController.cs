@@ -156,11 +156,11 @@ public class AdventureHideRunTileController : AdventureTileEmptyController
 			ForestMushroomController mushroomController = patch.GetComponent<ForestMushroomController>();
 			if (UnityEngine.Random.value < chanceOfSmallMushroom)
 			{
-				mushroomController.CapType = (ForestMushroomController.CapTypeEnum)((UnityEngine.Random.value < 0.5F) ? (int)ForestMushroomController.CapTypeEnum.Flower2 : (int)ForestMushroomController.CapTypeEnum.Flower1);
+				mushroomController.CapType = (ForestMushroomController.CapTypeEnum)((UnityEngine.Random.value < 0.5F) ? (int)ForestMushroomController.CapTypeEnum.CapType5 : (int)ForestMushroomController.CapTypeEnum.CapType1);
 			}
 			else
 			{
-				mushroomController.CapType = (ForestMushroomController.CapTypeEnum)(((int)ForestMushroomController.CapTypeEnum.Normal + UnityEngine.Random.Range(0, 3)));
+				mushroomController.CapType = (ForestMushroomController.CapTypeEnum)(((int)ForestMushroomController.CapTypeEnum.CapType2 + UnityEngine.Random.Range(0, 3)));
 			}
 			mushroomController.ParallaxManager = mazeController.DefaultParallaxManager;
 		}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+/// <summary>
+/// Ambient content (bugs that live in a tile's environment), added to a tile by its AmbientController.
+/// </summary>
+public class AmbientContentController : MonoBehaviour {
+
+	protected AdventureTileController tileController;
+
+	/// <summary>
+	/// Places the content over the tile it lives in.
+	/// </summary>
+	/// <param name="tileController">Tile controller.</param>
+	public virtual void Initialize(AdventureTileController tileController) {
+		this.tileController = tileController;
+
+		Vector3 position = tileController.Center;
+		position.z = transform.position.z;
+		transform.position = position;
+	}
+}
