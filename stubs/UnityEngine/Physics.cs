@@ -32,7 +32,7 @@ namespace UnityEngine
 		public bool Raycast(Ray ray, out RaycastHit hitInfo, float distance)
 		{
 			hitInfo = new RaycastHit();
-			if (!isEnabled || !gameObject.activeInHierarchy) return false;
+			if (destroyed || !isEnabled || !gameObject.activeInHierarchy) return false;
 			float along = bounds.IntersectRay(ray);
 			if (along < 0f || along > distance) return false;
 			hitInfo.hitCollider = this;

@@ -1,0 +1,172 @@
+using static MazeGenerator;
+
+// Job 10: every tile is registered by its own MetaData, builds its board and exit, starts, keeps its exit shut
+// until its goal is met and opens it then.
+public class AdventureTileTests
+{
+	// a sign with the word bubble that shows what the player needs
+	private static AdventureSignController sign(GameObject parent)
+	{
+		GameObject bubble = Host.Prefab("WordBubble");
+		GameObject inner = AdventureScene.Part(bubble, "Bubble");
+		bubble.AddComponent<WordBubbleController>().Bubbles = new[] { inner };
+		AdventureSignController sign = AdventureScene.Part(parent, "Sign").AddComponent<AdventureSignController>();
+		sign.WordBubblePrefab = bubble;
+		return sign;
+	}
+
+	// a gate: its barrier, its sign, its sounds and the trigger that notices the bug
+	private static GameObject gate(string name)
+	{
+		GameObject gate = Host.Prefab(name);
+		AdventureScene.Part(gate, "Barrier").AddComponent<BoxCollider>();
+		sign(gate);
+		gate.AddComponent<AudioManager>();
+		AdventureScene.Trigger(gate, 300f);
+		return gate;
+	}
+
+	private static GameObject barsGate()
+	{
+		GameObject barsGate = gate("GateBars");
+		GameObject bars = AdventureScene.Part(barsGate, "Bars");
+		for (int i = 0; i < 3; i++) AdventureScene.Part(AdventureScene.Part(bars, "Bar" + i), "Bar");
+		barsGate.AddComponent<AdventureGateBarsController>().RequiresKey = true;
+		return barsGate;
+	}
+
+	private static GameObject woodGate()
+	{
+		GameObject woodGate = gate("GateWood");
+		foreach (string part in new[] { "PostUpper", "PostLower", "DoorUpper", "DoorLower" }) AdventureScene.Part(woodGate, part);
+		woodGate.AddComponent<AdventureWoodGateController>();
+		return woodGate;
+	}
+
+	private static T inTile<T>(AdventureTileController tile) where T : Component
+	{
+		foreach (T found in tile.GetComponentsInChildren<T>())
+			if (found.transform.parent == tile.transform) return found;
+		return null;
+	}
+
+	// the bug walks into the exit transition and back out of it
+	private static void tryExit(AdventureGameController game)
+	{
+		AdventureScene.LeaveBy(game);
+		Host.RunFor(1f);
+		AdventureTileController tile = game.CurrentTile;
+		AdventureScene.MoveBug(game, tile.CellPosition(tile.ExitPosition.X, tile.ExitPosition.Y));
+	}
+
+	[Fact]
+	public void EveryAdventureTileIsRegisteredOnceUnderItsOwnId()
+	{
+		Host.Reset();
+		AdventureFactory.LoadTileMetaData();
+		for (TileIdEnum id = TileIdEnum.BeesEyeTileId; id <= TileIdEnum.MazeTutorialTileId; id++)
+		{
+			Assert.Single(AdventureFactory.TileMetaData, metaData => metaData.Id == id);
+		}
+		Assert.Equal(25, AdventureFactory.TileMetaData.Count);
+		Assert.Equal("AdventureRolliePenTileController", AdventureFactory.MetaDataForTileId(TileIdEnum.RolliePenTileId).Name);
+	}
+
+	[Fact]
+	public void TheMazeTileBuildsABoardOpenAtItsEntryAndExitAndTheNextTileGoesOnFromItsExit()
+	{
+		Host.Reset();
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.MazeTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+
+		AdventureTileController tile = game.CurrentTile;
+		TilePositionStruct exit = tile.ExitPosition;
+		Maze maze = tile.GetComponentInChildren<MazeController>().Maze;
+		Assert.Equal(4, exit.X);
+		Assert.False(maze.CellAt(0, 0).HasWall(kWestWall));
+		Assert.False(maze.CellAt(4, exit.Y).HasWall(kEastWall));
+		Assert.Equal(new CellPosition(0, 0), maze.Solution.StartCellPosition);
+		Assert.Equal(new CellPosition(4, exit.Y), maze.Solution.EndCellPosition);
+		UiScene.Near(tile.CellPosition(4, exit.Y) + new Vector3(768f, 0f, 0f), tile.TransitionController.transform.position);
+
+		// its exit is open from the start; the next tile is entered in the row of the exit
+		AdventureScene.LeaveBy(game);
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
+		AdventureTileController next = game.CurrentTile;
+		Assert.Equal(0, next.EntryPosition.X);
+		Assert.Equal(exit.Y, next.EntryPosition.Y);
+		Assert.False(next.GetComponentInChildren<MazeController>().Maze.CellAt(0, exit.Y).HasWall(kWestWall));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void TheLockTileOpensItsGateWithTheKeyTheBugFinds()
+	{
+		Host.Reset();
+		AdventureMazeLockTileController lockTile = AdventureScene.Tile<AdventureMazeLockTileController>();
+		lockTile.GatePrefabs = new[] { barsGate() };
+		lockTile.KeyPrefab = Host.Prefab("Key");
+		UiScene.Sprite("Sprite", lockTile.KeyPrefab.transform, Vector3.zero);
+		AdventureScene.Trigger(lockTile.KeyPrefab, 200f);
+		lockTile.KeyPrefab.AddComponent<AdventureGateKeyController>();
+		lockTile.Sign = sign(lockTile.gameObject);
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.MazeLockTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		AdventureTileController tile = game.CurrentTile;
+		AdventureGateController gateController = inTile<AdventureGateController>(tile);
+
+		// shut: neither the gate nor the exit lets the bug through without the key
+		AdventureScene.MoveBug(game, gateController.transform.position);
+		tryExit(game);
+		Assert.Equal(0, game.TileCurrentIndex);
+		Assert.False(gateController.IsOpen);
+
+		// the key goes into the property bag, and from it into the lock
+		AdventureScene.MoveBug(game, inTile<AdventureGateKeyController>(tile).transform.position);
+		Assert.True(game.PropertyBag.HasItem("Key"));
+		Host.RunFor(2f);
+		AdventureScene.MoveBug(game, tile.CellPosition(tile.ExitPosition.X, tile.ExitPosition.Y));
+		AdventureScene.MoveBug(game, gateController.transform.position);
+		Assert.True(Host.RunUntil(() => gateController.IsOpen, 600));
+		Assert.False(game.PropertyBag.HasItem("Key"));
+
+		AdventureScene.LeaveBy(game);
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void TheSwitchTileOpensItsGateWhenTheBugStepsOnTheFloorSwitch()
+	{
+		Host.Reset();
+		AdventureMazeSwitchTileController switchTile = AdventureScene.Tile<AdventureMazeSwitchTileController>();
+		switchTile.GatePrefabs = new[] { woodGate() };
+		GameObject floorSwitch = Host.Prefab("FloorSwitch");
+		GameObject button = AdventureScene.Part(floorSwitch, "Button");
+		UiScene.Sprite("Color", button.transform, Vector3.zero);
+		button.AddComponent<ShadowController>();
+		AdventureScene.Trigger(floorSwitch, 300f);
+		floorSwitch.AddComponent<AdventureSwitchFloorController>();
+		switchTile.FloorSwitchPrefab = floorSwitch;
+		switchTile.Sign = sign(switchTile.gameObject);
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.MazeSwitchTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		AdventureTileController tile = game.CurrentTile;
+		AdventureGateController gateController = inTile<AdventureGateController>(tile);
+
+		tryExit(game);
+		Assert.Equal(0, game.TileCurrentIndex);
+
+		AdventureSwitchFloorController switchController = inTile<AdventureSwitchFloorController>(tile);
+		AdventureScene.MoveBug(game, switchController.transform.position);
+		Assert.True(Host.RunUntil(() => gateController.IsOpen && game.IsEnabled, 1200));
+		Assert.True(switchController.IsSwitched);
+
+		AdventureScene.LeaveBy(game);
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
+		Assert.Empty(Host.Errors);
+	}
+}

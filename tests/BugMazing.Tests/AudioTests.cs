@@ -75,6 +75,7 @@ public class AudioTests
 		Assert.True(background.isPlaying);
 		Assert.True(Host.RunUntil(() => done, 120));
 		Assert.Equal(1f, right.pitch);
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]
@@ -183,6 +184,7 @@ public class AudioTests
 		Assert.Null(Saying(narration));
 		narration.StartCoroutine(narration.CompassTap());
 		Assert.Equal("en/Careful it looks delicate", Saying(narration));
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]
@@ -242,6 +244,7 @@ public class AudioTests
 		};
 		Assert.InRange(plays(20f), 5, 10);
 		sound.Stop();
-		Assert.InRange(plays(20f), 0, 0);
+		Assert.Equal(0, plays(20f));
+		Assert.Empty(Host.Errors);
 	}
 }

@@ -6,7 +6,10 @@ using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using com.galbevex.toolkit.catalog;
+using com.galbevex.toolkit.kidlock;
 
+// Job 23: the catalog downloaded from the catalog server's replacement (stubs/CatalogServer) on loopback, the stored
+// catalog and icons, the version rule, the bundled fallback, impressions, and the catalog screen behind the kid lock.
 public class CatalogTests
 {
 	static readonly string kSampleFolder = Path.Combine(AppContext.BaseDirectory, "www");
@@ -124,5 +127,108 @@ public class CatalogTests
 		Assert.Equal(1, CatalogManager.Catalog.Version);
 		Assert.Equal(4, CatalogManager.Catalog.Products.Count);
 		Assert.Equal("icon-BugNumbers", CatalogManager.LoadProductIconTexture("BugNumbers").name);
+	}
+
+	// the Catalog scene: header with the product's details, the products, the scroll bar and the kid lock
+	[Fact]
+	public void TheCatalogScreenListsTheProductsAndMoreOpensTheAddressOnlyAfterTheKidLock()
+	{
+		Launch(false);
+		CatalogManager.ImpressionProductId = "BugNumbers";
+		UiScene.MainCamera();
+
+		GameObject lockRoot = new GameObject("KidLock");
+		lockRoot.SetActive(false);
+		lockRoot.AddComponent<BoxCollider>().size = new Vector3(1200f, 900f, 10f);
+		lockRoot.AddComponent<AudioSource>();
+		KidLockController kidLock = lockRoot.AddComponent<KidLockController>();
+		kidLock.QuestionText = UiScene.Text("QuestionText", lockRoot.transform, new Vector3(0f, 300f, 0f));
+		kidLock.AnswerText = UiScene.Text("AnswerText", lockRoot.transform, new Vector3(0f, 150f, 0f));
+		kidLock.CloseCollider = UiScene.Box("Close", lockRoot.transform, new Vector3(550f, 400f, 0f));
+		kidLock.ClearCollider = UiScene.Box("Clear", lockRoot.transform, new Vector3(400f, -300f, 0f));
+		kidLock.NumberColliders = Enumerable.Range(0, 10).Select(i => (Collider)UiScene.Box("Number" + i, lockRoot.transform, new Vector3(-450f + i * 100f, 0f, 0f), 80f)).ToArray();
+		kidLock.WrongSprite = UiScene.Sprite("Wrong", lockRoot.transform, new Vector3(0f, 150f, -5f));
+		kidLock.DimmingLayer = UiScene.Sprite("Dimming", lockRoot.transform, new Vector3(0f, 0f, 50f)).transform;
+		kidLock.DimmingLayer.gameObject.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 1f);
+		kidLock.CorrectAudio = UiScene.Sound("Correct", lockRoot.transform);
+		kidLock.WrongAudio = UiScene.Sound("Wrong", lockRoot.transform);
+
+		Transform catalogRoot = new GameObject("Catalog").transform;
+		CatalogProductsController products = UiScene.Inactive("Products", catalogRoot).AddComponent<CatalogProductsController>();
+		products.transform.position = new Vector3(0f, 700f, 0f);
+		products.ProductsCollider = UiScene.Box("Area", products.transform, new Vector3(1024f, -350f, 0f), 700f);
+		products.ProductsCollider.transform.localScale = new Vector3(2.9f, 1f, 1f);
+		CatalogProductController template = UiScene.Box("Product", products.transform, Vector3.zero, 300f).gameObject.AddComponent<CatalogProductController>();
+		template.IconTransform = UiScene.Sprite("Icon", template.transform, Vector3.zero).transform;
+		template.TitleText1 = UiScene.Text("Text1", template.transform, new Vector3(0f, -160f, 0f));
+		template.TitleText2 = UiScene.Text("Text2", template.transform, new Vector3(0f, -190f, 0f));
+		template.BadgeComingSoon = UiScene.Child("BadgeComingSoon", template.transform, Vector3.zero);
+		template.BadgeOnSale = UiScene.Child("BadgeOnSale", template.transform, Vector3.zero);
+		template.BadgeUpdated = UiScene.Child("BadgeUpdated", template.transform, Vector3.zero);
+		template.BadgeNew = UiScene.Child("BadgeNew", template.transform, Vector3.zero);
+		products.ProductPrefab = template.gameObject;
+
+		CatalogScrollBarController scrollBar = UiScene.Inactive("ScrollBar", null).AddComponent<CatalogScrollBarController>();
+		scrollBar.TopSprite = UiScene.Sprite("Top", scrollBar.transform, Vector3.zero);
+		scrollBar.BottomSprite = UiScene.Sprite("Bottom", scrollBar.transform, Vector3.zero);
+		scrollBar.DotSprite = UiScene.Sprite("Dot", scrollBar.transform, Vector3.zero);
+		scrollBar.DotSprite.gameObject.AddComponent<BoxCollider>();
+		scrollBar.BarTransform = UiScene.Child("Bar", scrollBar.transform, Vector3.zero).transform;
+		scrollBar.Products = products;
+
+		CatalogHeaderController header = UiScene.Inactive("Header", null).AddComponent<CatalogHeaderController>();
+		header.gameObject.AddComponent<AudioSource>();
+		header.DetailsTransform = UiScene.Child("ProductDetails", header.transform, new Vector3(1024f, 1100f, 0f)).transform;
+		header.IconTransform = UiScene.Sprite("Icon", header.DetailsTransform, new Vector3(-700f, 0f, 0f)).transform;
+		header.TitleText = UiScene.Text("ProductTitle", header.DetailsTransform, new Vector3(0f, 200f, 0f));
+		header.DescriptionText = UiScene.Text("ProductDescription", header.DetailsTransform, new Vector3(0f, 100f, 0f));
+		header.MoreButtonCollider = UiScene.Box("MoreButton", header.DetailsTransform, new Vector3(500f, -200f, 0f));
+		header.VideoButtonCollider = UiScene.Box("VideoButton", header.DetailsTransform, new Vector3(200f, -200f, 0f));
+		header.CloseButtonCollider = UiScene.Box("CloseButton", header.transform, new Vector3(1950f, 1450f, 0f));
+		header.LogoCollider = UiScene.Box("Logo", header.transform, new Vector3(100f, 1450f, 0f));
+		header.Video = UiScene.Inactive("Video", null).AddComponent<CatalogVideoController>();
+		header.BadgeComingSoon = UiScene.Child("BadgeComingSoon", header.DetailsTransform, Vector3.zero);
+		header.BadgeOnSale = UiScene.Child("BadgeOnSale", header.DetailsTransform, Vector3.zero);
+		header.BadgeNew = UiScene.Child("BadgeNew", header.DetailsTransform, Vector3.zero);
+		header.BadgeUpdated = UiScene.Child("BadgeUpdated", header.DetailsTransform, Vector3.zero);
+		header.VersionText = UiScene.Text("Version", header.transform, new Vector3(100f, 1350f, 0f));
+		products.ScrollBar = scrollBar;
+		products.Header = header;
+
+		CatalogController catalog = UiScene.Inactive("CatalogController", null).AddComponent<CatalogController>();
+		header.Catalog = catalog;
+		catalog.Header = header;
+		catalog.Video = header.Video;
+		catalog.ProductsTransform = products.transform;
+		catalog.Products = products;
+		catalog.ScrollBar = scrollBar;
+		catalog.KidLock = kidLock;
+		products.gameObject.SetActive(true);
+		scrollBar.gameObject.SetActive(true);
+		header.gameObject.SetActive(true);
+		catalog.gameObject.SetActive(true);
+		Host.Frame();
+
+		Assert.Equal(new[] { "BugMazing", "BugLetters", "BugNumbers", "BugColors" },
+			products.GetComponentsInChildren<CatalogProductController>().Where(product => product.gameObject.activeInHierarchy).Select(product => product.Product.Id));
+		Assert.Equal("Bug Numbers", header.TitleText.text);
+		Assert.True(header.BadgeOnSale.activeInHierarchy);
+		Assert.Equal("v1", header.VersionText.text);
+
+		// "more", then the kid lock closed: nothing opens
+		UiScene.Tap(header.MoreButtonCollider);
+		Host.RunFor(0.6f);
+		UiScene.Tap(kidLock.CloseCollider);
+		Assert.True(Host.RunUntil(() => !lockRoot.activeInHierarchy, 120));
+		Assert.Empty(Host.OpenedUrls);
+
+		// "more", then the right answer: the product's address opens
+		UiScene.Tap(header.MoreButtonCollider);
+		Host.RunFor(0.6f);
+		string[] factors = kidLock.QuestionText.text.TrimEnd('=').Split('x');
+		foreach (char digit in (int.Parse(factors[0]) * int.Parse(factors[1])).ToString()) UiScene.Tap(kidLock.NumberColliders[digit - '0']);
+		Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 240));
+		Assert.Equal(new[] { "http://play.google.com/store/apps/details?id=com.galbevex.bugnumbers" }, Host.OpenedUrls);
+		Assert.Empty(Host.Errors);
 	}
 }

@@ -23,6 +23,8 @@ public class ColorMazeTests
 		maze.BlockPrefab = Host.Prefab("ColorMazeBlock");
 		var block = maze.BlockPrefab.AddComponent<ColorMazeBlockController>();
 		block.BlockTimer = MazeGamesScene.Block(maze.BlockPrefab, 440f);
+		block.DustParticles = new[] { UiScene.Inactive("Dust", maze.BlockPrefab.transform) };
+		block.WaterParticles = new[] { UiScene.Inactive("Splash", maze.BlockPrefab.transform) };
 		var planks = UiScene.Child("Planks", maze.BlockPrefab.transform, Vector3.zero);
 		for (int i = 0; i < 3; i++) UiScene.Sprite("Plank" + i, planks.transform, Vector3.zero);
 		block.BorderLeft = MazeGamesScene.Border("BorderLeft", maze.BlockPrefab, "Bar", "Post1", "Post2");
@@ -65,6 +67,38 @@ public class ColorMazeTests
 
 		Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Main", 2400));
 		Assert.Equal(LevelEnum.WoodLevel, BugMazing.ActivityLevel(ActivityEnum.ColorMaze));
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
+	public void AWrongBlockBringsTheJesterAndATimedOutBlockEndsTheGameWithoutAward()
+	{
+		scene(LevelEnum.SilverLevel);
+		var blocks = path(0);
+		var maze = game.CurrentTile.GetComponent<ColorMazeMazeController>().Maze;
+		Vector2 wrongCell;
+		int turn = MazeGamesScene.WrongTurn(maze, blocks.Select(b => new Vector2(b.X, b.Y)).ToArray(), out wrongCell);
+		Assert.True(turn > 0);
+		for (int i = 1; i <= turn; i++) MazeGamesScene.Step(blocks[i]);
+		var bar = HistoryBarController.Bar;
+		int pattern = bar.SpacerInterval;
+
+		// the wrong block drops; the jester carries the bug back to the entry and the history keeps only the pattern
+		MazeGamesScene.Step(MazeGamesScene.Blocks<ColorMazeBlockController>(game.CurrentTile).Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
+		Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<AdventureHelperMoveController>().Length > 0, 600));
+		Assert.True(Host.RunUntil(() => game.IsEnabled, 1200));
+		Assert.Equal(blocks[0].transform.position.x, game.Bug.transform.position.x, 1);
+		Assert.Equal(blocks[0].transform.position.y, game.Bug.transform.position.y, 1);
+		Host.RunFor(1f);
+		Assert.Equal(pattern, bar.GetComponentsInChildren<HistoryBarValueController>().Length);
+
+		// back on the path, the bug waits on a block it stood on before until the block gives way: one rescue, no coin
+		MazeGamesScene.Step(blocks[1]);
+		Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<AdventureHelperMoveController>().Length > 0, 600));
+		Host.RunFor(0.1f);
+		Assert.Single(Object.FindObjectsOfType<AdventureHelperMoveController>());
+		Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Main", 2400));
+		Assert.Equal(LevelEnum.NONE, BugMazing.ActivityLevel(ActivityEnum.ColorMaze));
 		Assert.Empty(Host.Errors);
 	}
 }

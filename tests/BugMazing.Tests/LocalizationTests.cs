@@ -61,6 +61,7 @@ public class LocalizationTests
 			Assert.Equal("LocalizedFont", title.font.name);
 			Assert.Equal(new Vector3(6f, 6f, 1f), title.transform.localScale);
 		});
+		Assert.Empty(Host.Errors);
 	}
 
 	[Fact]

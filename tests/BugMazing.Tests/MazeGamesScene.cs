@@ -161,6 +161,24 @@ public static class MazeGamesScene
 		return tile.GetComponentsInChildren<T>().ToList();
 	}
 
+	// where the player can first go wrong: the index of the path cell to stand on and the open cell beside it that
+	// is off the path (walls: 0 up, 1 down, 2 right, 3 left)
+	public static int WrongTurn(MazeGenerator.Maze maze, Vector2[] path, out Vector2 wrong)
+	{
+		Vector2[] steps = { new Vector2(0f, 1f), new Vector2(0f, -1f), new Vector2(1f, 0f), new Vector2(-1f, 0f) };
+		for (int i = 1; i < path.Length - 1; i++)
+		{
+			for (int wall = 0; wall < 4; wall++)
+			{
+				wrong = path[i] + steps[wall];
+				bool inside = wrong.x >= 0f && wrong.y >= 0f && wrong.x < maze.Width && wrong.y < maze.Height;
+				if (inside && !maze.CellAt((int)path[i].x, (int)path[i].y).HasWall(wall) && !path.Contains(wrong)) return i;
+			}
+		}
+		wrong = Vector2.zero;
+		return -1;
+	}
+
 	// walks the bug along one step: a tap on the block, then the half second the bug takes to get there
 	public static void Step(Component block)
 	{

@@ -29,6 +29,32 @@ public class PauseTests
 		return pause;
 	}
 
+	// the adventure's game controller (its Start, which builds the first tile, is not needed here and stays off),
+	// the game camera's sounds, and the pause button with its dialog prefab holding the adventure's map
+	private AdventurePauseController adventureScene()
+	{
+		var button = scene();
+		BugMazing.Adventure = AdventureFactory.CreateAdventure(ActivityEnum.Adventure, LevelEnum.CopperLevel);
+		var sounds = UiScene.Inactive("Sounds", Camera.main.transform);
+		ambient = UiScene.Sound("Ambient", sounds.transform);
+		sounds.AddComponent<AudioManager>();
+		sounds.SetActive(true);
+		ambient.loop = true;
+		ambient.Play();
+		var game = UiScene.Inactive("Game", null).AddComponent<AdventureGameController>();
+		game.enabled = false;
+		game.gameObject.SetActive(true);
+
+		var dialog = Host.Prefab("AdventurePauseDialog");
+		UiScene.AdventureDialog(dialog.AddComponent<AdventureDialogPauseController>());
+		var pause = button.AddComponent<AdventurePauseController>();
+		pause.DialogPrefab = dialog;
+		button.SetActive(true);
+		return pause;
+	}
+
+	private AudioSource ambient;
+
 	// what the activity's game controller does once its first tile is in
 	private void show(PauseController pause)
 	{
@@ -80,5 +106,37 @@ public class PauseTests
 		Host.RunFor(0.5f);
 		Assert.False(pause.IsPaused);
 		Assert.Equal(1f, Time.timeScale);
+	}
+
+	[Fact]
+	public void TheAdventurePauseButtonStopsTimeAndSoundsShowsTheMapContinuesAndGoesHome()
+	{
+		var pause = adventureScene();
+		show(pause);
+
+		UiScene.Tap(ui, pause);
+		Host.RunFor(0.5f);
+		Assert.True(pause.IsPaused);
+		Assert.Equal(0f, Time.timeScale);
+		Assert.False(ambient.isPlaying);
+		var dialog = Object.FindObjectOfType<AdventureDialogPauseController>();
+		Assert.Same(BugMazing.Adventure, dialog.Adventure);
+		Assert.False(dialog.RandomButton.gameObject.activeInHierarchy);
+		Assert.True(dialog.transform.FindChild("Tag/Adventure").gameObject.activeInHierarchy);
+
+		UiScene.Tap(ui, dialog.ContinueButton);
+		Host.RunFor(0.5f);
+		Assert.False(pause.IsPaused);
+		Assert.Equal(1f, Time.timeScale);
+		Assert.True(ambient.isPlaying);
+
+		UiScene.Tap(ui, pause);
+		Host.RunFor(0.5f);
+		UiScene.Tap(ui, dialog.HomeButton);
+		Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Main", 300));
+		Assert.False(pause.IsPaused);
+		Assert.True(Host.RunUntil(() => GameObject.Find("LOADER CAMERA") == null, 600));
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(Host.Errors);
 	}
 }

@@ -205,6 +205,7 @@ public class SettingsTests
 			Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Main", 200));
 			Assert.False(settings.KidLock.IsUnlocked);
 			Assert.False(PlayerPrefs.HasKey("Quality"));
+			Assert.Empty(Host.Errors);
 		}
 	}
 

@@ -94,6 +94,27 @@ public static class UiScene
 		Assert.True((expected - actual).magnitude < 0.01f, "expected " + expected + " but was " + actual);
 	}
 
+	// the parts of an adventure dialog (the activity setup and the adventure's pause): its buttons, sounds,
+	// activity tags and map; its root must be inactive or a prefab while they are wired
+	public static void AdventureDialog(AdventureDialogController dialog)
+	{
+		Transform root = dialog.transform;
+		dialog.ContinueButton = Box("Continue", root, new Vector3(500f, -400f, -10f));
+		dialog.HomeButton = Box("Home", root, new Vector3(-500f, -400f, -10f));
+		dialog.RandomButton = Box("Random", root, new Vector3(500f, 100f, -10f));
+		dialog.FXWhoosh = Sound("Whoosh", root);
+		dialog.FXWhooshing = Sound("Whooshing", root);
+		var tags = Child("Tag", root, new Vector3(0f, 400f, 0f)).transform;
+		foreach (string tag in new[] { "Adventure", "Colors", "Letters", "Numbers", "Trace" }) Child(tag, tags, Vector3.zero);
+		var map = Child("Map", root, new Vector3(0f, 100f, 0f)).AddComponent<AdventureDialogMapController>();
+		map.Pin = Sprite("Pin", map.transform, Vector3.zero).transform;
+		map.TilePrefab = Sprite("Tile", map.transform, Vector3.zero).gameObject;
+		map.DotPrefab = Sprite("Dot", map.transform, Vector3.zero).gameObject;
+		map.FinishCircle = Sprite("FinishCircle", map.transform, Vector3.zero).transform;
+		map.StartArrow = Sprite("StartArrow", map.transform, Vector3.zero).transform;
+		dialog.Map = map;
+	}
+
 	// a finger down and up on a world point, seen through the main camera
 	public static void Tap(Vector3 world, int fingerId = 0)
 	{

@@ -399,6 +399,7 @@ public class LetterMazeBlockController : MonoBehaviour
    /// </param>
    public void CountDown(float duration)
     {
+        BlockTimer.OnExpired -= OnTimerExpired;
         BlockTimer.OnExpired += OnTimerExpired;
         BlockTimer.gameObject.SetActive(true);
         BlockTimer.CountDown(duration);   
