@@ -36,6 +36,9 @@ namespace UnityEngine
 
 		internal static void Clear()
 		{
+			// as Unity when the player quits: the scene's objects get OnDisable and OnDestroy
+			foreach (GameObject go in objects.ToArray())
+				if (!go.destroyed && go.transform.parent == null) DestroyTree(go);
 			foreach (GameObject go in objects) MarkDestroyed(go);
 			objects = new List<GameObject>();
 			coroutines = new List<Coroutine>();

@@ -169,4 +169,101 @@ public class AdventureTileTests
 		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
 		Assert.Empty(Host.Errors);
 	}
+
+	private static PathController path(GameObject parent, string name, params float[] xy)
+	{
+		GameObject path = AdventureScene.Part(parent, name);
+		for (int i = 0; i < xy.Length; i += 2) AdventureScene.Part(path, "Node" + i, xy[i], xy[i + 1]);
+		return path.AddComponent<PathController>();
+	}
+
+	// the mine cart tile: the shack where the bug boards the cart, the track's end with the miner, the track pieces
+	// and the switches that turn them, the props for the empty cells and the entry sign showing a switch
+	private static void mineCartTile()
+	{
+		AdventureMineCartTileController tile = AdventureScene.Tile<AdventureMineCartTileController>();
+		GameObject prefab = tile.gameObject;
+		GameObject content = AdventureScene.Part(prefab, "Content", 2560f, 2560f);
+		prefab.AddComponent<AudioManager>();
+
+		GameObject cart = AdventureScene.Part(content, "MineCart");
+		cart.AddComponent<Animation>();
+		tile.MineCart = cart.AddComponent<MineCartController>();
+		GameObject shack = AdventureScene.Part(prefab, "Shack");
+		AdventureScene.Trigger(shack, 400f);
+		tile.ShackStart = shack.AddComponent<MineCartShackController>();
+		tile.ShackStart.MineCart = tile.MineCart;
+		GameObject end = AdventureScene.Part(prefab, "TrackEnd");
+		GameObject miner = AdventureScene.Part(end, "Miner");
+		MinerBugController minerBug = miner.AddComponent<MinerBugController>();
+		minerBug.Light = UiScene.Sprite("Light", miner.transform, Vector3.zero);
+		minerBug.HonkAudio = UiScene.Sound("Honk", miner.transform);
+		tile.TrackEnd = end.AddComponent<MineCartTrackEndController>();
+		tile.TrackEnd.Miner = minerBug;
+		tile.TrackEnd.Sign = sign(end);
+		tile.Sign = sign(prefab);
+		tile.Sign.BubbleDisplayItem = AdventureScene.Part(tile.Sign.gameObject, "SwitchIcon");
+		tile.ActivityPrefabs = new[] { AdventureScene.Part(prefab, "Barrels") };
+		tile.GatePrefabs = new[] { woodGate() };
+
+		GameObject track = Host.Prefab("Track");
+		track.AddComponent<Renderer>();
+		MineCartTrackController trackController = track.AddComponent<MineCartTrackController>();
+		trackController.StraightPathController = path(track, "Straight", 256f, 0f, 0f, 0f, -256f, 0f);
+		trackController.CurvePathController = path(track, "Curve", 256f, 0f, 75f, 75f, 0f, 256f);
+		trackController.OpaqueSprite = UiScene.Sprite("Opaque", track.transform, Vector3.zero);
+		trackController.AlphaSprite = UiScene.Sprite("Alpha", track.transform, Vector3.zero);
+		tile.TrackPrefab = track;
+
+		GameObject trackSwitch = Host.Prefab("TrackSwitch");
+		GameObject rotary = AdventureScene.Part(trackSwitch, "Rotary");
+		GameObject flapper = AdventureScene.Part(rotary, "Flapper");
+		foreach (string part in new[] { "Red", "Check", "Green" }) UiScene.Sprite(part, flapper.transform, Vector3.zero);
+		AdventureScene.Part(rotary, "Center");
+		UiScene.Sprite("Ground", rotary.transform, Vector3.zero);
+		GameObject handle = AdventureScene.Part(rotary, "Handle");
+		handle.AddComponent<BoxCollider>().size = new Vector3(200f, 200f, 1000f);
+		handle.AddComponent<Rigidbody>().isKinematic = true;
+		handle.AddComponent<AdventureSwitchRotaryHandleController>();
+		MineCartTrackSwitchController switchController = trackSwitch.AddComponent<MineCartTrackSwitchController>();
+		switchController.RotarySwitch = rotary.AddComponent<AdventureSwitchRotaryController>();
+		switchController.Gear = AdventureScene.Part(trackSwitch, "Gear").transform;
+		switchController.Patches = new Transform[0];
+		tile.TrackSwitchPrefab = trackSwitch;
+	}
+
+	[Fact]
+	public void TheMineCartTileOpensItsGateOnceTheSwitchesAreTurnedAndTheCartRidesTheWholeTrack()
+	{
+		Host.Reset();
+		mineCartTile();
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.MineCartId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		AdventureMineCartTileController tile = Assert.IsType<AdventureMineCartTileController>(game.CurrentTile);
+		AdventureGateController gateController = inTile<AdventureGateController>(tile);
+		tryExit(game);
+		Assert.Equal(0, game.TileCurrentIndex);
+
+		// the bug pushes each switch's handle round (the hinge turning it as Unity's physics would)
+		MineCartTrackSwitchController[] switches = tile.GetComponentsInChildren<MineCartTrackSwitchController>();
+		Assert.Equal(2, switches.Length);
+		foreach (MineCartTrackSwitchController trackSwitch in switches)
+		{
+			Transform handle = trackSwitch.RotarySwitch.transform.FindChild("Handle");
+			AdventureScene.MoveBug(game, handle.position);
+			Assert.True(Host.RunUntil(() => { handle.Rotate(0f, 0f, -10f); return trackSwitch.IsSwitched; }, 300));
+		}
+		Assert.False(gateController.IsOpen);
+
+		// into the shack: the cart runs the whole track to its end, the gate opens and the bug gets out
+		AdventureScene.MoveBug(game, tile.ShackStart.transform.position);
+		Assert.True(Host.RunUntil(() => gateController.IsOpen && game.Bug.IsEnabled && game.IsEnabled, 3000));
+		Vector3 cartToEnd = tile.TrackEnd.transform.position - tile.MineCart.transform.position;
+		Assert.True(new Vector3(cartToEnd.x, cartToEnd.y, 0f).magnitude < 512f, "the cart stopped " + cartToEnd + " from the track's end");
+
+		AdventureScene.LeaveBy(game);
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
+		Assert.Empty(Host.Errors);
+	}
 }
