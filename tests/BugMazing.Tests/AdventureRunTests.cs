@@ -107,4 +107,14 @@ public class AdventureRunTests
 		Assert.True(game.IsEnabled && game.Help.IsVisible && game.Pause.IsVisible);
 		Assert.Empty(Host.Errors);
 	}
+
+	[Fact]
+	public void WithoutAPlannedAdventureTheGamePlansAWoodLevelOne()
+	{
+		Host.Reset();
+		AdventureGameController game = AdventureScene.Load(null);
+		Assert.Equal(ActivityEnum.Adventure, game.Adventure.Activity);
+		Assert.Equal(LevelEnum.WoodLevel, game.Adventure.Level);
+		Assert.True(game.Adventure.Tiles[game.Adventure.Tiles.Length - 1].MetaData.IsFinish);
+	}
 }

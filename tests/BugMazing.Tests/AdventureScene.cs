@@ -1,11 +1,7 @@
-using System;
-
 // The adventure scene for the run and tile tests: its objects as the editor lays them out, and the prefabs its tiles
 // load from Resources, each holding the components and public fields that the code uses.
 static class AdventureScene
 {
-	public const float kCell = 1024f;
-
 	// the scene as Unity loads it: every object present before any of them wakes; the music and narration come
 	// from "Main"
 	public static AdventureGameController Load(Adventure adventure)
@@ -38,7 +34,7 @@ static class AdventureScene
 		game.Bug = touch;
 		game.PathHelperPrefab = pathHelper();
 
-		Register("ForestMaze", mazePrefab());
+		Host.Register("ForestMaze", mazePrefab());
 		scene.SetActive(true);
 		foreach (Transform root in scene.transform) root.parent = null;
 		return game;
@@ -54,10 +50,8 @@ static class AdventureScene
 		return button.AddComponent<T>();
 	}
 
-	public static void Register(string path, GameObject prefab) { Host.Register(path, prefab); }
-
 	// an asset holding one component
-	public static GameObject piece<T>(string name) where T : Component
+	private static GameObject piece<T>(string name) where T : Component
 	{
 		GameObject prefab = Host.Prefab(name);
 		prefab.AddComponent<T>();
@@ -124,7 +118,7 @@ static class AdventureScene
 		T tile = prefab.AddComponent<T>();
 		tile.EnvironmentDesert = tile.EnvironmentGarden = tile.EnvironmentPraire = false;
 		tile.TransitionPrefabs = new[] { transition };
-		Register(typeof(T).Name, prefab);
+		Host.Register(typeof(T).Name, prefab);
 		return tile;
 	}
 
@@ -148,7 +142,7 @@ static class AdventureScene
 		return adventure;
 	}
 
-	// where the game is between tiles and during them
+	// whether the tile at index is in and the player may move the bug on it
 	public static bool Playing(AdventureGameController game, int index)
 	{
 		return game.TileCurrentIndex == index && game.CurrentTile != null && game.IsEnabled;
@@ -160,11 +154,6 @@ static class AdventureScene
 		position.z = -50f;
 		game.Bug.transform.position = position;
 		Host.Frames(2);
-	}
-
-	public static Vector3 CellPosition(AdventureTileController tile, TilePositionStruct cell)
-	{
-		return tile.CellPosition(cell.X, cell.Y);
 	}
 
 	// walks the bug out through the tile's exit transition

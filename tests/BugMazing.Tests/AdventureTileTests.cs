@@ -43,6 +43,7 @@ public class AdventureTileTests
 		return woodGate;
 	}
 
+	// the tile's own one, not the copies that its signs' bubbles show
 	private static T inTile<T>(AdventureTileController tile) where T : Component
 	{
 		foreach (T found in tile.GetComponentsInChildren<T>())
@@ -68,7 +69,7 @@ public class AdventureTileTests
 		{
 			Assert.Single(AdventureFactory.TileMetaData, metaData => metaData.Id == id);
 		}
-		Assert.Equal(25, AdventureFactory.TileMetaData.Count);
+		Assert.Equal(25, AdventureFactory.TileMetaData.Count);	// the color, letter, number and trace maze tiles are the activities'
 		Assert.Equal("AdventureRolliePenTileController", AdventureFactory.MetaDataForTileId(TileIdEnum.RolliePenTileId).Name);
 	}
 
@@ -255,6 +256,13 @@ public class AdventureTileTests
 			Assert.True(Host.RunUntil(() => { handle.Rotate(0f, 0f, -10f); return trackSwitch.IsSwitched; }, 300));
 		}
 		Assert.False(gateController.IsOpen);
+
+		// with every switch turned, help shows the way to the cart
+		UiScene.Tap(game.UICameraController.camera, game.Help);
+		Assert.True(Host.RunUntil(() => game.IsHelping, 10) && Host.RunUntil(() => !game.IsHelping, 3000));
+		Transform crumbs = tile.GetComponentInChildren<AdventureHelperPathController>().transform.FindChild("Crumbs");
+		Vector3 lastCrumb = crumbs.GetChild(crumbs.childCount - 1).position - tile.MineCart.transform.position;
+		Assert.True(new Vector3(lastCrumb.x, lastCrumb.y, 0f).magnitude < 400f, "the last crumb is " + lastCrumb + " from the cart");
 
 		// into the shack: the cart runs the whole track to its end, the gate opens and the bug gets out
 		AdventureScene.MoveBug(game, tile.ShackStart.transform.position);

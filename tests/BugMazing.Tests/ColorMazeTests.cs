@@ -1,12 +1,14 @@
 using System.Linq;
-using com.galbevex.toolkit.profiles;
 
 // Job 13: the colour maze. The game builds a tile for the player's level whose path of blocks repeats the level's
 // colour pattern; the right next block moves the bug on, a wrong or timed-out block brings the jester, the last
 // tile's end wins the coin.
-public class ColorMazeTests
+public class ColorMazeTests : System.IDisposable
 {
 	private ColorMazeGameController game;
+
+	// the planned adventure is the app's own state: none is left behind
+	public void Dispose() { BugMazing.Adventure = null; }
 
 	// the ColorMaze scene, and "ColorMazeTile" with its blocks: planks painted in the block's colour and a wooden
 	// fence (bar and two posts) along each side
@@ -16,7 +18,7 @@ public class ColorMazeTests
 		BugMazing.Adventure = AdventureFactory.CreateAdventure(ActivityEnum.ColorMaze, level);
 		var tile = MazeGamesScene.Tile<ColorMazeTileController>("ColorMazeTile");
 		var maze = tile.AddComponent<ColorMazeMazeController>();
-		maze.Water = MazeGamesScene.Surface("Water", tile);
+		maze.Water = MazeGamesScene.Pool("Water", tile);
 		maze.ArrowPrefab = MazeGamesScene.Arrow();
 		maze.CoinPrefab = MazeGamesScene.Coin();
 		maze.JewelPrefab = MazeGamesScene.Jewel();
@@ -40,7 +42,7 @@ public class ColorMazeTests
 	private ColorMazeBlockController[] path(int tileIndex)
 	{
 		Assert.True(Host.RunUntil(() => game.CurrentTile != null && game.CurrentTile.TileIndex == tileIndex && game.CurrentTile.GetComponent<ColorMazeMazeController>().IsEnabled, 3000));
-		return MazeGamesScene.Blocks<ColorMazeBlockController>(game.CurrentTile).Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
+		return game.CurrentTile.GetComponentsInChildren<ColorMazeBlockController>().Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
 	}
 
 	[Fact]
@@ -84,7 +86,7 @@ public class ColorMazeTests
 		int pattern = bar.SpacerInterval;
 
 		// the wrong block drops; the jester carries the bug back to the entry and the history keeps only the pattern
-		MazeGamesScene.Step(MazeGamesScene.Blocks<ColorMazeBlockController>(game.CurrentTile).Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
+		MazeGamesScene.Step(game.CurrentTile.GetComponentsInChildren<ColorMazeBlockController>().Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
 		Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<AdventureHelperMoveController>().Length > 0, 600));
 		Assert.True(Host.RunUntil(() => game.IsEnabled, 1200));
 		Assert.Equal(blocks[0].transform.position.x, game.Bug.transform.position.x, 1);

@@ -1,11 +1,15 @@
 using System.Linq;
+using com.galbevex.toolkit.profiles;
 
 // Job 14: the letter maze. The game builds a tile for the player's level whose path of blocks spells the alphabet;
 // the right next letter moves the bug on, a wrong or timed-out block brings the jester, the last tile's end wins
-// the coin.
-public class LetterMazeTests
+// the coin, or a jewel once the level's coin is won.
+public class LetterMazeTests : System.IDisposable
 {
 	private LetterMazeGameController game;
+
+	// the planned adventure is the app's own state: none is left behind
+	public void Dispose() { BugMazing.Adventure = null; }
 
 	// the LetterMaze scene, and "LetterMazeTile" with its mud blocks: the letter and its shadow on the surface,
 	// the underlayment, a weedy border along each side
@@ -15,7 +19,7 @@ public class LetterMazeTests
 		BugMazing.Adventure = AdventureFactory.CreateAdventure(ActivityEnum.LetterMaze, level);
 		var tile = MazeGamesScene.Tile<LetterMazeTileController>("LetterMazeTile");
 		var maze = tile.AddComponent<LetterMazeMazeController>();
-		maze.Water = MazeGamesScene.Surface("Water", tile);
+		maze.Water = MazeGamesScene.Pool("Water", tile);
 		maze.ArrowPrefab = MazeGamesScene.Arrow();
 		maze.CoinPrefab = MazeGamesScene.Coin();
 		maze.JewelPrefab = MazeGamesScene.Jewel();
@@ -42,13 +46,15 @@ public class LetterMazeTests
 	private LetterMazeBlockController[] path(int tileIndex)
 	{
 		Assert.True(Host.RunUntil(() => game.CurrentTile != null && game.CurrentTile.TileIndex == tileIndex && game.CurrentTile.GetComponent<LetterMazeMazeController>().IsEnabled, 3000));
-		return MazeGamesScene.Blocks<LetterMazeBlockController>(game.CurrentTile).Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
+		return game.CurrentTile.GetComponentsInChildren<LetterMazeBlockController>().Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
 	}
 
+	// a player who has won the wood coin plays the level again for a jewel
 	[Fact]
-	public void AWoodLevelIsWalkedThroughTheAlphabetToTheCoin()
+	public void AWoodLevelIsWalkedThroughTheAlphabetToAJewelOnceItsCoinIsWon()
 	{
 		scene(LevelEnum.WoodLevel);
+		BugMazing.RecordActivityLevel(ActivityEnum.LetterMaze, LevelEnum.WoodLevel);
 
 		for (int tile = 0; tile < 2; tile++)
 		{
@@ -63,7 +69,7 @@ public class LetterMazeTests
 		}
 
 		Assert.True(Host.RunUntil(() => Application.loadedLevelName == "Main", 2400));
-		Assert.Equal(LevelEnum.WoodLevel, BugMazing.ActivityLevel(ActivityEnum.LetterMaze));
+		Assert.Single(ProfileManagerExtensions.ProfileJewelsAwarded());
 		Assert.Empty(Host.Errors);
 	}
 
@@ -79,7 +85,7 @@ public class LetterMazeTests
 		for (int i = 1; i <= turn; i++) MazeGamesScene.Step(blocks[i]);
 
 		// the wrong block drops; the jester carries the bug back to the entry and the history is cleared
-		MazeGamesScene.Step(MazeGamesScene.Blocks<LetterMazeBlockController>(game.CurrentTile).Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
+		MazeGamesScene.Step(game.CurrentTile.GetComponentsInChildren<LetterMazeBlockController>().Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
 		Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<AdventureHelperMoveController>().Length > 0, 600));
 		Assert.True(Host.RunUntil(() => game.IsEnabled, 1200));
 		Assert.Equal(blocks[0].transform.position.x, game.Bug.transform.position.x, 1);

@@ -92,6 +92,7 @@ public class MainMenuTests
 		Assert.True(CatalogManager.DecodeDateTime(PlayerPrefs.GetString(CatalogImpressionController.kCatalogImpressionLastShownKey)) > DateTime.Now);
 
 		Host.Reset();
+		CatalogManager.ImpressionProductId = null;
 		PlayerPrefs.SetString(CatalogImpressionController.kCatalogImpressionLastShownKey, CatalogManager.EncodeDateTime(DateTime.Now.AddDays(-30)));
 		main = new MainScene();
 		Host.RunFor(1f);

@@ -15,7 +15,8 @@ public class MainScene
 
 	public MainScene()
 	{
-		// a returning player: the app's introduction has been seen
+		// the app's first visit to Main (nothing planned yet) by a returning player (the introduction seen)
+		BugMazing.Adventure = null;
 		SettingsManager.IntroductionPlayedRecently = true;
 
 		Camera = UiScene.MainCamera();

@@ -1,6 +1,5 @@
 // Scene parts for the colour, letter, number and trace maze tests: what the activity scenes hold around the game
 // controller, and the tile, block and reward prefabs that Unity's asset database holds for the games to load.
-using System.Collections.Generic;
 using System.Linq;
 
 public static class MazeGamesScene
@@ -29,10 +28,32 @@ public static class MazeGamesScene
 		var game = new GameObject("Game");
 		game.SetActive(false);
 		var controller = game.AddComponent<T>();
-		controller.Bug = BugScene.Hero(Vector3.zero).GetComponent<BugTouchController>();
+		controller.Bug = bug();
 		controller.MoveHelperPrefab = moveHelper();
 		game.SetActive(true);
 		return controller;
+	}
+
+	// "Bug", the hero as the maze scenes hold it: IndyBug walking, the stars it shows when dizzy, its actor with the
+	// exclamation bubble, and the touch controller, off at the start: in a maze the bug is never dragged
+	private static BugTouchController bug()
+	{
+		var bug = new GameObject("Bug");
+		bug.SetActive(false);
+		bug.AddComponent<BoxCollider>().size = new Vector3(200f, 200f, 10f);
+		bug.AddComponent<Animation>().clip = new AnimationClip { name = "IndyBugWalk" };
+		bug.AddComponent<IndyBugController>();
+		UiScene.Child("Stars", bug.transform, Vector3.zero).AddComponent<Renderer>();
+		bug.AddComponent<BugHitController>();
+		var actor = bug.AddComponent<ActorController>();
+		actor.ExclamationBubblePrefab = Host.Prefab("ExclamationBubble");
+		UiScene.Child("Bubble", actor.ExclamationBubblePrefab.transform, Vector3.zero);
+		UiScene.Child("Text", actor.ExclamationBubblePrefab.transform, Vector3.zero);
+		actor.ExclamationBubblePrefab.AddComponent<ExclamationBubbleController>();
+		var touch = bug.AddComponent<BugTouchController>();
+		touch.Actor = actor;
+		bug.SetActive(true);
+		return touch;
 	}
 
 	// the jester that flies in, carries the bug and flies off again
@@ -130,12 +151,12 @@ public static class MazeGamesScene
 		box.isTrigger = true;
 	}
 
-	// the surface that water or lava shows through, with its own material
-	public static Transform Surface(string name, GameObject tile)
+	// the water or lava under the blocks, with its own material
+	public static Transform Pool(string name, GameObject tile)
 	{
-		var surface = UiScene.Child(name, tile.transform, Vector3.zero);
-		surface.AddComponent<Renderer>();
-		return surface.transform;
+		var pool = UiScene.Child(name, tile.transform, Vector3.zero);
+		pool.AddComponent<Renderer>();
+		return pool.transform;
 	}
 
 	// a block's frame: a tappable box the size of the block, its highlight particle and its countdown bar
@@ -153,12 +174,6 @@ public static class MazeGamesScene
 		var border = UiScene.Child(name, block.transform, Vector3.zero);
 		foreach (string sprite in sprites) UiScene.Sprite(sprite, border.transform, Vector3.zero);
 		return border.transform;
-	}
-
-	// a colour, letter or number block of a built maze, as a player sees it
-	public static List<T> Blocks<T>(AdventureTileController tile) where T : Component
-	{
-		return tile.GetComponentsInChildren<T>().ToList();
 	}
 
 	// where the player can first go wrong: the index of the path cell to stand on and the open cell beside it that

@@ -3,9 +3,12 @@ using System.Linq;
 // Job 15: the number maze. The game builds a tile for the player's level whose path of blocks counts by the tile's
 // step; the right next number moves the bug on, a wrong or timed-out block brings the jester, the last tile's end
 // wins the coin.
-public class NumberMazeTests
+public class NumberMazeTests : System.IDisposable
 {
 	private NumberMazeGameController game;
+
+	// the planned adventure is the app's own state: none is left behind
+	public void Dispose() { BugMazing.Adventure = null; }
 
 	// the NumberMaze scene, and "NumberMazeTile" with its lava blocks: the number and its shadow on the surface,
 	// the underlayment, the steam, a rocky border along each side
@@ -15,7 +18,7 @@ public class NumberMazeTests
 		BugMazing.Adventure = AdventureFactory.CreateAdventure(ActivityEnum.NumberMaze, level);
 		var tile = MazeGamesScene.Tile<NumberMazeTileController>("NumberMazeTile");
 		var maze = tile.AddComponent<NumberMazeMazeController>();
-		maze.Lava = MazeGamesScene.Surface("Lava", tile);
+		maze.Lava = MazeGamesScene.Pool("Lava", tile);
 		maze.ArrowPrefab = MazeGamesScene.Arrow();
 		maze.CoinPrefab = MazeGamesScene.Coin();
 		maze.JewelPrefab = MazeGamesScene.Jewel();
@@ -44,7 +47,7 @@ public class NumberMazeTests
 	private NumberMazeBlockController[] path(int tileIndex)
 	{
 		Assert.True(Host.RunUntil(() => game.CurrentTile != null && game.CurrentTile.TileIndex == tileIndex && game.CurrentTile.GetComponent<NumberMazeMazeController>().IsEnabled, 3000));
-		return MazeGamesScene.Blocks<NumberMazeBlockController>(game.CurrentTile).Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
+		return game.CurrentTile.GetComponentsInChildren<NumberMazeBlockController>().Where(b => b.IsAnswer).OrderBy(b => b.AnswerIndex).ToArray();
 	}
 
 	// the copper level counts to 20 on its first tile and by twos to 20 on its second
@@ -85,7 +88,7 @@ public class NumberMazeTests
 		for (int i = 1; i <= turn; i++) MazeGamesScene.Step(blocks[i]);
 
 		// the wrong block sinks; the jester carries the bug back to the entry and the history is cleared
-		MazeGamesScene.Step(MazeGamesScene.Blocks<NumberMazeBlockController>(game.CurrentTile).Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
+		MazeGamesScene.Step(game.CurrentTile.GetComponentsInChildren<NumberMazeBlockController>().Single(b => b.X == wrongCell.x && b.Y == wrongCell.y));
 		Assert.True(Host.RunUntil(() => Object.FindObjectsOfType<AdventureHelperMoveController>().Length > 0, 600));
 		Assert.True(Host.RunUntil(() => game.IsEnabled, 1200));
 		Assert.Equal(blocks[0].transform.position.x, game.Bug.transform.position.x, 1);

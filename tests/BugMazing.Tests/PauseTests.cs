@@ -2,6 +2,7 @@
 public class PauseTests
 {
 	private Camera ui;
+	private AudioSource ambient;
 
 	// an activity's cameras and loader, and the pause button under the interface camera
 	private GameObject scene()
@@ -52,8 +53,6 @@ public class PauseTests
 		button.SetActive(true);
 		return pause;
 	}
-
-	private AudioSource ambient;
 
 	// what the activity's game controller does once its first tile is in
 	private void show(PauseController pause)
