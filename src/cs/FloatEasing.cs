@@ -70,14 +70,14 @@ public static class FloatEasing
 		return rotateTo(transform, angle, duration, EaseTypeEnum.Linear, false, false, onComplete);
 	}
 
-	public static IEnumerator RotateToLocal(this Transform transform, float angle, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateToLocal(this Transform transform, float angle, float duration, EaseTypeEnum easeType, Action onComplete = null)
 	{
 		return rotateTo(transform, angle, duration, easeType, true, false, onComplete);
 	}
 
-	public static IEnumerator RotateToWithRealtime(this Transform transform, float angle, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateToWithRealtime(this Transform transform, float angle, float duration, EaseTypeEnum easeType)
 	{
-		return rotateTo(transform, angle, duration, easeType, false, true, onComplete);
+		return rotateTo(transform, angle, duration, easeType, false, true, null);
 	}
 
 	private static IEnumerator rotateTo(Transform transform, float angle, float duration, EaseTypeEnum easeType, bool isLocal, bool isRealtime, Action onComplete)

@@ -81,7 +81,7 @@ public static class Vector3Easing
 		return FloatEasing.Animate(duration, false, onComplete, time => transform.position = easing(from, position, time));
 	}
 
-	public static IEnumerator MoveToLocal(this Transform transform, Vector3 position, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator MoveToLocal(this Transform transform, Vector3 position, float duration, EaseTypeEnum easeType, Action onComplete = null)
 	{
 		var easing = EasingFor(easeType);
 		var from = transform.localPosition;
@@ -95,12 +95,12 @@ public static class Vector3Easing
 		return FloatEasing.Animate(duration, true, onComplete, time => transform.position = easing(from, position, time));
 	}
 
-	public static IEnumerator MoveBy(this Transform transform, Vector3 offset, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator MoveBy(this Transform transform, Vector3 offset, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear)
 	{
-		return MoveTo(transform, transform.position + offset, duration, easeType, onComplete);
+		return MoveTo(transform, transform.position + offset, duration, easeType);
 	}
 
-	public static IEnumerator MoveByLocal(this Transform transform, Vector3 offset, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator MoveByLocal(this Transform transform, Vector3 offset, float duration, EaseTypeEnum easeType, Action onComplete = null)
 	{
 		return MoveToLocal(transform, transform.localPosition + offset, duration, easeType, onComplete);
 	}
@@ -118,46 +118,39 @@ public static class Vector3Easing
 		return MovePath(transform, path, duration, FloatEasing.EaseTypeEnum.Linear, onComplete);
 	}
 
-	public static IEnumerator MovePathLocal(this Transform transform, Vector3[] path, float duration, FloatEasing.EaseTypeEnum easeType = FloatEasing.EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator MovePathLocal(this Transform transform, Vector3[] path, float duration, Action onComplete = null)
 	{
-		var easing = FloatEasing.EasingFor(easeType);
-		return FloatEasing.Animate(duration, false, onComplete, time => transform.localPosition = InterpolatePath(path, easing(0f, 1f, time)));
-	}
-
-	public static IEnumerator MovePathLocal(this Transform transform, Vector3[] path, float duration, Action onComplete)
-	{
-		return MovePathLocal(transform, path, duration, FloatEasing.EaseTypeEnum.Linear, onComplete);
+		return FloatEasing.Animate(duration, false, onComplete, time => transform.localPosition = InterpolatePath(path, time));
 	}
 
 	// turns, in Euler angles
 
-	public static IEnumerator RotateBy(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateBy(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear)
 	{
 		var easing = EasingFor(easeType);
 		var from = transform.eulerAngles;
-		return FloatEasing.Animate(duration, false, onComplete, time => transform.eulerAngles = easing(from, from + angles, time));
+		return FloatEasing.Animate(duration, false, null, time => transform.eulerAngles = easing(from, from + angles, time));
 	}
 
-	public static IEnumerator RotateByLocal(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateByLocal(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType)
 	{
 		var easing = EasingFor(easeType);
 		var from = transform.localEulerAngles;
-		return FloatEasing.Animate(duration, false, onComplete, time => transform.localEulerAngles = easing(from, from + angles, time));
+		return FloatEasing.Animate(duration, false, null, time => transform.localEulerAngles = easing(from, from + angles, time));
 	}
 
-	public static IEnumerator RotateByWithRealtime(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateByWithRealtime(this Transform transform, Vector3 angles, float duration)
 	{
-		var easing = EasingFor(easeType);
 		var from = transform.eulerAngles;
-		return FloatEasing.Animate(duration, true, onComplete, time => transform.eulerAngles = easing(from, from + angles, time));
+		return FloatEasing.Animate(duration, true, null, time => transform.eulerAngles = linear(from, from + angles, time));
 	}
 
 	// turns to the given angles, each axis the short way round
-	public static IEnumerator RotateTo(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator RotateTo(this Transform transform, Vector3 angles, float duration, EaseTypeEnum easeType)
 	{
 		var from = transform.eulerAngles;
 		var by = new Vector3(Mathf.DeltaAngle(from.x, angles.x), Mathf.DeltaAngle(from.y, angles.y), Mathf.DeltaAngle(from.z, angles.z));
-		return RotateBy(transform, by, duration, easeType, onComplete);
+		return RotateBy(transform, by, duration, easeType);
 	}
 
 	// scales; ScaleBy multiplies the scale axis by axis
@@ -176,9 +169,9 @@ public static class Vector3Easing
 		return FloatEasing.Animate(duration, true, onComplete, time => transform.localScale = easing(from, scale, time));
 	}
 
-	public static IEnumerator ScaleBy(this Transform transform, Vector3 factor, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear, Action onComplete = null)
+	public static IEnumerator ScaleBy(this Transform transform, Vector3 factor, float duration, EaseTypeEnum easeType = EaseTypeEnum.Linear)
 	{
 		var scale = transform.localScale;
-		return ScaleTo(transform, new Vector3(scale.x * factor.x, scale.y * factor.y, scale.z * factor.z), duration, easeType, onComplete);
+		return ScaleTo(transform, new Vector3(scale.x * factor.x, scale.y * factor.y, scale.z * factor.z), duration, easeType);
 	}
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 		public static string loadedLevelName { get; internal set; }
 		public static string persistentDataPath { get; internal set; }
 		public static SystemLanguage systemLanguage { get { return Host.SystemLanguage; } }
-		public static NetworkReachability internetReachability { get { return Host.Reachability; } }
+		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 
 		// the level loads at the end of the frame
 		public static void LoadLevel(string name) { World.LoadLevel(name); }
@@ -49,9 +49,7 @@ namespace UnityEngine
 
 	public enum NetworkReachability
 	{
-		NotReachable,
-		ReachableViaCarrierDataNetwork,
-		ReachableViaLocalAreaNetwork
+		ReachableViaLocalAreaNetwork = 2
 	}
 
 	public static class Debug

@@ -12,12 +12,9 @@ namespace UnityEngine
 		public static float FrameTime = 1f / 60f;
 		public static string ResourcesFolder = Path.Combine(AppContext.BaseDirectory, "Resources");
 		public static List<string> OpenedUrls = new List<string>();
-		public static List<string> PlayedMovies = new List<string>();
 		public static List<Exception> Errors = new List<Exception>();
 		public static TouchScreenKeyboard Keyboard;
-		public static float CompassHeading;
 		public static int Vibrations;
-		public static NetworkReachability Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static SystemLanguage SystemLanguage = SystemLanguage.English;
 
 		static Host() { Reset(); }
@@ -29,8 +26,6 @@ namespace UnityEngine
 			Directory.CreateDirectory(folder);
 			Application.persistentDataPath = folder;
 			FrameTime = 1f / 60f;
-			CompassHeading = 0f;
-			Reachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			SystemLanguage = SystemLanguage.English;
 			ClearWorld();
 			PlayerPrefs.Clear();
@@ -52,7 +47,6 @@ namespace UnityEngine
 			SetScreen(2048, 1536);
 			Application.loadedLevelName = "";
 			OpenedUrls.Clear();
-			PlayedMovies.Clear();
 			Errors.Clear();
 			Keyboard = null;
 			Vibrations = 0;

@@ -62,7 +62,8 @@ namespace UnityEngine
 	public sealed class Compass
 	{
 		public bool enabled;
-		public float magneticHeading { get { return Host.CompassHeading; } }
+		// the device lies facing north
+		public float magneticHeading { get { return 0f; } }
 	}
 
 	public enum TouchScreenKeyboardType
@@ -88,6 +89,9 @@ namespace UnityEngine
 	{
 		public static void Vibrate() { Host.Vibrations++; }
 
-		public static void PlayFullScreenMovie(string path) { Host.PlayedMovies.Add(path); }
+		// the movie shows nothing and ends at once
+		public static void PlayFullScreenMovie(string path)
+		{
+		}
 	}
 }

@@ -81,10 +81,11 @@ namespace UnityEngine
 	// upright along Y, as Unity's default
 	public class CapsuleCollider : Collider
 	{
-		public float radius = 0.5f;
-		internal float height = 2f;
+		private const float kHeight = 2f;
 
-		internal override Bounds WorldBounds() { return BoxBounds(Vector3.zero, new Vector3(2f * radius, Math.Max(height, 2f * radius), 2f * radius)); }
+		public float radius = 0.5f;
+
+		internal override Bounds WorldBounds() { return BoxBounds(Vector3.zero, new Vector3(2f * radius, Math.Max(kHeight, 2f * radius), 2f * radius)); }
 	}
 
 	public class Rigidbody : Component

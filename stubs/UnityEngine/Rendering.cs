@@ -57,7 +57,6 @@ namespace UnityEngine
 		private Vector2 offset = Vector2.zero;
 		private Vector2 scale = new Vector2(1f, 1f);
 		private Shader materialShader;
-		private readonly System.Collections.Generic.Dictionary<string, float> floats = new System.Collections.Generic.Dictionary<string, float>();
 
 		internal Material() { }
 
@@ -67,7 +66,10 @@ namespace UnityEngine
 		public Vector2 mainTextureScale { get { return scale; } set { scale = value; } }
 		public Shader shader { get { return materialShader; } set { materialShader = value; } }
 
-		public void SetFloat(string propertyName, float value) { floats[propertyName] = value; }
+		// a shader property, which nothing here draws with
+		public void SetFloat(string propertyName, float value)
+		{
+		}
 	}
 
 	public sealed class Shader : Object
@@ -83,22 +85,15 @@ namespace UnityEngine
 
 	public class Texture2D : Texture
 	{
-		private byte[] data;
-		private int textureWidth;
-		private int textureHeight;
-
 		internal Texture2D() { }
 
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap)
 		{
-			textureWidth = width;
-			textureHeight = height;
 		}
 
-		// keeps the bytes; says whether there were any
+		// says whether there was an image to load
 		public bool LoadImage(byte[] data)
 		{
-			this.data = data;
 			return data != null && data.Length > 0;
 		}
 	}
@@ -110,13 +105,8 @@ namespace UnityEngine
 
 	public class RenderTexture : Texture
 	{
-		private int textureWidth;
-		private int textureHeight;
-
 		public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
 		{
-			textureWidth = width;
-			textureHeight = height;
 		}
 	}
 

@@ -13,8 +13,6 @@ namespace UnityEngine
 
 		public WWW(string url) { request = Get(url); }
 
-		public bool isDone { get { return request.IsCompleted; } }
-
 		// a coroutine yielding this resumes on the next frame with the answer, as on a fast network
 		internal void WaitDone() { request.Wait(); }
 

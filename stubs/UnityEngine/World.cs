@@ -176,8 +176,6 @@ namespace UnityEngine
 			return found;
 		}
 
-		internal static bool HasMethod(MonoBehaviour behaviour, string name) { return FindMethod(behaviour.GetType(), name) != null; }
-
 		// calls a Unity message if the script has it; an IEnumerator result runs as a coroutine
 		internal static void Send(MonoBehaviour behaviour, string name, object argument)
 		{
@@ -221,7 +219,7 @@ namespace UnityEngine
 		private static void SendToStarted(string name)
 		{
 			foreach (MonoBehaviour behaviour in Behaviours())
-				if (behaviour.started && behaviour.onEnableSent && !behaviour.destroyed && HasMethod(behaviour, name)) Send(behaviour, name, null);
+				if (behaviour.started && behaviour.onEnableSent && !behaviour.destroyed) Send(behaviour, name, null);
 		}
 
 		private static void SendToObject(GameObject go, string name, object argument)
@@ -264,8 +262,7 @@ namespace UnityEngine
 				if (invocation.target.destroyed) { invocations.Remove(invocation); continue; }
 				if (Time.time < invocation.time) continue;
 				invocations.Remove(invocation);
-				MethodInfo method = FindMethod(invocation.target.GetType(), invocation.method);
-				if (method != null) Send(invocation.target, invocation.method, null);
+				Send(invocation.target, invocation.method, null);
 			}
 		}
 
@@ -553,16 +550,7 @@ namespace UnityEngine
 
 		private static void UpdateContacts()
 		{
-			List<Collider> colliders = new List<Collider>();
-			foreach (GameObject go in objects)
-			{
-				if (go.destroyed || !go.activeInHierarchy) continue;
-				foreach (Component component in go.components)
-				{
-					Collider collider = component as Collider;
-					if (collider != null && collider.enabled) colliders.Add(collider);
-				}
-			}
+			List<Collider> colliders = ActiveColliders(~0);
 			Bounds[] bounds = new Bounds[colliders.Count];
 			bool[] moving = new bool[colliders.Count];
 			for (int i = 0; i < colliders.Count; i++)

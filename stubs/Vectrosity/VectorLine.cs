@@ -1,4 +1,4 @@
-// Stand-in for Vectrosity's VectorLine, LineType and Joins: a line that keeps its points and settings and draws nothing.
+// Stand-in for Vectrosity's VectorLine, LineType and Joins: a line that keeps the settings its callers set and draws nothing.
 using UnityEngine;
 
 namespace Vectrosity
@@ -16,23 +16,11 @@ namespace Vectrosity
 
 	public class VectorLine
 	{
-		public Vector3[] points3;
-		private string name;
-		private Material material;
-		private float lineWidth;
-		private LineType lineType;
-		private Joins joins;
 		public Transform drawTransform;
 		public float textureScale;
 
 		public VectorLine(string name, Vector3[] points, Material material, float width, LineType lineType, Joins joins)
 		{
-			this.name = name;
-			points3 = points;
-			this.material = material;
-			lineWidth = width;
-			this.lineType = lineType;
-			this.joins = joins;
 		}
 
 		public static void Destroy(ref VectorLine line)
@@ -50,7 +38,6 @@ namespace Vectrosity
 
 		public void Resize(Vector3[] points)
 		{
-			points3 = points;
 		}
 	}
 }

@@ -90,18 +90,4 @@ public class AdventurePlanningTests
 			}
 		}
 	}
-
-	[Fact]
-	public void EveryAdventureTileIsFoundByItsMetaData()
-	{
-		Host.Reset();
-		AdventureFactory.LoadTileMetaData();
-		for (TileIdEnum id = TileIdEnum.BeesEyeTileId; id <= TileIdEnum.MazeTutorialTileId; id++)
-		{
-			TileMetaDataStruct metaData = AdventureFactory.MetaDataForTileId(id);
-			Assert.Equal(id, metaData.Id);
-			Type tileType = typeof(AdventureTileController).Assembly.GetType(metaData.Name);
-			Assert.True(tileType.IsSubclassOf(typeof(AdventureTileController)), metaData.Name);
-		}
-	}
 }

@@ -95,15 +95,9 @@ static class AdventureScene
 	private static GameObject pathHelper()
 	{
 		GameObject prefab = Host.Prefab("PathHelper");
-		GameObject jester = Part(prefab, "Jester");
-		jester.AddComponent<Animation>();
-		Part(jester, "Shadow");
-		foreach (string wing in new[] { "WingLeft", "WingRight", "WingLeftBlur", "WingRightBlur" }) Part(jester, wing).AddComponent<Renderer>();
-		Part(jester, "Sparkles").AddComponent<ParticleEmitter>();
 		AdventureHelperPathController helper = prefab.AddComponent<AdventureHelperPathController>();
-		helper.Jester = jester.AddComponent<JesterBugController>();
-		helper.Jester.AntennaLeft = Part(jester, "AntennaLeft").transform;
-		helper.Jester.AntennaRight = Part(jester, "AntennaRight").transform;
+		helper.Jester = UiScene.Jester(prefab.transform);
+		Part(helper.Jester.gameObject, "Sparkles").AddComponent<ParticleEmitter>();
 		helper.CrumbPrefabs = new[] { Host.Prefab("Crumb") };
 		return prefab;
 	}

@@ -1,3 +1,4 @@
+using System;
 using static MazeGenerator;
 
 // Job 10: every tile is registered by its own MetaData, builds its board and exit, starts, keeps its exit shut
@@ -61,13 +62,17 @@ public class AdventureTileTests
 	}
 
 	[Fact]
-	public void EveryAdventureTileIsRegisteredOnceUnderItsOwnId()
+	public void EveryAdventureTileIsRegisteredOnceUnderItsOwnIdAndNamesItsTileClass()
 	{
 		Host.Reset();
 		AdventureFactory.LoadTileMetaData();
 		for (TileIdEnum id = TileIdEnum.BeesEyeTileId; id <= TileIdEnum.MazeTutorialTileId; id++)
 		{
 			Assert.Single(AdventureFactory.TileMetaData, metaData => metaData.Id == id);
+			TileMetaDataStruct found = AdventureFactory.MetaDataForTileId(id);
+			Assert.Equal(id, found.Id);
+			Type tileType = typeof(AdventureTileController).Assembly.GetType(found.Name);
+			Assert.True(tileType.IsSubclassOf(typeof(AdventureTileController)), found.Name);
 		}
 		Assert.Equal(25, AdventureFactory.TileMetaData.Count);	// the color, letter, number and trace maze tiles are the activities'
 		Assert.Equal("AdventureRolliePenTileController", AdventureFactory.MetaDataForTileId(TileIdEnum.RolliePenTileId).Name);

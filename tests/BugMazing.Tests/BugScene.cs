@@ -21,10 +21,7 @@ public static class BugScene
 		actor.AudioHit = new[] { UiScene.Sound("Hit", bug.transform) };
 		actor.AudioDizzy = new[] { UiScene.Sound("Dizzy", bug.transform) };
 		actor.AudioSleeping = new[] { UiScene.Sound("Snore", bug.transform) };
-		actor.ExclamationBubblePrefab = Host.Prefab("ExclamationBubble");
-		actor.ExclamationBubblePrefab.AddComponent<ExclamationBubbleController>();
-		UiScene.Child("Bubble", actor.ExclamationBubblePrefab.transform, Vector3.zero);
-		UiScene.Child("Text", actor.ExclamationBubblePrefab.transform, Vector3.zero);
+		actor.ExclamationBubblePrefab = UiScene.ExclamationBubble();
 		var touch = bug.AddComponent<BugTouchController>();
 		touch.Actor = actor;
 		touch.DefaultIsEnabled = true;
@@ -42,18 +39,11 @@ public static class BugScene
 		tile.TransitionPrefabs[0].AddComponent<AdventureTransitionController>();
 
 		var helper = Host.Prefab("WakeHelper");
-		var jester = UiScene.Child("Jester", helper.transform, Vector3.zero);
-		jester.SetActive(false);
-		jester.AddComponent<Animation>();
-		UiScene.Child("Shadow", jester.transform, Vector3.zero);
-		foreach (string wing in new[] { "WingLeft", "WingRight", "WingLeftBlur", "WingRightBlur" })
-			UiScene.Child(wing, jester.transform, Vector3.zero).AddComponent<Renderer>();
-		var jesterBug = jester.AddComponent<JesterBugController>();
-		jesterBug.AntennaLeft = UiScene.Child("AntennaLeft", jester.transform, Vector3.zero).transform;
-		jesterBug.AntennaRight = UiScene.Child("AntennaRight", jester.transform, Vector3.zero).transform;
-		jesterBug.Horn = UiScene.Child("Horn", jester.transform, Vector3.zero).transform;
+		var jesterBug = UiScene.Jester(helper.transform);
+		jesterBug.gameObject.SetActive(false);
+		jesterBug.Horn = UiScene.Child("Horn", jesterBug.transform, Vector3.zero).transform;
 		jesterBug.Horn.gameObject.AddComponent<Renderer>();
-		jesterBug.HornAudio = UiScene.Sound("Horn", jester.transform);
+		jesterBug.HornAudio = UiScene.Sound("Horn", jesterBug.transform);
 		helper.AddComponent<AdventureHelperWakeController>().Jester = jesterBug;
 
 		var game = new GameObject("Game");

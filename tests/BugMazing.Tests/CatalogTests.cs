@@ -137,21 +137,8 @@ public class CatalogTests
 		CatalogManager.ImpressionProductId = "BugNumbers";
 		UiScene.MainCamera();
 
-		GameObject lockRoot = new GameObject("KidLock");
-		lockRoot.SetActive(false);
-		lockRoot.AddComponent<BoxCollider>().size = new Vector3(1200f, 900f, 10f);
-		lockRoot.AddComponent<AudioSource>();
-		KidLockController kidLock = lockRoot.AddComponent<KidLockController>();
-		kidLock.QuestionText = UiScene.Text("QuestionText", lockRoot.transform, new Vector3(0f, 300f, 0f));
-		kidLock.AnswerText = UiScene.Text("AnswerText", lockRoot.transform, new Vector3(0f, 150f, 0f));
-		kidLock.CloseCollider = UiScene.Box("Close", lockRoot.transform, new Vector3(550f, 400f, 0f));
-		kidLock.ClearCollider = UiScene.Box("Clear", lockRoot.transform, new Vector3(400f, -300f, 0f));
-		kidLock.NumberColliders = Enumerable.Range(0, 10).Select(i => (Collider)UiScene.Box("Number" + i, lockRoot.transform, new Vector3(-450f + i * 100f, 0f, 0f), 80f)).ToArray();
-		kidLock.WrongSprite = UiScene.Sprite("Wrong", lockRoot.transform, new Vector3(0f, 150f, -5f));
-		kidLock.DimmingLayer = UiScene.Sprite("Dimming", lockRoot.transform, new Vector3(0f, 0f, 50f)).transform;
-		kidLock.DimmingLayer.gameObject.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 1f);
-		kidLock.CorrectAudio = UiScene.Sound("Correct", lockRoot.transform);
-		kidLock.WrongAudio = UiScene.Sound("Wrong", lockRoot.transform);
+		KidLockController kidLock = UiScene.KidLock();
+		GameObject lockRoot = kidLock.gameObject;
 
 		Transform catalogRoot = new GameObject("Catalog").transform;
 		CatalogProductsController products = UiScene.Inactive("Products", catalogRoot).AddComponent<CatalogProductsController>();
@@ -225,8 +212,7 @@ public class CatalogTests
 		// "more", then the right answer: the product's address opens
 		UiScene.Tap(header.MoreButtonCollider);
 		Host.RunFor(0.6f);
-		string[] factors = kidLock.QuestionText.text.TrimEnd('=').Split('x');
-		foreach (char digit in (int.Parse(factors[0]) * int.Parse(factors[1])).ToString()) UiScene.Tap(kidLock.NumberColliders[digit - '0']);
+		foreach (char digit in UiScene.KidLockAnswer(kidLock).ToString()) UiScene.Tap(kidLock.NumberColliders[digit - '0']);
 		Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 240));
 		Assert.Equal(new[] { "http://play.google.com/store/apps/details?id=com.galbevex.bugnumbers" }, Host.OpenedUrls);
 		Assert.Empty(Host.Errors);

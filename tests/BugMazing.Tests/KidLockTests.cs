@@ -5,30 +5,12 @@ public class KidLockTests
 {
 	private KidLockController kidLock;
 
-	// the kid lock panel as the Settings and Catalog scenes hold it (inactive until shown)
+	// the kid lock shown as the Settings scene shows it
 	private void scene()
 	{
 		Host.Reset();
 		var camera = UiScene.MainCamera();
-		var root = new GameObject("KidLock");
-		root.SetActive(false);
-		root.AddComponent<BoxCollider>().size = new Vector3(1200f, 900f, 10f);
-		root.AddComponent<AudioSource>().clip = Resources.Load<AudioClip>("Click");
-		kidLock = root.AddComponent<KidLockController>();
-		kidLock.QuestionText = UiScene.Text("QuestionText", root.transform, new Vector3(0f, 300f, 0f));
-		kidLock.AnswerText = UiScene.Text("AnswerText", root.transform, new Vector3(0f, 150f, 0f));
-		kidLock.TitleText = UiScene.Text("TitleText", root.transform, new Vector3(0f, 400f, 0f));
-		kidLock.CloseCollider = UiScene.Box("Close", root.transform, new Vector3(550f, 400f, 0f));
-		kidLock.ClearCollider = UiScene.Box("Clear", root.transform, new Vector3(400f, -300f, 0f));
-		kidLock.NumberColliders = new Collider[10];
-		for (int i = 0; i < 10; i++)
-			kidLock.NumberColliders[i] = UiScene.Box("Number" + i, root.transform, new Vector3(-450f + i * 100f, 0f, 0f), 80f);
-		kidLock.WrongSprite = UiScene.Sprite("Wrong", root.transform, new Vector3(0f, 150f, -5f));
-		var dimming = UiScene.Sprite("Dimming", root.transform, new Vector3(0f, 0f, 50f));
-		dimming.gameObject.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 1f);
-		kidLock.DimmingLayer = dimming.transform;
-		kidLock.CorrectAudio = UiScene.Sound("Correct", root.transform);
-		kidLock.WrongAudio = UiScene.Sound("Wrong", root.transform);
+		kidLock = UiScene.KidLock();
 
 		// what SettingsController.Start does
 		camera.GetComponent<CameraController>().StartCoroutine(kidLock.Show(true));
@@ -40,12 +22,6 @@ public class KidLockTests
 		foreach (char digit in digits) UiScene.Tap(kidLock.NumberColliders[digit - '0']);
 	}
 
-	private int answer()
-	{
-		string[] factors = kidLock.QuestionText.text.TrimEnd('=').Split('x');
-		return int.Parse(factors[0]) * int.Parse(factors[1]);
-	}
-
 	private bool hidden() { return !kidLock.gameObject.activeInHierarchy; }
 
 	[Fact]
@@ -55,9 +31,10 @@ public class KidLockTests
 		Assert.Matches(@"^\d+x\d+=$", kidLock.QuestionText.text);
 		Assert.Equal(new Vector3(1024f, 768f, -1000f), kidLock.transform.position);
 
-		type(answer().ToString());
+		string answer = UiScene.KidLockAnswer(kidLock).ToString();
+		type(answer);
 
-		Assert.Equal(answer().ToString(), kidLock.AnswerText.text);
+		Assert.Equal(answer, kidLock.AnswerText.text);
 		Assert.True(kidLock.CorrectAudio.isPlaying);
 		Assert.True(Host.RunUntil(hidden, 120));
 		Assert.True(kidLock.IsUnlocked);

@@ -46,10 +46,7 @@ public static class MazeGamesScene
 		UiScene.Child("Stars", bug.transform, Vector3.zero).AddComponent<Renderer>();
 		bug.AddComponent<BugHitController>();
 		var actor = bug.AddComponent<ActorController>();
-		actor.ExclamationBubblePrefab = Host.Prefab("ExclamationBubble");
-		UiScene.Child("Bubble", actor.ExclamationBubblePrefab.transform, Vector3.zero);
-		UiScene.Child("Text", actor.ExclamationBubblePrefab.transform, Vector3.zero);
-		actor.ExclamationBubblePrefab.AddComponent<ExclamationBubbleController>();
+		actor.ExclamationBubblePrefab = UiScene.ExclamationBubble();
 		var touch = bug.AddComponent<BugTouchController>();
 		touch.Actor = actor;
 		bug.SetActive(true);
@@ -60,16 +57,9 @@ public static class MazeGamesScene
 	private static GameObject moveHelper()
 	{
 		var helper = Host.Prefab("MoveHelper");
-		var jester = UiScene.Child("Jester", helper.transform, Vector3.zero);
-		jester.AddComponent<Animation>();
-		UiScene.Child("Shadow", jester.transform, Vector3.zero);
-		foreach (string wing in new[] { "WingLeft", "WingRight", "WingLeftBlur", "WingRightBlur" })
-			UiScene.Child(wing, jester.transform, Vector3.zero).AddComponent<Renderer>();
+		var jester = UiScene.Jester(helper.transform);
 		UiScene.Child("Sparkles", jester.transform, Vector3.zero).AddComponent<ParticleEmitter>();
-		var jesterBug = jester.AddComponent<JesterBugController>();
-		jesterBug.AntennaLeft = UiScene.Child("AntennaLeft", jester.transform, Vector3.zero).transform;
-		jesterBug.AntennaRight = UiScene.Child("AntennaRight", jester.transform, Vector3.zero).transform;
-		helper.AddComponent<AdventureHelperMoveController>().Jester = jesterBug;
+		helper.AddComponent<AdventureHelperMoveController>().Jester = jester;
 		return helper;
 	}
 
@@ -130,7 +120,7 @@ public static class MazeGamesScene
 	{
 		var coin = Host.Prefab("Coin");
 		UiScene.Child("model", UiScene.Child("pivot", coin.transform, Vector3.zero).transform, Vector3.zero).AddComponent<Renderer>();
-		trigger(coin, 200f);
+		AdventureScene.Trigger(coin, 200f);
 		coin.AddComponent<CoinController>();
 		return coin;
 	}
@@ -139,16 +129,9 @@ public static class MazeGamesScene
 	{
 		var jewel = Host.Prefab("Jewel");
 		UiScene.Sprite("Sprite", jewel.transform, Vector3.zero);
-		trigger(jewel, 200f);
+		AdventureScene.Trigger(jewel, 200f);
 		jewel.AddComponent<JewelController>();
 		return jewel;
-	}
-
-	private static void trigger(GameObject obj, float size)
-	{
-		var box = obj.AddComponent<BoxCollider>();
-		box.size = new Vector3(size, size, 200f);
-		box.isTrigger = true;
 	}
 
 	// the water or lava under the blocks, with its own material

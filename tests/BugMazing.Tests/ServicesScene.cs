@@ -8,22 +8,15 @@ static class ServicesScene
 	// the camera every scene holds: Camera, CameraController, TouchController and the click the screens play
 	public static GameObject MainCamera()
 	{
-		GameObject camera = new GameObject("Main Camera");
-		camera.tag = "MainCamera";
-		camera.AddComponent<Camera>();
+		GameObject camera = UiScene.MainCamera();
 		camera.AddComponent<AudioSource>().clip = Resources.Load<AudioClip>("click");
-		camera.AddComponent<CameraController>();
-		camera.AddComponent<TouchController>();
 		return camera;
 	}
 
 	// an object under parent (a root when null), at a local position
 	public static GameObject Part(GameObject parent, string name, float x = 0f, float y = 0f, float z = 0f)
 	{
-		GameObject part = new GameObject(name);
-		if (parent != null) part.transform.parent = parent.transform;
-		part.transform.localPosition = new Vector3(x, y, z);
-		return part;
+		return UiScene.Child(name, parent != null ? parent.transform : null, new Vector3(x, y, z));
 	}
 
 	// something to touch: a part with a box collider of the given size
@@ -36,19 +29,14 @@ static class ServicesScene
 
 	public static TextMesh Label(GameObject parent, string name, string text, float x = 0f, float y = 0f)
 	{
-		GameObject label = Part(parent, name, x, y);
-		label.AddComponent<Renderer>();
-		TextMesh textMesh = label.AddComponent<TextMesh>();
+		TextMesh textMesh = UiScene.Text(name, parent.transform, new Vector3(x, y, 0f));
 		textMesh.text = text;
 		return textMesh;
 	}
 
 	public static GameObject Sprite(GameObject parent, string name, float x = 0f, float y = 0f, float z = 0f)
 	{
-		GameObject sprite = Part(parent, name, x, y, z);
-		sprite.AddComponent<Renderer>();
-		sprite.AddComponent<tk2dSprite>();
-		return sprite;
+		return UiScene.Sprite(name, parent.transform, new Vector3(x, y, z)).gameObject;
 	}
 
 	public static AudioSource Sound(GameObject parent, string name, bool loop = false)
@@ -87,14 +75,7 @@ static class ServicesScene
 
 	public static void Tap(Component button) { Tap(button.collider); }
 
-	public static void Tap(Vector3 world)
-	{
-		Vector3 screen = Camera.main.WorldToScreenPoint(world);
-		Host.Touch(0, new Vector2(screen.x, screen.y), TouchPhase.Began);
-		Host.Frame();
-		Host.Touch(0, new Vector2(screen.x, screen.y), TouchPhase.Ended);
-		Host.Frame();
-	}
+	public static void Tap(Vector3 world) { UiScene.Tap(world); }
 
 	// runs a test with the shipped strings plus a strings file for one more language, then goes back to English
 	public static void WithLanguageFile(string code, string strings, Action test)

@@ -5,8 +5,11 @@ using com.galbevex.toolkit.profiles;
 using com.galbevex.toolkit.settings;
 using static ServicesScene;
 
-public class SettingsTests
+public class SettingsTests : IDisposable
 {
+	// the quality level that QualityController keeps in a static: none is left behind for the next test
+	public void Dispose() { QualityController.Invalidate(); }
+
 	// The Settings scene: its camera, the page with its four sections of checkboxes, the about card, the scroll bar,
 	// the dialogs and the kid lock, and the controller holding them all, woken once its fields are wired.
 	static SettingsController OpenSettings()
@@ -143,8 +146,7 @@ public class SettingsTests
 	// the grown-up works out the lock's sum and types it
 	static void Unlock(KidLockController kidLock)
 	{
-		string[] sum = kidLock.QuestionText.text.TrimEnd('=').Split('x');
-		foreach (char digit in (int.Parse(sum[0]) * int.Parse(sum[1])).ToString())
+		foreach (char digit in UiScene.KidLockAnswer(kidLock).ToString())
 			Tap(kidLock.NumberColliders[digit - '0']);
 		Assert.True(Host.RunUntil(() => !kidLock.gameObject.activeInHierarchy, 200));
 		Host.Frame();

@@ -1,4 +1,7 @@
-// Scene pieces that the touch, camera, menu, dialog, pause and kid-lock tests share.
+// Scene pieces that the touch, camera, menu, dialog, pause, kid-lock and catalog tests share, and the helper
+// jester and exclamation bubble that the adventure, maze and bug scenes hold.
+using com.galbevex.toolkit.kidlock;
+
 public static class UiScene
 {
 	// the camera every scene holds: Camera, CameraController and TouchController on "Main Camera"
@@ -113,6 +116,61 @@ public static class UiScene
 		map.FinishCircle = Sprite("FinishCircle", map.transform, Vector3.zero).transform;
 		map.StartArrow = Sprite("StartArrow", map.transform, Vector3.zero).transform;
 		dialog.Map = map;
+	}
+
+	// the jester who flies in to help, as the helper prefabs hold him: his wings, shadow and antennae
+	public static JesterBugController Jester(Transform helper)
+	{
+		var jester = Child("Jester", helper, Vector3.zero);
+		jester.AddComponent<Animation>();
+		Child("Shadow", jester.transform, Vector3.zero);
+		foreach (string wing in new[] { "WingLeft", "WingRight", "WingLeftBlur", "WingRightBlur" })
+			Child(wing, jester.transform, Vector3.zero).AddComponent<Renderer>();
+		var jesterBug = jester.AddComponent<JesterBugController>();
+		jesterBug.AntennaLeft = Child("AntennaLeft", jester.transform, Vector3.zero).transform;
+		jesterBug.AntennaRight = Child("AntennaRight", jester.transform, Vector3.zero).transform;
+		return jesterBug;
+	}
+
+	// the bubble an actor exclaims in
+	public static GameObject ExclamationBubble()
+	{
+		var bubble = Host.Prefab("ExclamationBubble");
+		Child("Bubble", bubble.transform, Vector3.zero);
+		Child("Text", bubble.transform, Vector3.zero);
+		bubble.AddComponent<ExclamationBubbleController>();
+		return bubble;
+	}
+
+	// the kid lock panel as the Settings and Catalog scenes hold it (inactive until shown)
+	public static KidLockController KidLock()
+	{
+		var root = new GameObject("KidLock");
+		root.SetActive(false);
+		root.AddComponent<BoxCollider>().size = new Vector3(1200f, 900f, 10f);
+		root.AddComponent<AudioSource>().clip = Resources.Load<AudioClip>("Click");
+		var kidLock = root.AddComponent<KidLockController>();
+		kidLock.QuestionText = Text("QuestionText", root.transform, new Vector3(0f, 300f, 0f));
+		kidLock.AnswerText = Text("AnswerText", root.transform, new Vector3(0f, 150f, 0f));
+		kidLock.TitleText = Text("TitleText", root.transform, new Vector3(0f, 400f, 0f));
+		kidLock.CloseCollider = Box("Close", root.transform, new Vector3(550f, 400f, 0f));
+		kidLock.ClearCollider = Box("Clear", root.transform, new Vector3(400f, -300f, 0f));
+		kidLock.NumberColliders = new Collider[10];
+		for (int i = 0; i < 10; i++)
+			kidLock.NumberColliders[i] = Box("Number" + i, root.transform, new Vector3(-450f + i * 100f, 0f, 0f), 80f);
+		kidLock.WrongSprite = Sprite("Wrong", root.transform, new Vector3(0f, 150f, -5f));
+		kidLock.DimmingLayer = Sprite("Dimming", root.transform, new Vector3(0f, 0f, 50f)).transform;
+		kidLock.DimmingLayer.gameObject.AddComponent<BoxCollider>().size = new Vector3(4096f, 4096f, 1f);
+		kidLock.CorrectAudio = Sound("Correct", root.transform);
+		kidLock.WrongAudio = Sound("Wrong", root.transform);
+		return kidLock;
+	}
+
+	// the kid lock's sum, worked out as a grown-up would
+	public static int KidLockAnswer(KidLockController kidLock)
+	{
+		string[] factors = kidLock.QuestionText.text.TrimEnd('=').Split('x');
+		return int.Parse(factors[0]) * int.Parse(factors[1]);
 	}
 
 	// a finger down and up on a world point, seen through the main camera

@@ -7,10 +7,10 @@ public class EnvironmentFlowerController : MonoBehaviour, ParallaxController
 	private const float kDefaultParallaxFactor = 0.1f;
 
 	public ParallaxManager DefaultParallaxManager;
+	public float ParallaxFactor = kDefaultParallaxFactor;
 
 	protected bool isInitialized;
 
-	private float parallaxFactor = kDefaultParallaxFactor;
 	private ParallaxManager parallaxManager;
 	private Transform upperTransform;
 	private Vector3 upperLocalPosition;
@@ -28,16 +28,10 @@ public class EnvironmentFlowerController : MonoBehaviour, ParallaxController
 		ParallaxManager = null;
 	}
 
-	public float ParallaxFactor
-	{
-		get { return parallaxFactor; }
-		set { parallaxFactor = value; }
-	}
-
 	public void UpdateParallax(Vector3 cameraPosition, float cameraZoom)
 	{
 		var position = transform.TransformPoint(upperLocalPosition);
-		var offset = (position - cameraPosition) * parallaxFactor;
+		var offset = (position - cameraPosition) * ParallaxFactor;
 		offset.z = 0f;
 		upperTransform.position = position + offset;
 	}

@@ -5,15 +5,11 @@ using UnityEngine;
 /// </summary>
 public class AmbientContentController : MonoBehaviour {
 
-	protected AdventureTileController tileController;
-
 	/// <summary>
 	/// Places the content over the tile it lives in.
 	/// </summary>
 	/// <param name="tileController">Tile controller.</param>
-	public virtual void Initialize(AdventureTileController tileController) {
-		this.tileController = tileController;
-
+	public void Initialize(AdventureTileController tileController) {
 		Vector3 position = tileController.Center;
 		position.z = transform.position.z;
 		transform.position = position;
