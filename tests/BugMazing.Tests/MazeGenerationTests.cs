@@ -97,4 +97,22 @@ public class MazeGenerationTests
 					if (!maze.IsAnswerCell(x, y)) Assert.True(farness(x, y) <= farness(distant.x, distant.y));
 		}
 	}
+
+	// SLIPS 1: the wall that AdventureMosquitoWaterTileController knocks down is never on the maze's outer edge
+	[Fact]
+	public void ARandomWallIsNeverOnTheMazesOuterEdge()
+	{
+		Host.Reset();
+		Maze maze = new Maze(5, 4);
+		for (int x = 0; x < 5; x++)
+			for (int y = 0; y < 4; y++)
+			{
+				var cell = new Cell(y, x);
+				for (int draw = 0; draw < 40; draw++)
+				{
+					int wall = cell.GetRandomWall(maze);
+					Assert.False(y == 0 && wall == kSouthWall || y == 3 && wall == kNorthWall || x == 0 && wall == kWestWall || x == 4 && wall == kEastWall);
+				}
+			}
+	}
 }
