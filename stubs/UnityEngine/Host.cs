@@ -1,4 +1,4 @@
-// Not a Unity type: the host's side of the stand-in (what the example and tests use to play Unity's part). See HOST_API.md.
+// Not a Unity type: the host's side of the stand-in (what the example and tests use to play Unity's part). See README.md.
 using System;
 using System.Collections.Generic;
 using System.IO;
