@@ -1,4 +1,4 @@
-// Stand-in for Unity's GameObject: name, tag, layer, active state and components; GameObject.Find by name or path.
+// Stand-in for Unity's GameObject: name, tag, layer, active state and components; GameObject.Find by name or path through active objects.
 using System;
 using System.Collections.Generic;
 
@@ -104,9 +104,17 @@ namespace UnityEngine
 				if (fromRoot && candidate.transform.parentTransform != null) continue;
 				Transform found = candidate.transform;
 				for (int i = 1; i < parts.Length && found != null; i++)
-					found = found.FindChild(parts[i]);
+					found = ActiveChild(found, parts[i]);
 				if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
 			}
+			return null;
+		}
+
+		// Find goes through active objects only
+		private static Transform ActiveChild(Transform parent, string name)
+		{
+			foreach (Transform child in parent.children)
+				if (child.gameObject.name == name && child.gameObject.activeInHierarchy) return child;
 			return null;
 		}
 	}

@@ -1,4 +1,4 @@
-// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, Rigidbody, Collision and Physics: queries against collider bounds, no simulation.
+// Stand-in for Unity's Collider, BoxCollider, SphereCollider, CapsuleCollider, Rigidbody, Collision and Physics: queries against collider bounds; World moves non-kinematic bodies by their velocities, with no collision response, drag or gravity.
 using System;
 using System.Collections.Generic;
 

@@ -118,6 +118,15 @@ namespace UnityEngine
 			position = position + FromNum(Num.Vector3.Transform(new Num.Vector3(x, y, z), WorldRotation));
 		}
 
+		// turns about the world axis of turn by its length in radians
+		internal void TurnInWorld(Vector3 turn)
+		{
+			float angle = turn.magnitude;
+			if (angle == 0f) return;
+			Num.Quaternion world = Num.Quaternion.CreateFromAxisAngle(ToNum(turn / angle), angle) * WorldRotation;
+			SetLocalRotation(parentTransform == null ? world : Num.Quaternion.Inverse(parentTransform.WorldRotation) * world);
+		}
+
 		internal Num.Quaternion WorldRotation
 		{
 			get { return parentTransform == null ? rotation0 : parentTransform.WorldRotation * rotation0; }

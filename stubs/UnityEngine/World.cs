@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop (no Unity type of its own): the scene's objects, messages, coroutines, Invoke,
-// Instantiate, Destroy, level loads and trigger/collision contacts. Driven by Host.
+// Instantiate, Destroy, level loads, the plain motion of rigid bodies and trigger/collision contacts. Driven by Host.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -242,6 +242,7 @@ namespace UnityEngine
 				behaviour.started = true;
 				Send(behaviour, "Start", null);
 			}
+			MoveBodies();
 			UpdateContacts();
 			SendToStarted("FixedUpdate");
 			ResumeCoroutines(typeof(WaitForFixedUpdate));
@@ -546,7 +547,20 @@ namespace UnityEngine
 			return null;
 		}
 
-		// ---- trigger and collision messages ----
+		// ---- the physics step: plain motion, then trigger and collision messages ----
+
+		// each non-kinematic body moves by its velocity and turns by its angular velocity (radians a second); no collision response, drag or gravity
+		private static void MoveBodies()
+		{
+			foreach (GameObject go in objects.ToArray())
+			{
+				if (go.destroyed || !go.activeInHierarchy) continue;
+				Rigidbody body = go.GetComponent<Rigidbody>();
+				if (body == null || body.isKinematic) continue;
+				go.transform.position = go.transform.position + body.velocity * Time.deltaTime;
+				go.transform.TurnInWorld(body.angularVelocity * Time.deltaTime);
+			}
+		}
 
 		private static void UpdateContacts()
 		{
@@ -566,7 +580,7 @@ namespace UnityEngine
 					Collider a = colliders[i], b = colliders[j];
 					if (ReferenceEquals(a.gameObject, b.gameObject)) continue;
 					bool trigger = a.isTrigger || b.isTrigger;
-					if (!trigger && !moving[i] && !moving[j]) continue;
+					if (!moving[i] && !moving[j]) continue;
 					if (!bounds[i].Intersects(bounds[j])) continue;
 					if (a.id > b.id) { Collider s = a; a = b; b = s; }
 					current[((long)a.id << 32) | (uint)b.id] = new Contact { a = a, b = b, trigger = trigger };

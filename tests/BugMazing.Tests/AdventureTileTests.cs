@@ -279,4 +279,86 @@ public class AdventureTileTests
 		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
 		Assert.Empty(Host.Errors);
 	}
+
+	// the dragonfly boat tile, its content laid out from the entry side up: the near dock and its loading path, the
+	// boat with the dragonfly that flies it, the pond's maze of reeds over the water, and the far dock where the boat lands
+	private static void dragonflyBoatTile()
+	{
+		AdventureDragonflyBoatTileController tile = AdventureScene.Tile<AdventureDragonflyBoatTileController>();
+		GameObject prefab = tile.gameObject;
+		prefab.AddComponent<AudioManager>();
+		GameObject content = AdventureScene.Part(prefab, "Content", 2560f, 2560f);
+
+		GameObject dockStart = AdventureScene.Part(content, "DockStart", 0f, -2250f);
+		GameObject loadPath = AdventureScene.Part(dockStart, "LoadPath");
+		AdventureScene.Part(loadPath, "Point0", 0f, 150f);
+		AdventureScene.Part(loadPath, "Point1");
+		loadPath.AddComponent<PathController>();
+		AdventureScene.Trigger(dockStart, 300f);
+		dockStart.AddComponent<AdventureDragonflyBoatDockStartController>().TileController = tile;
+
+		GameObject boat = AdventureScene.Part(content, "Boat", 0f, -1900f);
+		GameObject dragonfly = AdventureScene.Part(boat, "Dragonfly", 0f, 150f);
+		AdventureScene.Part(dragonfly, "EyeLeft").AddComponent<Renderer>();
+		AdventureScene.Part(dragonfly, "EyeRight").AddComponent<Renderer>();
+		JesterDragonBugController dragonflyBug = dragonfly.AddComponent<JesterDragonBugController>();
+		dragonflyBug.EyeLeft = dragonfly.transform.FindChild("EyeLeft");
+		dragonflyBug.EyeRight = dragonfly.transform.FindChild("EyeRight");
+		boat.AddComponent<BoxCollider>().size = new Vector3(300f, 400f, 1000f);
+		boat.AddComponent<Rigidbody>();
+		tile.Boat = boat.AddComponent<AdventureDragonflyBoatController>();
+		tile.Boat.TileController = tile;
+		tile.Boat.Dragonfly = dragonflyBug;
+
+		GameObject dockEnd = AdventureScene.Part(content, "DockEnd", 0f, 2250f);
+		AdventureScene.Part(dockEnd, "Landing", 0f, 250f);
+		path(dockEnd, "UnloadPath", 0f, 500f);
+		AdventureScene.Trigger(dockEnd, 300f);
+		dockEnd.AddComponent<AdventureDragonflyBoatDockEndController>().TileController = tile;
+
+		AdventureScene.Part(AdventureScene.Part(content, "Water"), "Surfacewater").AddComponent<Renderer>().transform.localScale = new Vector3(5000f, 3500f, 1f);
+		GameObject reed = Host.Prefab("Reed");
+		AdventureScene.Trigger(reed, 1f);
+		reed.AddComponent<MazeBarrierController>();
+		tile.PondMaze = AdventureScene.Part(content, "PondMaze", -2500f, -1750f).AddComponent<MazeController>();
+		tile.PondMaze.BarrierPrefab = reed;
+	}
+
+	[Fact]
+	public void TheDragonflyBoatDraggedAcrossThePondLandsTheBugAtTheFarDockAndTheExitLeadsOn()
+	{
+		Host.Reset();
+		dragonflyBoatTile();
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.DragonflyBoatTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		AdventureDragonflyBoatTileController tile = Assert.IsType<AdventureDragonflyBoatTileController>(game.CurrentTile);
+		Transform boat = tile.Boat.transform;
+		Transform dockEnd = tile.transform.FindChild("Content/DockEnd");
+
+		// onto the near dock: the dragonfly comes, the bug boards and the boat takes the finger
+		AdventureScene.MoveBug(game, tile.transform.FindChild("Content/DockStart").position);
+		Assert.True(Host.RunUntil(() => tile.Boat.IsEnabled, 600));
+		Assert.Equal(boat, game.Bug.transform.parent);
+
+		// the finger held a little ahead of the boat towards the far dock: the boat sails there and unloads the bug
+		Vector3 start = boat.position;
+		for (int frame = 0; !game.Bug.IsEnabled && frame < 1200; frame++)
+		{
+			Vector3 ahead = boat.position + (dockEnd.position - boat.position).normalized * 300f;
+			Host.Touch(0, BugScene.ScreenPoint(ahead), frame == 0 ? TouchPhase.Began : TouchPhase.Moved);
+			Host.Frame();
+		}
+		Host.Touch(0, BugScene.ScreenPoint(boat.position), TouchPhase.Ended);
+		Host.Frame();
+		Assert.True(game.Bug.IsEnabled && game.IsEnabled);
+		Assert.True(tile.Boat.HasExited);
+		Assert.Null(game.Bug.transform.parent);
+		UiScene.Near(dockEnd.FindChild("Landing").position, new Vector3(boat.position.x, boat.position.y, dockEnd.FindChild("Landing").position.z));
+		Assert.True((boat.position - start).magnitude > 4000f);
+
+		AdventureScene.LeaveBy(game);
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
+		Assert.Empty(Host.Errors);
+	}
 }

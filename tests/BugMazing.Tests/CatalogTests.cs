@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using com.galbevex.toolkit.catalog;
 using com.galbevex.toolkit.kidlock;
@@ -51,6 +52,19 @@ public class CatalogTests
 
 	static string CatalogFolder { get { return Path.Combine(Application.persistentDataPath, "catalog"); } }
 
+	// a copy of the sample server's files that a test may change
+	static string ServerFolder()
+	{
+		string folder = Path.Combine(Application.persistentDataPath, "server");
+		foreach (string file in Directory.GetFiles(kSampleFolder, "*", SearchOption.AllDirectories))
+		{
+			string copy = Path.Combine(folder, Path.GetRelativePath(kSampleFolder, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(copy));
+			File.Copy(file, copy);
+		}
+		return folder;
+	}
+
 	[Fact]
 	public void DownloadsTheCatalogAndIconsFromTheServerAndRotatesImpressions()
 	{
@@ -80,14 +94,8 @@ public class CatalogTests
 	public void AHigherServerVersionReplacesTheSavedCatalogAndALowerOneIsIgnored()
 	{
 		Launch(false);
-		string folder = Path.Combine(Application.persistentDataPath, "server");
+		string folder = ServerFolder();
 		string serverCatalog = Path.Combine(folder, "catalog", "google", "catalog.xml");
-		foreach (string file in Directory.GetFiles(kSampleFolder, "*", SearchOption.AllDirectories))
-		{
-			string copy = Path.Combine(folder, Path.GetRelativePath(kSampleFolder, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(copy));
-			File.Copy(file, copy);
-		}
 		string sample = File.ReadAllText(serverCatalog);
 		int port = FreePort();
 		HttpListener server = CatalogServer.Start(port, folder);
@@ -129,7 +137,7 @@ public class CatalogTests
 		Assert.Equal("icon-BugNumbers", CatalogManager.LoadProductIconTexture("BugNumbers").name);
 	}
 
-	// the Catalog scene: header with the product's details, the products, the scroll bar and the kid lock
+	// the Catalog scene: header with the product's details, the products, the scroll bar and the kid lock; a newer catalog that arrives while it is open
 	[Fact]
 	public void TheCatalogScreenListsTheProductsAndMoreOpensTheAddressOnlyAfterTheKidLock()
 	{
@@ -215,6 +223,23 @@ public class CatalogTests
 		foreach (char digit in UiScene.KidLockAnswer(kidLock).ToString()) UiScene.Tap(kidLock.NumberColliders[digit - '0']);
 		Assert.True(Host.RunUntil(() => Host.OpenedUrls.Count > 0, 240));
 		Assert.Equal(new[] { "http://play.google.com/store/apps/details?id=com.galbevex.bugnumbers" }, Host.OpenedUrls);
+
+		// a newer catalog, without Bug Colors, arrives while the screen is open: it replaces the products on it
+		string folder = ServerFolder();
+		string serverCatalog = Path.Combine(folder, "catalog", "google", "catalog.xml");
+		File.WriteAllText(serverCatalog, Regex.Replace(File.ReadAllText(serverCatalog), @"\s*<product>\s*<id>BugColors</id>.*?</product>", "", RegexOptions.Singleline));
+		int port = FreePort();
+		HttpListener server = CatalogServer.Start(port, folder);
+		try
+		{
+			PointAt(port);
+			Assert.Equal(1, RunUpdate());
+		}
+		finally { server.Stop(); }
+		Host.Frame();
+		Assert.Equal(new[] { "BugMazing", "BugLetters", "BugNumbers" },
+			products.GetComponentsInChildren<CatalogProductController>().Where(product => product.gameObject.activeInHierarchy).Select(product => product.Product.Id));
+		Assert.False(CatalogManager.IsDownloading);
 		Assert.Empty(Host.Errors);
 	}
 }

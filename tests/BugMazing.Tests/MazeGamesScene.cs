@@ -34,13 +34,14 @@ public static class MazeGamesScene
 		return controller;
 	}
 
-	// "Bug", the hero as the maze scenes hold it: IndyBug walking, the stars it shows when dizzy, its actor with the
+	// "Bug", the hero as the maze scenes hold it: its kinematic rigid body, IndyBug walking, the stars it shows when dizzy, its actor with the
 	// exclamation bubble, and the touch controller, off at the start: in a maze the bug is never dragged
 	private static BugTouchController bug()
 	{
 		var bug = new GameObject("Bug");
 		bug.SetActive(false);
 		bug.AddComponent<BoxCollider>().size = new Vector3(200f, 200f, 10f);
+		bug.AddComponent<Rigidbody>().isKinematic = true;
 		bug.AddComponent<Animation>().clip = new AnimationClip { name = "IndyBugWalk" };
 		bug.AddComponent<IndyBugController>();
 		UiScene.Child("Stars", bug.transform, Vector3.zero).AddComponent<Renderer>();
