@@ -104,17 +104,9 @@ namespace UnityEngine
 				if (fromRoot && candidate.transform.parentTransform != null) continue;
 				Transform found = candidate.transform;
 				for (int i = 1; i < parts.Length && found != null; i++)
-					found = ActiveChild(found, parts[i]);
+					found = found.Child(parts[i], true);
 				if (found != null && found.gameObject.activeInHierarchy) return found.gameObject;
 			}
-			return null;
-		}
-
-		// Find goes through active objects only
-		private static Transform ActiveChild(Transform parent, string name)
-		{
-			foreach (Transform child in parent.children)
-				if (child.gameObject.name == name && child.gameObject.activeInHierarchy) return child;
 			return null;
 		}
 	}

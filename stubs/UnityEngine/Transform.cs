@@ -47,7 +47,7 @@ namespace UnityEngine
 			set
 			{
 				if (parentTransform == null) localEulerAngles = value;
-				else SetLocalRotation(Num.Quaternion.Inverse(parentTransform.WorldRotation) * FromEuler(value));
+				else WorldRotation = FromEuler(value);
 			}
 		}
 
@@ -63,7 +63,7 @@ namespace UnityEngine
 				bool wasActive = gameObject.activeInHierarchy;
 				SetParentRaw(value);
 				position = worldPosition;
-				SetLocalRotation(parentTransform == null ? worldRotation : Num.Quaternion.Inverse(parentTransform.WorldRotation) * worldRotation);
+				WorldRotation = worldRotation;
 				Vector3 parentScale = parentTransform == null ? Vector3.one : parentTransform.LossyScale;
 				scale0 = new Vector3(Divide(worldScale.x, parentScale.x), Divide(worldScale.y, parentScale.y), Divide(worldScale.z, parentScale.z));
 				if (parentTransform != null && parentTransform.gameObject.isAsset && !gameObject.isAsset) World.Park(gameObject);
@@ -82,13 +82,18 @@ namespace UnityEngine
 			Transform found = this;
 			foreach (string part in name.Split('/'))
 			{
-				Transform next = null;
-				foreach (Transform child in found.children)
-					if (child.gameObject.name == part) { next = child; break; }
-				if (next == null) return null;
-				found = next;
+				found = found.Child(part, false);
+				if (found == null) return null;
 			}
 			return found;
+		}
+
+		// the first child of that name (an active one, when activeOnly)
+		internal Transform Child(string name, bool activeOnly)
+		{
+			foreach (Transform child in children)
+				if (child.gameObject.name == name && (!activeOnly || child.gameObject.activeInHierarchy)) return child;
+			return null;
 		}
 
 		public IEnumerator GetEnumerator() { return new List<Transform>(children).GetEnumerator(); }
@@ -123,13 +128,13 @@ namespace UnityEngine
 		{
 			float angle = turn.magnitude;
 			if (angle == 0f) return;
-			Num.Quaternion world = Num.Quaternion.CreateFromAxisAngle(ToNum(turn / angle), angle) * WorldRotation;
-			SetLocalRotation(parentTransform == null ? world : Num.Quaternion.Inverse(parentTransform.WorldRotation) * world);
+			WorldRotation = Num.Quaternion.CreateFromAxisAngle(ToNum(turn / angle), angle) * WorldRotation;
 		}
 
 		internal Num.Quaternion WorldRotation
 		{
 			get { return parentTransform == null ? rotation0 : parentTransform.WorldRotation * rotation0; }
+			set { SetLocalRotation(parentTransform == null ? value : Num.Quaternion.Inverse(parentTransform.WorldRotation) * value); }
 		}
 
 		internal Vector3 LossyScale

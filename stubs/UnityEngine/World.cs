@@ -552,7 +552,7 @@ namespace UnityEngine
 		// each non-kinematic body moves by its velocity and turns by its angular velocity (radians a second); no collision response, drag or gravity
 		private static void MoveBodies()
 		{
-			foreach (GameObject go in objects.ToArray())
+			foreach (GameObject go in objects)
 			{
 				if (go.destroyed || !go.activeInHierarchy) continue;
 				Rigidbody body = go.GetComponent<Rigidbody>();

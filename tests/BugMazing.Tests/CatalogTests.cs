@@ -50,6 +50,19 @@ public class CatalogTests
 		return changes;
 	}
 
+	// the catalog update run against the server replacement serving folder
+	static int RunUpdateFrom(string folder)
+	{
+		int port = FreePort();
+		HttpListener server = CatalogServer.Start(port, folder);
+		try
+		{
+			PointAt(port);
+			return RunUpdate();
+		}
+		finally { server.Stop(); }
+	}
+
 	static string CatalogFolder { get { return Path.Combine(Application.persistentDataPath, "catalog"); } }
 
 	// a copy of the sample server's files that a test may change
@@ -69,14 +82,7 @@ public class CatalogTests
 	public void DownloadsTheCatalogAndIconsFromTheServerAndRotatesImpressions()
 	{
 		Launch(false);
-		int port = FreePort();
-		HttpListener server = CatalogServer.Start(port, kSampleFolder);
-		try
-		{
-			PointAt(port);
-			Assert.Equal(1, RunUpdate());
-		}
-		finally { server.Stop(); }
+		Assert.Equal(1, RunUpdateFrom(kSampleFolder));
 
 		Assert.Equal(2, new Catalog(File.ReadAllText(Path.Combine(CatalogFolder, "catalog.xml"))).Version);
 		Assert.Equal(new[] { "icon-BugColors-1.png", "icon-BugLetters-1.png", "icon-BugMazing-1.png", "icon-BugNumbers-1.png" },
@@ -228,14 +234,7 @@ public class CatalogTests
 		string folder = ServerFolder();
 		string serverCatalog = Path.Combine(folder, "catalog", "google", "catalog.xml");
 		File.WriteAllText(serverCatalog, Regex.Replace(File.ReadAllText(serverCatalog), @"\s*<product>\s*<id>BugColors</id>.*?</product>", "", RegexOptions.Singleline));
-		int port = FreePort();
-		HttpListener server = CatalogServer.Start(port, folder);
-		try
-		{
-			PointAt(port);
-			Assert.Equal(1, RunUpdate());
-		}
-		finally { server.Stop(); }
+		Assert.Equal(1, RunUpdateFrom(folder));
 		Host.Frame();
 		Assert.Equal(new[] { "BugMazing", "BugLetters", "BugNumbers" },
 			products.GetComponentsInChildren<CatalogProductController>().Where(product => product.gameObject.activeInHierarchy).Select(product => product.Product.Id));
