@@ -361,4 +361,57 @@ public class AdventureTileTests
 		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 1), 1200));
 		Assert.Empty(Host.Errors);
 	}
+
+	// the boulder plinko tile: the launch point at the top of its field, the places for the goal's pieces, no rocks,
+	// the boulder that rolls down and the collection goal whose pieces the bug gathers
+	private static void boulderPlinkoTile()
+	{
+		AdventureBoulderPlinkoTileController tile = AdventureScene.Tile<AdventureBoulderPlinkoTileController>();
+		GameObject prefab = tile.gameObject;
+		prefab.AddComponent<AudioManager>();
+		GameObject content = AdventureScene.Part(prefab, "Content", 2560f, 2560f);
+		tile.LaunchPoint = AdventureScene.Part(content, "LaunchPoint", -2300f, -2400f).transform;
+		tile.GoalPositions = path(content, "GoalPositions", -1000f, -1000f, 1000f, -1000f, -1000f, 1000f, 1000f, 1000f);
+		tile.RockPositions = path(content, "RockPositions");
+		tile.GatePrefabs = new[] { woodGate() };
+
+		tile.BoulderPrefab = Host.Prefab("Boulder");
+		tile.BoulderPrefab.AddComponent<Rigidbody>();
+		tile.BoulderPrefab.AddComponent<AdventureBoulderPlinkoBoulderController>();
+
+		GameObject piece = Host.Prefab("CollectionPiece");
+		UiScene.Sprite("Piece", piece.transform, Vector3.zero);
+		AdventureScene.Trigger(piece, 200f);
+		piece.AddComponent<CollectionGoalPieceController>();
+		tile.CollectionGoalPrefab = Host.Prefab("CollectionGoal");
+		tile.CollectionGoalPrefab.AddComponent<CollectionGoalController>().CollectionPiecePrefab = piece;
+	}
+
+	[Fact]
+	public void TheBoulderPlinkoTileLaysItsBouldersSmallAndEachDroppedOneShrinksAsItLands()
+	{
+		Host.Reset();
+		boulderPlinkoTile();
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.BoulderPlinkoTileId, TileIdEnum.MazeTileId));
+		AdventureScene.Part(game.Bug.gameObject, "Stars").AddComponent<Renderer>();
+		game.Bug.gameObject.AddComponent<BugHitController>();
+		Vector3 small = new Vector3(0.5f, 0.5f, 0.5f);
+
+		// the boulders laid on the field as the tile is built
+		Assert.True(Host.RunUntil(() => game.CurrentTile != null, 600));
+		AdventureBoulderPlinkoBoulderController[] laid = game.CurrentTile.GetComponentsInChildren<AdventureBoulderPlinkoBoulderController>();
+		Assert.NotEmpty(laid);
+		foreach (AdventureBoulderPlinkoBoulderController boulder in laid) UiScene.Near(small, boulder.transform.localScale);
+
+		// a boulder dropped at the top comes larger and shrinks as it lands
+		AdventureBoulderPlinkoBoulderController dropped = null;
+		Assert.True(Host.RunUntil(() => (dropped = Array.Find(game.CurrentTile.GetComponentsInChildren<AdventureBoulderPlinkoBoulderController>(), boulder => Array.IndexOf(laid, boulder) < 0)) != null, 600));
+		UiScene.Near(new Vector3(0.6f, 0.6f, 0.6f), dropped.transform.localScale);
+		Host.RunFor(1.2f);
+		UiScene.Near(small, dropped.transform.localScale);
+
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		Assert.Empty(Host.Errors);
+	}
 }

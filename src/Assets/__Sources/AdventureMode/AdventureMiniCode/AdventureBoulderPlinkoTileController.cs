@@ -316,7 +316,7 @@ public class AdventureBoulderPlinkoTileController : AdventureTileController {
 		boulderController.Chase(boulderDirection);
 		Vector3 startScale = new Vector3(0.6f, 0.6f, 0.6f);
 		Vector3 endScale = new Vector3(0.5f, 0.5f, 0.5f);
-		if(offset == 0f) {
+		if(offset != 0f) {
 			startScale = endScale;
 		}
 		boulder.transform.localScale = startScale;
