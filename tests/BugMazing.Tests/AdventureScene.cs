@@ -28,6 +28,8 @@ static class AdventureScene
 		GameObject bug = UiScene.Child("Bug", scene.transform, Vector3.zero);
 		bug.AddComponent<BoxCollider>().size = new Vector3(200f, 200f, 10f);
 		bug.AddComponent<Rigidbody>().isKinematic = true;
+		UiScene.Child("Stars", bug.transform, Vector3.zero).AddComponent<Renderer>();
+		bug.AddComponent<BugHitController>();
 		BugTouchController touch = bug.AddComponent<BugTouchController>();
 		touch.Actor = bug.AddComponent<ActorController>();
 

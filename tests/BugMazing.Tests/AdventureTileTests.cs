@@ -394,8 +394,6 @@ public class AdventureTileTests
 		boulderPlinkoTile();
 		AdventureScene.Tile<AdventureMazeTileController>();
 		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.BoulderPlinkoTileId, TileIdEnum.MazeTileId));
-		AdventureScene.Part(game.Bug.gameObject, "Stars").AddComponent<Renderer>();
-		game.Bug.gameObject.AddComponent<BugHitController>();
 		Vector3 small = new Vector3(0.5f, 0.5f, 0.5f);
 
 		// the boulders laid on the field as the tile is built
