@@ -15,6 +15,7 @@ public class AdventurePropertyBagController : MonoBehaviour
     
     Dictionary<string, Transform> itemDictionary = new Dictionary<string, Transform>();
     Dictionary<string, Transform> itemParentDictionary = new Dictionary<string, Transform>();
+    Dictionary<string, int> itemSlotDictionary = new Dictionary<string, int>();
 
     public static AdventurePropertyBagController Bag {
         get {
@@ -45,6 +46,16 @@ public class AdventurePropertyBagController : MonoBehaviour
     public void AwardItem(string name, GameObject obj, Vector3 scale, Vector3 rotation)
     {
         StartCoroutine(awardItem(name, obj, scale, rotation));
+    }
+
+    private int freeSlot(string name)
+    {
+        int slot = 0;
+        while (itemSlotDictionary.ContainsValue(slot)) {
+            slot++;
+        }
+        itemSlotDictionary[name] = slot;
+        return slot;
     }
 
     private void setLayer(GameObject obj, int layer)
@@ -106,7 +117,7 @@ public class AdventurePropertyBagController : MonoBehaviour
         
         objTransform.position = uiPosition;
         
-        Vector3 endPosition = new Vector3((itemDictionary.Count - 1) * -kItemSpacing, 0f, 0f);
+        Vector3 endPosition = new Vector3(freeSlot(name) * -kItemSpacing, 0f, 0f);
         endPosition = transform.TransformPoint(endPosition);
    
         Vector3 offset = endPosition - objTransform.position;
@@ -148,7 +159,7 @@ public class AdventurePropertyBagController : MonoBehaviour
         
         setLayer(particleObject, gameObject.layer);
 
-        Vector3 endPosition = new Vector3((itemDictionary.Count - 1) * -kItemSpacing, 0f, 0f);
+        Vector3 endPosition = new Vector3(freeSlot(name) * -kItemSpacing, 0f, 0f);
         endPosition = transform.TransformPoint(endPosition);
 
         Vector3 offset = endPosition - bugPosition;
@@ -189,6 +200,7 @@ public class AdventurePropertyBagController : MonoBehaviour
 
         itemDictionary.Remove(name);
         itemParentDictionary.Remove(name);
+        itemSlotDictionary.Remove(name);
 
         Vector3 screenPosition = uiCameraController.camera.WorldToScreenPoint(objTransform.position);
         Vector3 gamePosition = gameCameraController.camera.ScreenToWorldPoint(screenPosition);
@@ -215,6 +227,7 @@ public class AdventurePropertyBagController : MonoBehaviour
          
         itemDictionary.Remove(name);
         itemParentDictionary.Remove(name);
+        itemSlotDictionary.Remove(name);
 
         Vector3 startPosition = objTransform.position;
         

@@ -109,6 +109,32 @@ public class AdventureRunTests
 	}
 
 	[Fact]
+	public void ThePropertyBagLaysANewItemInThePlaceThatAReturnedOneLeft()
+	{
+		Host.Reset();
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.MazeTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+		AdventurePropertyBagController bag = game.PropertyBag;
+		Transform tile = game.CurrentTile.transform;
+		Transform[] items = new Transform[3];
+		for (int i = 0; i < items.Length; i++) items[i] = UiScene.Child("Item" + i, tile, new Vector3(1000f, 1000f, -50f)).transform;
+
+		// two items side by side; the first goes back to the tile and the third takes its place, not the second's
+		bag.AddItem("Item0", items[0].gameObject, Vector3.one, Vector3.zero);
+		bag.AddItem("Item1", items[1].gameObject, Vector3.one, Vector3.zero);
+		Host.RunFor(2f);
+		Vector3 first = items[0].localPosition;
+		Assert.NotEqual(first, items[1].localPosition);
+		bag.StartCoroutine(bag.ReturnItem("Item0", tile.position));
+		Host.RunFor(2f);
+		bag.AddItem("Item2", items[2].gameObject, Vector3.one, Vector3.zero);
+		Host.RunFor(2f);
+		Assert.Equal(first, items[2].localPosition);
+		Assert.Empty(Host.Errors);
+	}
+
+	[Fact]
 	public void WithoutAPlannedAdventureTheGamePlansAWoodLevelOne()
 	{
 		Host.Reset();
