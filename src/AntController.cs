@@ -11,6 +11,8 @@ public class AntController : WalkingBugController {
 	
 	bool isSensing = false;
 	
+	Coroutine senseRoutine;
+	
 	public void Awake() {
 		base.Awake();
 		walkAnimationName = "AntWalk";
@@ -37,8 +39,11 @@ public class AntController : WalkingBugController {
 			if (isSensing == value)
 				return;
 			isSensing = value;
-			if (isSensing == true)
-				StartCoroutine(_sense());
+			if (isSensing == true) {
+				if (senseRoutine != null)
+					StopCoroutine(senseRoutine);
+				senseRoutine = StartCoroutine(_sense());
+			}
 		}
 	}
 	

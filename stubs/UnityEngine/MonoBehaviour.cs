@@ -1,4 +1,4 @@
-// Stand-in for Unity's MonoBehaviour: game scripts, with coroutines, Invoke and print. Messages (Awake, Start, Update ...) are sent by World.
+// Stand-in for Unity's MonoBehaviour: game scripts, with coroutines (start and stop), Invoke and print. Messages (Awake, Start, Update ...) are sent by World.
 using System;
 using System.Collections;
 
@@ -11,6 +11,8 @@ namespace UnityEngine
 		[NonSerialized] internal bool onEnableSent;
 
 		public Coroutine StartCoroutine(IEnumerator routine) { return World.StartCoroutine(this, routine); }
+
+		public void StopCoroutine(Coroutine routine) { World.StopCoroutine(routine); }
 
 		public void Invoke(string methodName, float time) { World.Invoke(this, methodName, time); }
 

@@ -351,11 +351,13 @@ namespace UnityEngine
 		private static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine coroutine in coroutines.ToArray())
-			{
-				if (!ReferenceEquals(coroutine.owner, owner)) continue;
-				coroutine.done = true;
-				coroutines.Remove(coroutine);
-			}
+				if (ReferenceEquals(coroutine.owner, owner)) StopCoroutine(coroutine);
+		}
+
+		internal static void StopCoroutine(Coroutine coroutine)
+		{
+			coroutine.done = true;
+			coroutines.Remove(coroutine);
 		}
 
 		// ---- Destroy and level loads ----
