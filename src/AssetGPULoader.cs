@@ -47,7 +47,7 @@ public class AssetGPULoader : MonoBehaviour {
 		if (obj == null)
 			return;
 		
-		bool objActive = obj.activeInHierarchy;
+		bool objActive = obj.activeSelf;
 		if (!objActive)
 			obj.SetActive(true);
 		

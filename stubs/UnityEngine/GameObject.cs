@@ -7,7 +7,7 @@ namespace UnityEngine
 	public sealed class GameObject : Object
 	{
 		internal readonly List<Component> components = new List<Component>();
-		internal bool activeSelf = true;
+		public bool activeSelf { get; internal set; } = true;
 		internal bool isAsset;
 		internal bool keepOnLoad;
 		private readonly Transform ownTransform;
