@@ -160,6 +160,10 @@ public class ActorController : MonoBehaviour
 	public void CancelHit(bool enableTouch)
 	{
 		isHit = false;
+		if (enableTouch && (TouchController != null))
+		{
+			TouchController.IsEnabled = true;
+		}
 	}
 	
 	public bool IsHit
