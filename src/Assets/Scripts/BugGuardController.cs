@@ -52,6 +52,7 @@ public class BugGuardController : MonoBehaviour
 	
 	private void OnDisable()
 	{
+		isTracking = false;
 		if (sightLine != null)
 		{
 			Vectrosity.VectorLine.Destroy(ref sightLine);
