@@ -51,10 +51,19 @@ public class BugCharacterTests : IDisposable
 		Assert.InRange(frame, 120, 179);
 		Assert.True(hero.AudioDizzy[0].isPlaying);
 
+		// the game turns the bug's touch off while it sways; that holds once the stars are gone
+		hero.TouchController.IsEnabled = false;
+
 		// three seconds of swaying under the stars, then the drag is let go though the finger is still down
 		Assert.True(Host.RunUntil(() => !stars.enabled, 200));
 		Vector3 dizzyPosition = bug.position;
 		Host.Touch(1, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Moved);
+		Host.Frames(30);
+		Assert.Equal(dizzyPosition, bug.position);
+		Assert.False(hero.TouchController.IsEnabled);
+		Host.Touch(1, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Ended);
+		Host.Frame();
+		Host.Touch(2, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Began);
 		Host.Frames(30);
 		Assert.Equal(dizzyPosition, bug.position);
 		Assert.Empty(Host.Errors);

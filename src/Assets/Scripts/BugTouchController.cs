@@ -27,6 +27,11 @@ public class BugTouchController : MonoBehaviour {
 	protected bool isEnabled;
 	
 	/// <summary>
+	/// PROPERTY: "true" while a reaction or wake sequence blocks touches.
+	/// </summary>
+	protected bool isBusy;
+	
+	/// <summary>
 	/// PROPERTY: Enables/disables this controller based on what enabled it
 	/// </summary>
 	protected bool isTouchEnabled;
@@ -275,7 +280,7 @@ public class BugTouchController : MonoBehaviour {
 		this.isIdle = false;
 		
 		// Stop touches when disabled and sleeping
-		if (!this.isEnabled) return;
+		if (!this.isEnabled || this.isBusy) return;
 	
 		// Block dragging during various states
 		if (this.GameController != null && !this.GameController.IsEnabled) return;
@@ -469,12 +474,12 @@ public class BugTouchController : MonoBehaviour {
 						if (angleTotal < -kDizzyCheckMinAngle || angleTotal > kDizzyCheckMinAngle) {
 
 							// Cleanup before wait
-							this.isEnabled = false; // STOP GETTING UI TOUCHES
+							this.isBusy = true; // STOP GETTING UI TOUCHES
 							
 							// Start reaction
 							yield return base.StartCoroutine(this.Actor.RespondDizzy());
 							
-							this.isEnabled = true; // REENABLE UI TOUCHES
+							this.isBusy = false; // REENABLE UI TOUCHES
 							
 							// End drag touch (wait for mousedown on dizzy)
 							this.dragIsActive = false;
@@ -538,7 +543,7 @@ public class BugTouchController : MonoBehaviour {
 			duration += Time.deltaTime;
 			
 			// Halt on sleep disbale
-			if (!this.isEnabled || !this.GameController.IsEnabled) {
+			if (!this.isEnabled || this.isBusy || !this.GameController.IsEnabled) {
 				this.isIdle = false;
 			}
 			
@@ -564,7 +569,7 @@ public class BugTouchController : MonoBehaviour {
 		}
 		
 		// Detect any puzzles that have been completed
-		this.isEnabled = false;
+		this.isBusy = true;
 		yield return base.StartCoroutine(this.GameController.CurrentTile.HelperWake());
 		this.Actor.SleepController.Wake();
 		
@@ -577,6 +582,6 @@ public class BugTouchController : MonoBehaviour {
 		this.isIdle = false;
 		
 		// Restore access to UI
-		this.isEnabled = true;
+		this.isBusy = false;
 	}
 }
