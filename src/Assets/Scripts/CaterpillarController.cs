@@ -41,6 +41,12 @@ public class CaterpillarController : BugController
         base.Awake();
     }
 
+    private void OnDisable()
+    {
+        base.OnDisable();
+        this.isCrawling = false;
+    }
+
     private Vector3 ProjectPoint(Vector3 position, float angle, float distance)
 	{
 		Vector3 projection = position;
