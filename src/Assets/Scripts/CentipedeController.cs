@@ -127,6 +127,9 @@ public class CentipedeController : WalkingBugController {
 		
 		base.OnEnable();
 		
+		// Any crawl coroutine was stopped while disabled
+		this.isCrawling = false;
+		
 		base.StartCoroutine(this._sense());
 	}
 	
