@@ -354,6 +354,7 @@ public class MusicManager : MonoBehaviour
 			fadeOutRoutine = StartCoroutine(fadeOut(false));
 		}
 		
+		UnityEngine.Object previousAsset = activeAsset;
 		activeAsset = Resources.Load(trackName) as AudioClip;
 		GameObject nextTrack = new GameObject(trackName);		
 		nextTrack.transform.parent = transform;
@@ -372,12 +373,15 @@ public class MusicManager : MonoBehaviour
 		}
 
 		bool isStartUp = (activeTrack == null);
+		UnityEngine.Object nextAsset = activeAsset;
+		activeAsset = previousAsset;
 		trackStop();			
 		activeTrack = null;		
 		
 		if (trackName != null) 
 		{
 			activeTrack = nextTrack;
+			activeAsset = nextAsset;
 						
 			if (isStartUp) 
 			{	
