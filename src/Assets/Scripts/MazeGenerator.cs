@@ -529,6 +529,7 @@ public class MazeGenerator
 		public Vector2[] FindPath(CellPosition fromCell, CellPosition toCell)
 		{
 			SolutionStruct saveSolution = new SolutionStruct(Solution);
+			saveSolution.CellDistancesFromStart = Solution.CellDistancesFromStart;
 			
 			SolutionStruct pathSolution = new SolutionStruct();
 			pathSolution.CellPositionCount = 0;
@@ -664,7 +665,7 @@ public class MazeGenerator
 			Solution.CellPositionArray[Solution.CellPositionCount++] = Solution.StartCellPosition;
 			solveWalk(Solution);
 
-            Solution.CellDistancesFromStart = solutionWeightArray;
+            Solution.CellDistancesFromStart = (int[,])solutionWeightArray.Clone();
 		}
 		
 		private void printSolution(SolutionStruct solution)
@@ -705,7 +706,6 @@ public class MazeGenerator
 				{
 					Solution = solution;
 				}
-				return;
 			}
 			
 			int currentCellWeight = solution.CellPositionCount;
@@ -749,6 +749,12 @@ public class MazeGenerator
 		{
 			Solution.StartCellPosition = new CellPosition(Width - Solution.StartCellPosition.x-1, Solution.StartCellPosition.y);
 			Solution.EndCellPosition = new CellPosition(Width - Solution.EndCellPosition.x-1, Solution.EndCellPosition.y);
+			
+			int[,] newDistances = (int[,])Solution.CellDistancesFromStart.Clone();
+			for (int i = 0; i < Width; ++i)
+				for (int j = 0; j < Height; ++j)
+					newDistances[i, j] = Solution.CellDistancesFromStart[Width - i - 1, j];
+			Solution.CellDistancesFromStart = newDistances;
 				
 			for (int i = 0; i < Solution.CellPositionCount; ++i)
 			{
@@ -772,6 +778,12 @@ public class MazeGenerator
 		{
 			Solution.StartCellPosition = new CellPosition(Solution.StartCellPosition.x, Height - Solution.StartCellPosition.y - 1);
 			Solution.EndCellPosition = new CellPosition(Solution.EndCellPosition.x, Height - Solution.EndCellPosition.y - 1);
+			
+			int[,] newDistances = (int[,])Solution.CellDistancesFromStart.Clone();
+			for (int i = 0; i < Width; ++i)
+				for (int j = 0; j < Height; ++j)
+					newDistances[i, j] = Solution.CellDistancesFromStart[i, Height - j - 1];
+			Solution.CellDistancesFromStart = newDistances;
 				
 			for (int i = 0; i < Solution.CellPositionCount; ++i)
 			{
