@@ -50,6 +50,11 @@ public class GardenRingController : MonoBehaviour {
 		
 		parallaxManager = FindObjectOfType<ParallaxManager>();
 		
+		for (int i = 0; i < obstacleNameArray.Length; i++)
+		{
+			obstacleNameArray[i] = ((ObstacleTypeEnum)i).ToString();
+		}
+		
 		build();
 	}
 	
@@ -100,7 +105,7 @@ public class GardenRingController : MonoBehaviour {
 		{
 			if (tx.name == typeString)
 			{
-				Vector3 distanceVector = point - tx.localPosition;
+				Vector3 distanceVector = point - tx.position;
 				distanceVector.z = 0;
 				float distance = distanceVector.magnitude;
 				
@@ -189,7 +194,7 @@ public class GardenRingController : MonoBehaviour {
 		
 		obstacleObject.name = obstacleNameArray[(int)obstacleType];
 		obstacleObject.transform.parent = boundaryTransform;
-		obstacleObject.transform.localPosition = position;
+		obstacleObject.transform.position = position;
 		obstacleObject.transform.Rotate(0, 0, Random.Range(0, 360));
 		
 		if (obstacleType == ObstacleTypeEnum.FlowerObstacle)
