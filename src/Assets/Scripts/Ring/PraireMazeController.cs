@@ -260,7 +260,7 @@ public class PraireMazeController : MazeController {
 	{
 		Vector3 vectorInTarget = toPosition - fromPosition;
 		float boundaryDistance = (toPosition - fromPosition).magnitude;
-		float steps = Mathf.Round(boundaryDistance / kMinItemSpacing);
+		float steps = Mathf.Max(1f, Mathf.Round(boundaryDistance / kMinItemSpacing));
 		float distancePerStep = boundaryDistance / steps;
 		
 		for (int i = 0; i <= steps; i++)
