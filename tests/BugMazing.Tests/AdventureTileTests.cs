@@ -176,6 +176,25 @@ public class AdventureTileTests
 		Assert.Empty(Host.Errors);
 	}
 
+	[Fact]
+	public void TheGuardMazeTileSetsNoMoreGuardsThanItsLevelAsks()
+	{
+		Host.Reset();
+		AdventureGuardMazeTileController guardTile = AdventureScene.Tile<AdventureGuardMazeTileController>();
+		GameObject guard = Host.Prefab("Guard");
+		guard.AddComponent<WalkingBugController>();
+		guard.AddComponent<BugGuardController>();
+		guardTile.GuardPrefabs = new[] { guard };
+		guardTile.Sign = sign(guardTile.gameObject);
+		AdventureScene.Tile<AdventureMazeTileController>();
+		AdventureGameController game = AdventureScene.Load(AdventureScene.Row(LevelEnum.WoodLevel, TileIdEnum.GuardMazeTileId, TileIdEnum.MazeTileId));
+		Assert.True(Host.RunUntil(() => AdventureScene.Playing(game, 0), 600));
+
+		// the wood level's two guards at most
+		Assert.InRange(game.CurrentTile.GetComponentsInChildren<BugGuardController>().Length, 1, 2);
+		Assert.Empty(Host.Errors);
+	}
+
 	private static PathController path(GameObject parent, string name, params float[] xy)
 	{
 		GameObject path = AdventureScene.Part(parent, name);

@@ -94,7 +94,6 @@ public class AdventureGuardMazeTileController : AdventureTileController {
         guardTarget = 6;
         break;
     }
-    guardTarget = 6;
 
     Maze bestMaze = null;
     TilePositionStruct[] bestPossibleGuardCells = null;
