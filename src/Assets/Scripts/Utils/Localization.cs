@@ -289,6 +289,9 @@ public static class Localization {
 			Material material = Resources.Load("LocalizedFontMaterial") as Material;
 			textMesh.font = localFont;
 			textMesh.renderer.material = material;
+			if (text == null) {
+				text = textMesh.text;
+			}
 			textMesh.text = text;
 			
 			if (nonEnglishColor.Equals(Color.clear)) {
