@@ -14,6 +14,8 @@ namespace UnityEngine
 
 		public void StopCoroutine(Coroutine routine) { World.StopCoroutine(routine); }
 
+		public void StopAllCoroutines() { World.StopCoroutines(this); }
+
 		public void Invoke(string methodName, float time) { World.Invoke(this, methodName, time); }
 
 		public static void print(object message) { Debug.Log(message); }

@@ -348,7 +348,7 @@ namespace UnityEngine
 			}
 		}
 
-		private static void StopCoroutines(MonoBehaviour owner)
+		internal static void StopCoroutines(MonoBehaviour owner)
 		{
 			foreach (Coroutine coroutine in coroutines.ToArray())
 				if (ReferenceEquals(coroutine.owner, owner)) StopCoroutine(coroutine);

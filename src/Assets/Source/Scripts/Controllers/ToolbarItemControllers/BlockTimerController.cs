@@ -53,6 +53,7 @@ public class BlockTimerController : MonoBehaviour
 			gameObject.SetActive(true);
 		}
 		
+		StopAllCoroutines();
 		isCancelled = false;
 		
 		Percent = 1.0f;
