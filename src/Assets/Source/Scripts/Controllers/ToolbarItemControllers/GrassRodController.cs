@@ -52,7 +52,7 @@ public class GrassRodController : MonoBehaviour
 		}
 		
 		for (int i = WeedPrefabs.Length - 1; i >= 0; i--) {
-			Destroy(WeedPrefabs[i]);
+			WeedPrefabs[i].SetActive(false);
 		}
 	}
 	
