@@ -171,6 +171,16 @@ public class SettingsTests : IDisposable
 		SettingsCheckboxController vibration = settings.PlaySection.transform.FindChild("Enable Vibration").GetComponent<SettingsCheckboxController>();
 		Assert.True(vibration.IsChecked);
 
+		// a finger dragged 50 up the page scrolls it 50 up
+		float top = settings.PageTransform.position.y;
+		Host.Touch(0, new Vector2(1024f, 300f), TouchPhase.Began);
+		Host.Frame();
+		Host.Touch(0, new Vector2(1024f, 350f), TouchPhase.Moved);
+		Host.Frame();
+		Host.Touch(0, new Vector2(1024f, 350f), TouchPhase.Ended);
+		Host.Frame();
+		Assert.Equal(top + 50f, settings.PageTransform.position.y, 1);
+
 		Tap(settings.PlayQualityGood);
 		Assert.False(settings.PlayQualityAuto.IsChecked);
 		Tap(vibration);

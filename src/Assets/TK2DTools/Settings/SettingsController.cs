@@ -409,7 +409,7 @@ namespace com.galbevex.toolkit.settings
 			{
 				isDragging = true;
 				dragTouchId = touch.id;
-				dragStartPosition = transform.position;
+				dragStartPosition = PageTransform.position;
 			}
 		}
 		
