@@ -492,6 +492,8 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 
 		yield return new WaitForSeconds(kCameraShowDuration);
 
+		AudioManager.StopLoop("Explosion");
+
 		StartCoroutine(NarrationController.Manager.GoodJob(delay: 0.25f));
 
 		boulder.SetActive(false);
