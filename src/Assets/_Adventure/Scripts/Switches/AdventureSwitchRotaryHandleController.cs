@@ -85,6 +85,7 @@ public class AdventureSwitchRotaryHandleController : MonoBehaviour {
 	}
 
 	public void Reset(){
+		isCompleted = false;
 		isPushing = false;
 		totalAngle = 0f;
 		percent = 0f;
