@@ -175,7 +175,7 @@ public class AdventureBoulderPlinkoTileController : AdventureTileController {
 	}
 	
 	protected override IEnumerator OnTileExited() {
-		base.OnTileExited();
+		yield return StartCoroutine(base.OnTileExited());
 		gameController.Bug.GetComponent<BugHitController>().CollisionEnter -= BugCollisionEnter;
 		yield break;
 	}
