@@ -205,6 +205,7 @@ public class CatapultController : MonoBehaviour
     public void Load(Transform bug)
     {
         ActorController actor = bug.GetComponent<ActorController>();
+        this.bug = actor;
         isLoaded = true;
         actor.transform.parent = flowerTransform;
         StartCoroutine(FloatEasing.RotateToLocal(actor.transform, 0f, 0.1f, FloatEasing.EaseTypeEnum.Linear));
