@@ -79,6 +79,10 @@ public class AdventureMazeBabyBabyController : MonoBehaviour
 				babyEulerAngles = babyTransform.eulerAngles;
 				babyEulerAngles.z = Mathf.LerpAngle(babyEulerAngles.z, angle, Time.deltaTime * 5);
 				babyTransform.eulerAngles = babyEulerAngles;
+				if (isFinished)
+				{
+					yield break;
+				}
 				yield return null;
 			}
 			
