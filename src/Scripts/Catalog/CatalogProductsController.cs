@@ -150,7 +150,7 @@ namespace com.galbevex.toolkit.catalog
                 productList[i].transform.localPosition = productPosition;
             }
 
-            Vector3 maxPosition = (positionMax + new Vector3(0f, lastRow * -kSpacingY - 488.75f));
+            Vector3 maxPosition = (positionMin + new Vector3(0f, lastRow * -kSpacingY - 488.75f));
 
             if (!forceScroll)
             {
