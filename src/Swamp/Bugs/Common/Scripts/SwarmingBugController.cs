@@ -11,6 +11,7 @@ public class SwarmingBugController : BugController {
     protected float swarmForce;
     
     protected GameObject swarmObject;
+    protected Coroutine swarmRoutine;
 
     protected Vector3 swarmVelocity = Vector3.zero;
     protected Vector3 swarmPosition = Vector3.zero;
@@ -35,7 +36,10 @@ public class SwarmingBugController : BugController {
             isSwarming = value;
             
             if (isSwarming) {
-                StartCoroutine(_swarm());
+                swarmRoutine = StartCoroutine(_swarm());
+            } else if (swarmRoutine != null) {
+                StopCoroutine(swarmRoutine);
+                swarmRoutine = null;
             }
         }
     }
@@ -133,7 +137,7 @@ public class SwarmingBugController : BugController {
             StopSwarming();
         }
 
-        StartCoroutine(_swarmInBox(bottomLeft, topRight, changeDuration, changeMinDistance, speed, force));
+        swarmRoutine = StartCoroutine(_swarmInBox(bottomLeft, topRight, changeDuration, changeMinDistance, speed, force));
     }
     
     private IEnumerator _swarmInBox(Vector3 bottomLeft, Vector3 topRight, float changeDuration, float changeMinDistance, float speed, float force) {
