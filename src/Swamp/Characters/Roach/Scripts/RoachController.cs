@@ -19,7 +19,7 @@ public class RoachController : WalkingBugController {
         
         base.Awake();
         
-        isSensing = !EnableSensing;
+        isSensing = EnableSensing;
         IsSensing = EnableSensing;
     }
     
