@@ -20,7 +20,7 @@ public class RollieController : WalkingBugController {
 
         base.Awake();
         
-        isSensing = !EnableSensing;
+        isSensing = EnableSensing;
         IsSensing = EnableSensing;
     }
     
