@@ -20,8 +20,7 @@ public class StinkBugController : WalkingBugController {
 
         base.Awake();
         
-        isSensing = !EnableSensing;
-        IsSensing = EnableSensing;
+        isSensing = EnableSensing;
     }
     
     
