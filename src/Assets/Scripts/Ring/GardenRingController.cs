@@ -285,7 +285,7 @@ public class GardenRingController : MonoBehaviour {
 		Vector3 vectorInTarget = toPosition - fromPosition;
 		float boundaryDistance = (toPosition - fromPosition).magnitude;
 		float minSpace = 150;
-		float steps = Mathf.Round(boundaryDistance / minSpace);
+		float steps = Mathf.Max(1f, Mathf.Round(boundaryDistance / minSpace));
 		float distancePerStep = boundaryDistance / steps;
 		
 		for (int i = 0; i <= steps; i++)

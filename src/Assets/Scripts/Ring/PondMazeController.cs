@@ -123,7 +123,7 @@ public class PondMazeController : MazeController {
 		Vector3 vectorInTarget = toPosition - fromPosition;
 		float boundaryDistance = (toPosition - fromPosition).magnitude;
 		float minSpace = 25;
-		float steps = Mathf.Round(boundaryDistance / minSpace);
+		float steps = Mathf.Max(1f, Mathf.Round(boundaryDistance / minSpace));
 		float distancePerStep = boundaryDistance / steps;
 		
 		for (int i = 0; i <= steps; i++)
