@@ -168,7 +168,7 @@ public class AdventureBoulderRollTileController : AdventureTileController {
     }
 
     protected override IEnumerator OnTileExited() {
-        base.OnTileExited();
+        yield return StartCoroutine(base.OnTileExited());
 
         gameController.Bug.GetComponent<BugHitController>().CollisionEnter -= BugCollisionEnter; 
         
