@@ -62,8 +62,8 @@ public class StencilBeeBugController : FlyingBugController, IStencilBug, Paralla
 			wingRotations[idx+1] = UnityEngine.Random.Range(-35.0f, -15.0f);
 		}
 		
-		IsFlying = EnableFlying;
-		IsSensing = EnableSensing;
+		isFlying = EnableFlying;
+		isSensing = EnableSensing;
 	}
 	
 	void OnEnable() {

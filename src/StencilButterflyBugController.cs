@@ -41,7 +41,7 @@ public class StencilButterflyBugController : FlyingBugController, IStencilBug, P
 	
 	public void Awake() {
 		base.Awake();
-		IsFlying = true;
+		isFlying = true;
 	}
 	
 	void OnEnable() {

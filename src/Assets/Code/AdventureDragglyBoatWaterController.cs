@@ -5,7 +5,7 @@ public class AdventureDragonglyBoatWaterController : MonoBehaviour {
   private bool isFlowing = false;
 
   void Awake() {
-    IsFlowing = true;
+    isFlowing = true;
   }
 
   void OnEnable() {

@@ -45,7 +45,7 @@ public class CroftBugController : WalkingBugController {
 		base.Awake();
 		
 		// Start bug in correct sentient mode
-		this.isSensing = !this.EnableSensing;
+		this.isSensing = this.EnableSensing;
 		this.IsSensing = this.EnableSensing; 
 	}
 	

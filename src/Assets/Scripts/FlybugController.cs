@@ -18,7 +18,7 @@ public class FlybugController : FlyingBugController
 		
 		base.Awake();
 		
-		this.IsFlying = this.DefaultIsFlying;
+		this.isFlying = this.DefaultIsFlying;
 	}
 	
 	protected void OnEnable()

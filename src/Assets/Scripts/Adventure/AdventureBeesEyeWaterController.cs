@@ -14,7 +14,7 @@ public class BeesEyeWaterController : MonoBehaviour {
     //
 
     private void Awake() {
-        IsFlowing = true;
+        isFlowing = true;
     }
 
     private void OnEnable() {

@@ -15,7 +15,7 @@ public class MortySideController : MonoBehaviour {
 
     public void Awake() {
                 
-        isSensing = !EnableSensing;
+        isSensing = EnableSensing;
         IsSensing = EnableSensing;
         
         antennaFarDefaultAngle = AntennaFar.transform.localEulerAngles.z;

@@ -18,7 +18,7 @@ public class RainbowBugController : WalkingBugController {
 
         base.Awake();
         
-        isSensing = !EnableSensing;
+        isSensing = EnableSensing;
         IsSensing = EnableSensing;
     }
 

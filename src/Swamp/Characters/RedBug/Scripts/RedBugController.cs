@@ -20,7 +20,7 @@ public class RedBugController : WalkingBugController {
 
         base.Awake();
         
-        isSensing = !EnableSensing;
+        isSensing = EnableSensing;
         IsSensing = EnableSensing;
     }
     

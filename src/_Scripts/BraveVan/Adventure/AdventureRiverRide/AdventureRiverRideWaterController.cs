@@ -6,7 +6,7 @@ public class AdventureRiverRideWaterController : MonoBehaviour {
 	private bool isFlowing = false;
 	
 	void Awake() {
-		IsFlowing = true;
+		isFlowing = true;
 	}
 	
 	void OnEnable() {

@@ -7,7 +7,7 @@ public class FinishCastleWaterController : MonoBehaviour {
     private bool isFlowing;
 
     private void Awake() {
-        IsFlowing = true;
+        isFlowing = true;
     }
 
     private void OnEnable() {

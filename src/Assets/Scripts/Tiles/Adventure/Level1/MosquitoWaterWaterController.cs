@@ -20,7 +20,7 @@ public class MosquitoWaterWaterController : MonoBehaviour {
 	}
 
 	void Awake() {
-		IsFlowing = true;
+		isFlowing = true;
 	}
 
 	void OnEnable() {
