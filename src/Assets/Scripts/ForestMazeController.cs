@@ -181,7 +181,7 @@ public class ForestMazeController : MazeController
 			Vector3 newPosition = fromPosition + direction * fact;
 			bool allow = true;
 			foreach (Transform transform in boundaryTransform) {
-				Vector3 distance = transform.position - newPosition;
+				Vector3 distance = transform.localPosition - newPosition;
 				if (distance.magnitude < itemSpacing * 0.5f) {
 					allow = false;
 					break;

@@ -136,7 +136,7 @@ public class DesertCaveMazeController : MazeController
             
             bool tooCloseToOtherObstacle = true;
             foreach (Transform neighborTransform in boundaryTransform) {
-                Vector3 vectorToBoundary = neighborTransform.position - boundaryPosition;
+                Vector3 vectorToBoundary = neighborTransform.localPosition - boundaryPosition;
                 if (vectorToBoundary.magnitude < itemSpacing * 0.5f) {
                     tooCloseToOtherObstacle = false;
                     break;

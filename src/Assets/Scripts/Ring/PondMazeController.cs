@@ -135,7 +135,7 @@ public class PondMazeController : MazeController {
 			
 			foreach (Transform tx in boundaryTransform)
 			{
-				Vector3 stepVector = tx.position - stepPosition;
+				Vector3 stepVector = tx.localPosition - stepPosition;
 				
 				if (stepVector.magnitude < distancePerStep * 0.5f)
 				{

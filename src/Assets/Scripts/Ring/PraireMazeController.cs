@@ -272,7 +272,7 @@ public class PraireMazeController : MazeController {
 			
 			foreach (Transform tx in boundaryTransform)
 			{
-				Vector3 stepVector = tx.position - stepPosition;
+				Vector3 stepVector = tx.localPosition - stepPosition;
 				
 				if (stepVector.magnitude < distancePerStep * 0.5f)
 				{

@@ -196,7 +196,7 @@ public class MosquitoWaterMazeController : MazeController {
 			Vector3 position = fromPosition + delta * u;
 			bool canPlace = true;
 			foreach (Transform t in boundaryTransform) {
-				Vector3 p = t.position - position;
+				Vector3 p = t.localPosition - position;
 				if (p.magnitude < spanAdjusted * 0.5f) {
 					canPlace = false;
 					break;
