@@ -1,6 +1,6 @@
 using com.galbevex.toolkit.profiles;
 
-// Job 7: AdventureDialogStartController with its map and difficulty slider plans an adventure and starts it.
+// AdventureDialogStartController with its map and difficulty slider plans an adventure and starts it.
 public class ActivitySetupTests
 {
 	private MainScene main;

@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 
-// Job 8: AdventureFactory.CreateAdventure for every activity and level.
+// AdventureFactory.CreateAdventure for every activity and level.
 public class AdventurePlanningTests
 {
 	private static readonly LevelEnum[] levels =

@@ -1,6 +1,6 @@
 using com.galbevex.toolkit.profiles;
 
-// Job 9: AdventureGameController builds each tile from its metadata, advances through the transitions to the
+// AdventureGameController builds each tile from its metadata, advances through the transitions to the
 // finish castle; help, explore, pause and the property bag.
 public class AdventureRunTests
 {

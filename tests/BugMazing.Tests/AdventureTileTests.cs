@@ -1,7 +1,7 @@
 using System;
 using static MazeGenerator;
 
-// Job 10: every tile is registered by its own MetaData, builds its board and exit, starts, keeps its exit shut
+// Every tile is registered by its own MetaData, builds its board and exit, starts, keeps its exit shut
 // until its goal is met and opens it then.
 public class AdventureTileTests
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-// Job 17: the bug characters: BugTouchController (drag, dizzy, sleep, wake), the actor's reactions and the
+// The bug characters: BugTouchController (drag, dizzy, sleep, wake), the actor's reactions and the
 // walking and flying characters moving along their ways.
 public class BugCharacterTests : IDisposable
 {

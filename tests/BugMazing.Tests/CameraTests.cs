@@ -1,4 +1,4 @@
-// Job 3: CameraController sizes, zooms, constrains and moves the view.
+// CameraController sizes, zooms, constrains and moves the view.
 public class CameraTests
 {
 	private static void near(float x, float y, Vector3 actual)

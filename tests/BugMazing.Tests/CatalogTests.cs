@@ -9,7 +9,7 @@ using System.Threading;
 using com.galbevex.toolkit.catalog;
 using com.galbevex.toolkit.kidlock;
 
-// Job 23: the catalog downloaded from the catalog server's replacement (stubs/CatalogServer) on loopback, the stored
+// The catalog downloaded from the catalog server's replacement (stubs/CatalogServer) on loopback, the stored
 // catalog and icons, the version rule, the bundled fallback, impressions, and the catalog screen behind the kid lock.
 public class CatalogTests
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 
-// Job 13: the colour maze. The game builds a tile for the player's level whose path of blocks repeats the level's
+// The colour maze. The game builds a tile for the player's level whose path of blocks repeats the level's
 // colour pattern; the right next block moves the bug on, a wrong or timed-out block brings the jester, the last
 // tile's end wins the coin.
 public class ColorMazeTests : System.IDisposable

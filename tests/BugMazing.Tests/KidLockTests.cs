@@ -1,6 +1,6 @@
 using com.galbevex.toolkit.kidlock;
 
-// Job 24: KidLock asks a sum, takes the typed answer, unlocks or cancels.
+// KidLock asks a sum, takes the typed answer, unlocks or cancels.
 public class KidLockTests
 {
 	private KidLockController kidLock;

@@ -1,7 +1,7 @@
 using System.Linq;
 using com.galbevex.toolkit.profiles;
 
-// Job 14: the letter maze. The game builds a tile for the player's level whose path of blocks spells the alphabet;
+// The letter maze. The game builds a tile for the player's level whose path of blocks spells the alphabet;
 // the right next letter moves the bug on, a wrong or timed-out block brings the jester, the last tile's end wins
 // the coin, or a jewel once the level's coin is won.
 public class LetterMazeTests : System.IDisposable

@@ -1,6 +1,6 @@
 using com.galbevex.toolkit.profiles;
 
-// Job 5: LoaderController.LoadLevel, Award and AwardNothing record the result and go back to "Main".
+// LoaderController.LoadLevel, Award and AwardNothing record the result and go back to "Main".
 public class LevelLoadingTests
 {
 	private CameraController gameCamera;

@@ -2,7 +2,7 @@ using System;
 using com.galbevex.toolkit.catalog;
 using com.galbevex.toolkit.profiles;
 
-// Job 6: MainGameController starts an activity, changes the hero bug, opens Settings and Profiles, shows the catalog tab.
+// MainGameController starts an activity, changes the hero bug, opens Settings and Profiles, shows the catalog tab.
 public class MainMenuTests
 {
 	[Fact]

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using static MazeGenerator;
 
-// Job 12: MazeController.Build and the environment maze controllers.
+// MazeController.Build and the environment maze controllers.
 public class MazeBoardTests
 {
 	private const float kSize = 5120f;		// a tile's maze, 5 x 5 cells of 1024

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using static MazeGenerator;
 
-// Job 11: MazeGenerator and MazeFactory.
+// MazeGenerator and MazeFactory.
 public class MazeGenerationTests
 {
 	// whether the wall between cell (x, y) and its neighbour (x + dx, y + dy) is open, the same seen from both sides
@@ -98,7 +98,7 @@ public class MazeGenerationTests
 		}
 	}
 
-	// SLIPS 1: the wall that AdventureMosquitoWaterTileController knocks down is never on the maze's outer edge
+	// the wall that AdventureMosquitoWaterTileController knocks down is never on the maze's outer edge
 	[Fact]
 	public void ARandomWallIsNeverOnTheMazesOuterEdge()
 	{

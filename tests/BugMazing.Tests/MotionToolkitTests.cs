@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-// Job 4: Vector3Easing and FloatEasing move, turn, scale and fade transforms over frames; PathController builds,
+// Vector3Easing and FloatEasing move, turn, scale and fade transforms over frames; PathController builds,
 // measures, equalises and finds paths.
 public class MotionToolkitTests
 {

@@ -1,6 +1,6 @@
 using System.Linq;
 
-// Job 15: the number maze. The game builds a tile for the player's level whose path of blocks counts by the tile's
+// The number maze. The game builds a tile for the player's level whose path of blocks counts by the tile's
 // step; the right next number moves the bug on, a wrong or timed-out block brings the jester, the last tile's end
 // wins the coin.
 public class NumberMazeTests : System.IDisposable

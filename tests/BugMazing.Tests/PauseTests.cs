@@ -1,4 +1,4 @@
-// Job 18: ActivityPauseController and AdventurePauseController pause, continue and go home.
+// ActivityPauseController and AdventurePauseController pause, continue and go home.
 public class PauseTests
 {
 	private Camera ui;

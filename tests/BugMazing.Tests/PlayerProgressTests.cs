@@ -1,6 +1,6 @@
 using com.galbevex.toolkit.profiles;
 
-// Job 21: BugMazing's records, tile history and help flags, per profile.
+// BugMazing's records, tile history and help flags, per profile.
 public class PlayerProgressTests
 {
 	[Fact]

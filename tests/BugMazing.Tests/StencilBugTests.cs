@@ -1,4 +1,4 @@
-// Job 26: each stencil bug wears a texture on its body (UVMap); the flying ones cast a shadow and drop it.
+// Each stencil bug wears a texture on its body (UVMap); the flying ones cast a shadow and drop it.
 public class StencilBugTests
 {
 	// a stencil bug's prefab: its animation and the named parts, each drawn by a renderer

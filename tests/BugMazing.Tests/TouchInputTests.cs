@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-// Job 2: TouchController turns Input touches into TouchManager events, hit tests and drags.
+// TouchController turns Input touches into TouchManager events, hit tests and drags.
 public class TouchInputTests : IDisposable
 {
 	private readonly List<string> events = new List<string>();

@@ -1,7 +1,7 @@
 using System.Linq;
 using com.galbevex.toolkit.profiles;
 
-// Job 16: the trace maze. A path drawn with a finger is walked by the bug; walls stop the line, floor switches open
+// The trace maze. A path drawn with a finger is walked by the bug; walls stop the line, floor switches open
 // the gate before the exit, traps fling the bug off, and the exit finishes the maze.
 public class TraceMazeTests : System.IDisposable
 {
