@@ -144,14 +144,14 @@ public class AdventureMineCaveTileController : AdventureTileEmptyController
         potentialMaze.Resolve();
 
         // add safety feature to start access (entrance -> path -> start)
-        potentialMaze.KnockDownWall(1, 2, 2);
+        potentialMaze.KnockDownWall(1, 2, MazeGenerator.kEastWall);
 
         // remove entry to start (confusing)
-        potentialMaze.AddWall(2, 2, 2);
+        potentialMaze.AddWall(2, 2, MazeGenerator.kEastWall);
 
         // remove exit, as there is only ONE
-        potentialMaze.AddWall(2, 2, 0);
-        potentialMaze.AddWall(2, 2, 1);
+        potentialMaze.AddWall(2, 2, MazeGenerator.kNorthWall);
+        potentialMaze.AddWall(2, 2, MazeGenerator.kSouthWall);
 
         caveMazeController = go.GetComponent<MazeController>();
         caveMazeController.Build(Size, potentialMaze);
@@ -185,7 +185,7 @@ public class AdventureMineCaveTileController : AdventureTileEmptyController
         gate.SignDisplayItem = gateSignMineCart;
 
         var lastCell = mazeController.Maze;
-        lastCell.AddWall(2, 2, 3); // West
+        lastCell.AddWall(2, 2, MazeGenerator.kWestWall); // West
 
         ShackEntry.GameController = gameController;
         ShackEntry.CanLoad = true;

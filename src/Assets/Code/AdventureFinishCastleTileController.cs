@@ -94,33 +94,33 @@ public class AdventureFinishCastleTileController : AdventureTileEmptyController 
     case TileSideEnum.NorthSide:
     case TileSideEnum.SouthSide:
       for (int i = 0; i < mazeModel.Height; i++) {
-        mazeModel.AddWall(1, i, 0);
-        mazeModel.AddWall(3, i, 0);
+        mazeModel.AddWall(1, i, MazeGenerator.kNorthWall);
+        mazeModel.AddWall(3, i, MazeGenerator.kNorthWall);
       }
 
       for (int i = 1; i < mazeModel.Height - 1; i++) {
-        mazeModel.AddWall(1, i, 2);
-        mazeModel.AddWall(3, i, 3);
+        mazeModel.AddWall(1, i, MazeGenerator.kEastWall);
+        mazeModel.AddWall(3, i, MazeGenerator.kWestWall);
       }
 
-      mazeModel.AddWall(2, 2, 0);
-      mazeModel.AddWall(2, 2, 1);
+      mazeModel.AddWall(2, 2, MazeGenerator.kNorthWall);
+      mazeModel.AddWall(2, 2, MazeGenerator.kSouthWall);
       break;
 
     case TileSideEnum.EastSide:
     case TileSideEnum.WestSide:
       for (int i = 0; i < mazeModel.Width; i++) {
-        mazeModel.AddWall(i, 1, 2);
-        mazeModel.AddWall(i, 3, 2);
+        mazeModel.AddWall(i, 1, MazeGenerator.kEastWall);
+        mazeModel.AddWall(i, 3, MazeGenerator.kEastWall);
       }
 
       for (int i = 1; i < mazeModel.Width - 1; i++) {
-        mazeModel.AddWall(i, 1, 0);
-        mazeModel.AddWall(i, 3, 1);
+        mazeModel.AddWall(i, 1, MazeGenerator.kNorthWall);
+        mazeModel.AddWall(i, 3, MazeGenerator.kSouthWall);
       }
 
-      mazeModel.AddWall(2, 2, 2);
-      mazeModel.AddWall(2, 2, 3);
+      mazeModel.AddWall(2, 2, MazeGenerator.kEastWall);
+      mazeModel.AddWall(2, 2, MazeGenerator.kWestWall);
       break;
     }
 

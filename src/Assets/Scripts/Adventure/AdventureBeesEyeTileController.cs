@@ -95,8 +95,8 @@ public class AdventureBeesEyeTileController : AdventureTileEmptyController {
         case TileSideEnum.NorthSide:
         case TileSideEnum.SouthSide:
             for (var x = 0; x < maze.Width - 1; x++) {
-                maze.AddWall(x, 1, 2);
-                maze.AddWall(x, maze.Height - 2, 2);
+                maze.AddWall(x, 1, MazeGenerator.kEastWall);
+                maze.AddWall(x, maze.Height - 2, MazeGenerator.kEastWall);
             }
             break;
         }

@@ -64,9 +64,9 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 
 		MazeGenerator.CellPosition answerEntry = this.trackMaze.Solution.CellPositionArray[this.trackMaze.Solution.CellPositionCount - 2];
 		if (answerEntry.x < end.x)
-			this.trackMaze.AddWall(end.x, end.y, 1);
+			this.trackMaze.AddWall(end.x, end.y, MazeGenerator.kSouthWall);
 		else
-			this.trackMaze.AddWall(end.x, end.y, 3);
+			this.trackMaze.AddWall(end.x, end.y, MazeGenerator.kWestWall);
 
 		this.buildTrackMaze(hasMistakes);
 
@@ -196,18 +196,18 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 							mainInstance = GameObject.Instantiate(this.TrackTPrefab) as GameObject;
 							mainInstance.transform.parent = this.contentTransform;
 							mainInstance.transform.localPosition = position;
-							if (cell.HasWall(1))
+							if (cell.HasWall(MazeGenerator.kSouthWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 0);
-							else if (cell.HasWall(2))
+							else if (cell.HasWall(MazeGenerator.kEastWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 90);				
-							else if (cell.HasWall(0))
+							else if (cell.HasWall(MazeGenerator.kNorthWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 180);				
 							else
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, -90);											
 							break;
 						case 2:
-							bool hasStraightPathVertical = cell.HasWall(0) && cell.HasWall(1);
-							bool hasStraightPathHorizontal = cell.HasWall(3) && cell.HasWall(2);
+							bool hasStraightPathVertical = cell.HasWall(MazeGenerator.kNorthWall) && cell.HasWall(MazeGenerator.kSouthWall);
+							bool hasStraightPathHorizontal = cell.HasWall(MazeGenerator.kWestWall) && cell.HasWall(MazeGenerator.kEastWall);
 
 							if (hasStraightPathVertical || hasStraightPathHorizontal)
 							{
@@ -221,15 +221,15 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 								mainInstance = GameObject.Instantiate(this.TrackCurvePrefab) as GameObject;
 								mainInstance.transform.parent = this.contentTransform;
 								mainInstance.transform.localPosition = position;
-								if (!cell.HasWall(3) && !cell.HasWall(1))
+								if (!cell.HasWall(MazeGenerator.kWestWall) && !cell.HasWall(MazeGenerator.kSouthWall))
 								{
 									mainInstance.transform.localEulerAngles = new Vector3(0, 0, 0);
 								}
-								else if (!cell.HasWall(1) && !cell.HasWall(2))
+								else if (!cell.HasWall(MazeGenerator.kSouthWall) && !cell.HasWall(MazeGenerator.kEastWall))
 								{
 									mainInstance.transform.localEulerAngles = new Vector3(0, 0, 90);
 								}
-								else if (!cell.HasWall(2) && !cell.HasWall(0))
+								else if (!cell.HasWall(MazeGenerator.kEastWall) && !cell.HasWall(MazeGenerator.kNorthWall))
 								{
 									mainInstance.transform.localEulerAngles = new Vector3(0, 0, 180);
 								}
@@ -253,11 +253,11 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 
 							mainInstance.transform.parent = this.contentTransform;
 							mainInstance.transform.localPosition = position;
-							if (!cell.HasWall(3))
+							if (!cell.HasWall(MazeGenerator.kWestWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 180);
-							else if (!cell.HasWall(1))
+							else if (!cell.HasWall(MazeGenerator.kSouthWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, -90);
-							else if (!cell.HasWall(2))
+							else if (!cell.HasWall(MazeGenerator.kEastWall))
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 0);
 							else
 								mainInstance.transform.localEulerAngles = new Vector3(0, 0, 90);

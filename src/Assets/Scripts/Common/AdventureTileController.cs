@@ -835,9 +835,9 @@ public class AdventureTileController : MonoBehaviour
         int index = 0;
         switch (exitSide) {
             case TileSideEnum.EastSide: {
-                if (cell.HasWall(1)) {
+                if (cell.HasWall(MazeGenerator.kSouthWall)) {
                     index = 4;
-                } else if (cell.HasWall(0)) {
+                } else if (cell.HasWall(MazeGenerator.kNorthWall)) {
                     index = 2;
                 } else if (UnityEngine.Random.value < 0.5f) {
                     index = 4;
@@ -848,9 +848,9 @@ public class AdventureTileController : MonoBehaviour
             }
             
             case TileSideEnum.WestSide: {
-                if (cell.HasWall(1)) {
+                if (cell.HasWall(MazeGenerator.kSouthWall)) {
                     index = 3;
-                } else if (cell.HasWall(0)) {
+                } else if (cell.HasWall(MazeGenerator.kNorthWall)) {
                     index = 1;
                 } else if (UnityEngine.Random.value < 0.5f) {
                     index = 3;
@@ -861,9 +861,9 @@ public class AdventureTileController : MonoBehaviour
             }
             
             case TileSideEnum.NorthSide: {
-                if (cell.HasWall(3)) {
+                if (cell.HasWall(MazeGenerator.kWestWall)) {
                     index = 1;
-                } else if (cell.HasWall(2)) {
+                } else if (cell.HasWall(MazeGenerator.kEastWall)) {
                     index = 2;
                 } else if (UnityEngine.Random.value < 0.5f) {
                     index = 1;
@@ -874,9 +874,9 @@ public class AdventureTileController : MonoBehaviour
             }
             
             case TileSideEnum.SouthSide: {
-                if (cell.HasWall(3)) {
+                if (cell.HasWall(MazeGenerator.kWestWall)) {
                     index = 3;
-                } else if (cell.HasWall(2)) {
+                } else if (cell.HasWall(MazeGenerator.kEastWall)) {
                     index = 4;
                 } else if (UnityEngine.Random.value < 0.5f) {
                     index = 3;

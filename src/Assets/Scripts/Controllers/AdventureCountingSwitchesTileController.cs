@@ -112,107 +112,107 @@ public class AdventureCountingSwitchesTileController : AdventureTileController
                                              new Vector3(0.0f, 0.0f, 180.0f));
                 this.questions[0] = this.addQuestion(this.CellPositionLocal(3, 2) + new Vector3(300.0f, 0, 0));
 
-                maze.AddWall(3, 0, 2);                
-                maze.AddWall(3, 0, 0);
-                maze.AddWall(2, 1, 2);
-                maze.AddWall(2, 0, 0);
+                maze.AddWall(3, 0, MazeGenerator.kEastWall);                
+                maze.AddWall(3, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(2, 1, MazeGenerator.kEastWall);
+                maze.AddWall(2, 0, MazeGenerator.kNorthWall);
 
-                maze.AddWall(3, 4, 2);                
-                maze.AddWall(3, 4, 1);
-                maze.AddWall(2, 3, 2);
-                maze.AddWall(2, 4, 1);
+                maze.AddWall(3, 4, MazeGenerator.kEastWall);                
+                maze.AddWall(3, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(2, 3, MazeGenerator.kEastWall);
+                maze.AddWall(2, 4, MazeGenerator.kSouthWall);
                 
                 this.gates[1] = this.addGate(this.CellPositionLocal(0, 2) + new Vector3(CellWidth * 0.5f, 0.0f, -40.0f),
                                              new Vector3(0.0f, 0.0f, 180.0f));
                 this.questions[1] = this.addQuestion(this.CellPositionLocal(1, 2) + new Vector3(300.0f, 0, 0));
                 
-                maze.AddWall(1, 0, 3);
-                maze.AddWall(1, 0, 0);
-                maze.AddWall(1, 1, 3);
+                maze.AddWall(1, 0, MazeGenerator.kWestWall);
+                maze.AddWall(1, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(1, 1, MazeGenerator.kWestWall);
                 
-                maze.AddWall(1, 4, 3);
-                maze.AddWall(1, 4, 1);
-                maze.AddWall(1, 3, 3);
+                maze.AddWall(1, 4, MazeGenerator.kWestWall);
+                maze.AddWall(1, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(1, 3, MazeGenerator.kWestWall);
                 break;
             case TileSideEnum.WestSide:
                 this.gates[0] = this.addGate(this.CellPositionLocal(1, 2) + new Vector3(CellWidth * 0.5f, 0.0f, -40.0f),
                                              new Vector3(0.0f, 0.0f, 0.0f));
                 this.questions[0] = this.addQuestion(this.CellPositionLocal(1, 2) + new Vector3(-300.0f, 0, 0));
 
-                maze.AddWall(1, 0, 3);
-                maze.AddWall(1, 0, 0);
-                maze.AddWall(1, 1, 2);
-                maze.AddWall(2, 0, 0);
-                maze.AddWall(3, 0, 0);
-                maze.AddWall(3, 0, 2);
-                maze.AddWall(3, 1, 2);
+                maze.AddWall(1, 0, MazeGenerator.kWestWall);
+                maze.AddWall(1, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(1, 1, MazeGenerator.kEastWall);
+                maze.AddWall(2, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 0, MazeGenerator.kEastWall);
+                maze.AddWall(3, 1, MazeGenerator.kEastWall);
                 
                 this.gates[1] = this.addGate(this.CellPositionLocal(3, 2) + new Vector3(CellWidth * 0.5f, 0.0f, -40.0f),
                                              new Vector3(0.0f, 0.0f, 0.0f));
                 this.questions[1] = this.addQuestion(this.CellPositionLocal(3, 2) + new Vector3(-300.0f, 0, 0));
 
-                maze.AddWall(1, 4, 3);
-                maze.AddWall(1, 4, 1);
-                maze.AddWall(1, 3, 2);
+                maze.AddWall(1, 4, MazeGenerator.kWestWall);
+                maze.AddWall(1, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(1, 3, MazeGenerator.kEastWall);
                 
-                maze.AddWall(2, 4, 1);
-                maze.AddWall(3, 4, 1);
-                maze.AddWall(3, 4, 2);
-                maze.AddWall(3, 3, 2);
+                maze.AddWall(2, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(3, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(3, 4, MazeGenerator.kEastWall);
+                maze.AddWall(3, 3, MazeGenerator.kEastWall);
                 break;
             case TileSideEnum.SouthSide:
                 this.gates[0] = this.addGate(this.CellPositionLocal(2, 1) + new Vector3(0.0f, CellHeight * 0.5f, -40.0f),
                                              new Vector3(0.0f, 0.0f, 90.0f));
                 this.questions[0] = this.addQuestion(this.CellPositionLocal(2, 1) + new Vector3(0, -300.0f, 0));
                 
-                maze.AddWall(0, 1, 2);
-                maze.AddWall(0, 1, 1);
-                maze.AddWall(1, 1, 0);
-                maze.AddWall(3, 1, 0);
+                maze.AddWall(0, 1, MazeGenerator.kEastWall);
+                maze.AddWall(0, 1, MazeGenerator.kSouthWall);
+                maze.AddWall(1, 1, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 1, MazeGenerator.kNorthWall);
                 
-                maze.AddWall(maze.Width - 1, 1, 3);                
-                maze.AddWall(maze.Width - 1, 1, 1);
-                maze.AddWall(0, 2, 2);                
-                maze.AddWall(maze.Width - 1, 2, 3);
+                maze.AddWall(maze.Width - 1, 1, MazeGenerator.kWestWall);                
+                maze.AddWall(maze.Width - 1, 1, MazeGenerator.kSouthWall);
+                maze.AddWall(0, 2, MazeGenerator.kEastWall);                
+                maze.AddWall(maze.Width - 1, 2, MazeGenerator.kWestWall);
 
                 this.gates[1] = this.addGate(this.CellPositionLocal(2, 3) + new Vector3(0.0f, CellHeight * 0.5f, -40.0f),
                                              new Vector3(0.0f, 0.0f, 90.0f));
                 this.questions[1] = this.addQuestion(this.CellPositionLocal(2, 3) + new Vector3(0, -300.0f, 0));
                 
-                maze.AddWall(0, 3, 2);
-                maze.AddWall(0, 3, 0);
-                maze.AddWall(1, 3, 0);
-                maze.AddWall(3, 3, 0);
+                maze.AddWall(0, 3, MazeGenerator.kEastWall);
+                maze.AddWall(0, 3, MazeGenerator.kNorthWall);
+                maze.AddWall(1, 3, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 3, MazeGenerator.kNorthWall);
 
-                maze.AddWall(maze.Width - 1, 3, 3);                
-                maze.AddWall(maze.Width - 1, 3, 0);
+                maze.AddWall(maze.Width - 1, 3, MazeGenerator.kWestWall);                
+                maze.AddWall(maze.Width - 1, 3, MazeGenerator.kNorthWall);
                 break;
             case TileSideEnum.NorthSide:
                 this.gates[0] = this.addGate(this.CellPositionLocal(2, 2) + new Vector3(0.0f, CellHeight * 0.5f, -40.0f),
                                              new Vector3(0.0f, 0.0f, -90.0f));
                 this.questions[0] = this.addQuestion(this.CellPositionLocal(2, 3) + new Vector3(0, 300.0f, 0));
                 
-                maze.AddWall(0, 3, 2);
-                maze.AddWall(0, 4, 1);
-                maze.AddWall(1, 2, 0);
-                maze.AddWall(3, 2, 0);
+                maze.AddWall(0, 3, MazeGenerator.kEastWall);
+                maze.AddWall(0, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(1, 2, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 2, MazeGenerator.kNorthWall);
                 
-                maze.AddWall(maze.Width - 1, 3, 3);                
-                maze.AddWall(maze.Width - 1, 4, 1);
-                maze.AddWall(0, 2, 2);                
-                maze.AddWall(maze.Width - 1, 2, 3);
+                maze.AddWall(maze.Width - 1, 3, MazeGenerator.kWestWall);                
+                maze.AddWall(maze.Width - 1, 4, MazeGenerator.kSouthWall);
+                maze.AddWall(0, 2, MazeGenerator.kEastWall);                
+                maze.AddWall(maze.Width - 1, 2, MazeGenerator.kWestWall);
 
                 this.gates[1] = this.addGate(this.CellPositionLocal(2, 0) + new Vector3(0.0f, CellHeight * 0.5f, -40.0f),
                                              new Vector3(0.0f, 0.0f, -90.0f));
                 this.questions[1] = this.addQuestion(this.CellPositionLocal(2, 1) + new Vector3(0, 300.0f, 0));
 
-                maze.AddWall(0, 1, 2);
-                maze.AddWall(0, 0, 0);
-                maze.AddWall(1, 0, 0);
-                maze.AddWall(3, 0, 0);
+                maze.AddWall(0, 1, MazeGenerator.kEastWall);
+                maze.AddWall(0, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(1, 0, MazeGenerator.kNorthWall);
+                maze.AddWall(3, 0, MazeGenerator.kNorthWall);
 
-                maze.AddWall(maze.Width - 1, 1, 3);
-                maze.AddWall(maze.Width - 1, 0, 0);
+                maze.AddWall(maze.Width - 1, 1, MazeGenerator.kWestWall);
+                maze.AddWall(maze.Width - 1, 0, MazeGenerator.kNorthWall);
                 break;
             default:
                 break;
@@ -245,16 +245,16 @@ public class AdventureCountingSwitchesTileController : AdventureTileController
         switch (EntrySide)
         {
             case TileSideEnum.NorthSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(0);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
                 break;
             case TileSideEnum.SouthSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(1);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
                 break;
             case TileSideEnum.EastSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(2);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
                 break;
             case TileSideEnum.WestSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(3);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
                 break;
             default:
                 break;
@@ -262,16 +262,16 @@ public class AdventureCountingSwitchesTileController : AdventureTileController
         switch (ExitSide)
         {
             case TileSideEnum.NorthSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(0);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
                 break;
             case TileSideEnum.SouthSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(1);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
                 break;
             case TileSideEnum.EastSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(2);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
                 break;
             case TileSideEnum.WestSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(3);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
                 break;
             default:
                 break;

@@ -124,13 +124,13 @@ public class LetterMazeTileController : AdventureTileController
         {
             MazeGenerator.Cell cell = maze.CellAt(maze.Solution.CellPositionArray[i].x, maze.Solution.CellPositionArray[i].y);
 
-            if (cell.HasWall(0))
+            if (cell.HasWall(MazeGenerator.kNorthWall))
                 walls++;
-            if (cell.HasWall(1))
+            if (cell.HasWall(MazeGenerator.kSouthWall))
                 walls++;
-            if (cell.HasWall(2))
+            if (cell.HasWall(MazeGenerator.kEastWall))
                 walls++;
-            if (cell.HasWall(3))
+            if (cell.HasWall(MazeGenerator.kWestWall))
                 walls++;
         }
 

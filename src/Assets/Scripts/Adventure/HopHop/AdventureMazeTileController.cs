@@ -15,38 +15,38 @@ public class AdventureMazeTileController : AdventureTileController
 		switch (EntrySide)
 		{
 		case TileSideEnum.NorthSide:
-			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(0);
+			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
 			break;
 			
 		case TileSideEnum.SouthSide:
-			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(1);
+			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
 			break;
 			
 		case TileSideEnum.EastSide:
-			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(2);
+			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
 			break;
 			
 		case TileSideEnum.WestSide:
-			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(3);
+			maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
 			break;
 		}
 		
 		switch (ExitSide)
 		{
 		case TileSideEnum.NorthSide: 
-			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(0);
+			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
 			break;
 			
 		case TileSideEnum.SouthSide: 
-			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(1);
+			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
 			break;
 			
 		case TileSideEnum.EastSide: 
-			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(2);
+			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
 			break;
 			
 		case TileSideEnum.WestSide: 
-			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(3);
+			maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
 			break;
 		}
 

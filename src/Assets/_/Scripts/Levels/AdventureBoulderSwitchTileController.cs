@@ -77,10 +77,10 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 		case TileSideEnum.SouthSide:
 			for (int x = 0; x < maze.Width; x++)
 			{
-				maze.AddWall(x, maze.Height - 1, 1);
+				maze.AddWall(x, maze.Height - 1, MazeGenerator.kSouthWall);
 			}
 			int indexA = UnityEngine.Random.Range(1, maze.Width - 1);
-			maze.KnockDownWall(indexA, maze.Height - 1, 1);
+			maze.KnockDownWall(indexA, maze.Height - 1, MazeGenerator.kSouthWall);
 			boulderLocalPosition = CellPositionLocal(indexA, maze.Height - 2) + new Vector3(0, CellHeight * 0.5f, -200);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(indexA, maze.Height - 2);
@@ -98,10 +98,10 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 		case TileSideEnum.NorthSide:
 			for (int x = 0; x < maze.Width; x++)
 			{
-				maze.AddWall(x, 1, 1);
+				maze.AddWall(x, 1, MazeGenerator.kSouthWall);
 			}
 			int indexB = UnityEngine.Random.Range(1, maze.Width - 1);
-			maze.KnockDownWall(indexB, 1, 1);
+			maze.KnockDownWall(indexB, 1, MazeGenerator.kSouthWall);
 			boulderLocalPosition = CellPositionLocal(indexB, 1) + new Vector3(0, -CellHeight * 0.5f, -200);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(indexB, 1);
@@ -119,10 +119,10 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 		case TileSideEnum.WestSide:
 			for (int y = 0; y < maze.Height; y++)
 			{
-				maze.AddWall(maze.Width - 1, y, 3);
+				maze.AddWall(maze.Width - 1, y, MazeGenerator.kWestWall);
 			}
 			int indexC = UnityEngine.Random.Range(1, maze.Height - 1);
-			maze.KnockDownWall(maze.Width - 1, indexC, 3);
+			maze.KnockDownWall(maze.Width - 1, indexC, MazeGenerator.kWestWall);
 			
 			boulderLocalPosition = CellPositionLocal(maze.Width - 2, indexC) + new Vector3(+CellWidth * 0.5f, 0, -200);
 			boulderLocalEulerAngles = new Vector3(0, 0, 90);
@@ -142,10 +142,10 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 		case TileSideEnum.EastSide:
 			for (int y = 0; y < maze.Height; y++)
 			{
-				maze.AddWall(1, y, 3);
+				maze.AddWall(1, y, MazeGenerator.kWestWall);
 			}
 			int indexD = UnityEngine.Random.Range(1, maze.Height - 1);
-			maze.KnockDownWall(1, indexD, 3);
+			maze.KnockDownWall(1, indexD, MazeGenerator.kWestWall);
 
 			boulderLocalPosition = CellPositionLocal(1, indexD) + new Vector3(-CellWidth * 0.5f, 0, -200);
 			boulderLocalEulerAngles = new Vector3(0, 0, 90);

@@ -41,16 +41,16 @@ public class AdventureMosquitoWaterTileController : AdventureTileEmptyController
 		maze.RemovePossibleMistakes();
 
 		switch (EntrySide) {
-			case TileSideEnum.NorthSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, 0); break;
-			case TileSideEnum.SouthSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, 1); break;
-			case TileSideEnum.EastSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, 2); break;
-			case TileSideEnum.WestSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, 3); break;
+			case TileSideEnum.NorthSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, MazeGenerator.kNorthWall); break;
+			case TileSideEnum.SouthSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, MazeGenerator.kSouthWall); break;
+			case TileSideEnum.EastSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, MazeGenerator.kEastWall); break;
+			case TileSideEnum.WestSide: maze.KnockDownWall(maze.Solution.StartCellPosition.x, maze.Solution.StartCellPosition.y, MazeGenerator.kWestWall); break;
 		}
 		switch (ExitSide) {
-			case TileSideEnum.NorthSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, 0); break;
-			case TileSideEnum.SouthSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, 1); break;
-			case TileSideEnum.EastSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, 2); break;
-			case TileSideEnum.WestSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, 3); break;
+			case TileSideEnum.NorthSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, MazeGenerator.kNorthWall); break;
+			case TileSideEnum.SouthSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, MazeGenerator.kSouthWall); break;
+			case TileSideEnum.EastSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, MazeGenerator.kEastWall); break;
+			case TileSideEnum.WestSide: maze.KnockDownWall(maze.Solution.EndCellPosition.x, maze.Solution.EndCellPosition.y, MazeGenerator.kWestWall); break;
 		}
 
 		//

@@ -71,7 +71,7 @@ public class AdventureBoulderRiverTileController : AdventureTileEmptyController 
 		}
 
         for (int xIndex = 1; xIndex < mazeController.Maze.Width; xIndex++) {
-            mazeController.Maze.AddWall(xIndex, mazeController.Maze.Height - 1, 1);
+            mazeController.Maze.AddWall(xIndex, mazeController.Maze.Height - 1, MazeGenerator.kSouthWall);
         }
 
         PlaceEntrySign(Sign, CellPosition(EntryPosition), CellAt(EntryPosition), EntrySide);
@@ -171,10 +171,10 @@ public class AdventureBoulderRiverTileController : AdventureTileEmptyController 
                 case TileSideEnum.NorthSide:
                 break;
                 case TileSideEnum.SouthSide:
-                    mazeController.Maze.AddWall(4, 4, 1);
-                    mazeController.Maze.AddWall(3, 4, 1);
-                    mazeController.Maze.AddWall(2, 4, 1);
-                    mazeController.Maze.AddWall(1, 4, 1);
+                    mazeController.Maze.AddWall(4, 4, MazeGenerator.kSouthWall);
+                    mazeController.Maze.AddWall(3, 4, MazeGenerator.kSouthWall);
+                    mazeController.Maze.AddWall(2, 4, MazeGenerator.kSouthWall);
+                    mazeController.Maze.AddWall(1, 4, MazeGenerator.kSouthWall);
                 break;
                 case TileSideEnum.EastSide:
                 break;

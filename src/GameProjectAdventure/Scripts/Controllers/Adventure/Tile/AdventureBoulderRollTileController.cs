@@ -91,49 +91,49 @@ public class AdventureBoulderRollTileController : AdventureTileController {
         maze.KnockDownInnerWalls();
         switch (EntrySide) {
             case TileSideEnum.NorthSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(0);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
                 break;
             case TileSideEnum.SouthSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(1);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
                 break;
             case TileSideEnum.EastSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(2);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
                 break;
             case TileSideEnum.WestSide:
-                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(3);
+                maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
                 break;
         }
         switch (ExitSide) {
             case TileSideEnum.NorthSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(0);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kNorthWall);
                 break;
             case TileSideEnum.SouthSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(1);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kSouthWall);
                 break;
             case TileSideEnum.EastSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(2);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kEastWall);
                 break;
             case TileSideEnum.WestSide:
-                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(3);
+                maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(MazeGenerator.kWestWall);
                 break;
         }
         switch (crackMazeGatewaySide) {
             case TileSideEnum.EastSide:
             case TileSideEnum.WestSide:
                 for (int yIndex = 0; yIndex < maze.Height; yIndex++) {
-                    maze.KnockDownWall(0, yIndex, 3);
+                    maze.KnockDownWall(0, yIndex, MazeGenerator.kWestWall);
                 }
                 for (int yIndex = 0; yIndex < maze.Height; yIndex++) {
-                    maze.KnockDownWall(maze.Width - 1, yIndex, 2);
+                    maze.KnockDownWall(maze.Width - 1, yIndex, MazeGenerator.kEastWall);
                 }
                 break;
             case TileSideEnum.NorthSide:
             case TileSideEnum.SouthSide:
                 for (int xIndex = 0; xIndex < maze.Width; xIndex++) {
-                    maze.KnockDownWall(xIndex, maze.Height - 1, 0);
+                    maze.KnockDownWall(xIndex, maze.Height - 1, MazeGenerator.kNorthWall);
                 }
                 for (int xIndex = 0; xIndex < maze.Width; xIndex++) {
-                    maze.KnockDownWall(xIndex, 0, 1);
+                    maze.KnockDownWall(xIndex, 0, MazeGenerator.kSouthWall);
                 }
                 break;
         }

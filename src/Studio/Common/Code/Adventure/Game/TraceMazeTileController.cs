@@ -109,36 +109,36 @@ public class TraceMazeTileController : AdventureTileController
 
         if (EntrySide == TileSideEnum.EastSide)
         {
-            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, 2);
+            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, kEastWall);
         }
         if (EntrySide == TileSideEnum.WestSide)
         {
-            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, 3);
+            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, kWestWall);
         }
         if (EntrySide == TileSideEnum.SouthSide)
         {
-            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, 1);
+            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, kSouthWall);
         }
         if (EntrySide == TileSideEnum.NorthSide)
         {
-            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, 0);
+            mazeSolution.KnockDownWall(EntryPosition.X, EntryPosition.Y, kNorthWall);
         }
 
         if (ExitSide == TileSideEnum.EastSide)
         {
-            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, 2);
+            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, kEastWall);
         }
         if (ExitSide == TileSideEnum.WestSide)
         {
-            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, 3);
+            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, kWestWall);
         }
         if (ExitSide == TileSideEnum.SouthSide)
         {
-            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, 1);
+            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, kSouthWall);
         }
         if (ExitSide == TileSideEnum.NorthSide)
         {
-            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, 0);
+            mazeSolution.KnockDownWall(exitPosition.X, exitPosition.Y, kNorthWall);
         }
 
         TraceMazeMazeController mazeController = GetComponent<TraceMazeMazeController>();

@@ -119,19 +119,19 @@ public class NumberMazeMazeController : MazeController
         if (!isCorrect)
         {
             MazeGenerator.Cell cell = maze.CellAt(currentCellX, currentCellY);
-            if (deltaY == 1 && cell.HasWall(0))
+            if (deltaY == 1 && cell.HasWall(MazeGenerator.kNorthWall))
             {
                 yield break;
             }
-            if (deltaY == -1 && cell.HasWall(1))
+            if (deltaY == -1 && cell.HasWall(MazeGenerator.kSouthWall))
             {
                 yield break;
             }
-            if (deltaX == 1 && cell.HasWall(2))
+            if (deltaX == 1 && cell.HasWall(MazeGenerator.kEastWall))
             {
                 yield break;
             }
-            if (deltaX == -1 && cell.HasWall(3))
+            if (deltaX == -1 && cell.HasWall(MazeGenerator.kWestWall))
             {
                 yield break;
             }
@@ -442,8 +442,8 @@ public class NumberMazeMazeController : MazeController
                 cube.transform.localScale = new Vector3(cellWidth, cellHeight, 1f);
 
                 NumberMazeBlockController blockController = cube.GetComponent<NumberMazeBlockController>();
-                blockController.HasBorderTop = cell.HasWall(0);
-                blockController.HasBorderRight = cell.HasWall(2);
+                blockController.HasBorderTop = cell.HasWall(MazeGenerator.kNorthWall);
+                blockController.HasBorderRight = cell.HasWall(MazeGenerator.kEastWall);
                 blockController.AudioManager = this.AudioManager;
                 blockController.MazeController = this;
                 blocks[i, j] = blockController;

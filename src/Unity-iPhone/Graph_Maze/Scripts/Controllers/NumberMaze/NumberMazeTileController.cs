@@ -132,19 +132,19 @@ public class NumberMazeTileController : AdventureTileController
         for (int i = 1; i < maze.Solution.CellPositionCount - 1; i++)
         {
             MazeGenerator.Cell cell = maze.CellAt(maze.Solution.CellPositionArray[i].x, maze.Solution.CellPositionArray[i].y);
-            if (cell.HasWall(0))
+            if (cell.HasWall(MazeGenerator.kNorthWall))
             {
                 validDirectionCount ++;
             }
-            if (cell.HasWall(1))
+            if (cell.HasWall(MazeGenerator.kSouthWall))
             {
                 validDirectionCount ++;
             }
-            if (cell.HasWall(2))
+            if (cell.HasWall(MazeGenerator.kEastWall))
             {
                 validDirectionCount ++;
             }
-            if (cell.HasWall(3))
+            if (cell.HasWall(MazeGenerator.kWestWall))
             {
                 validDirectionCount ++;
             }
@@ -179,22 +179,22 @@ public class NumberMazeTileController : AdventureTileController
                 directionCount = 0;
 
                 // West
-                if (cell.HasWall(3) && shuffledCells[i].x > 0 && !isAnswerCell(maze, shuffledCells[i].x - 1, shuffledCells[i].y))
+                if (cell.HasWall(MazeGenerator.kWestWall) && shuffledCells[i].x > 0 && !isAnswerCell(maze, shuffledCells[i].x - 1, shuffledCells[i].y))
                 {
                     directions[directionCount++] = 3;
                 }
                 // East
-                if (cell.HasWall(2) && shuffledCells[i].x < maze.Width - 1 && !isAnswerCell(maze, shuffledCells[i].x + 1, shuffledCells[i].y))
+                if (cell.HasWall(MazeGenerator.kEastWall) && shuffledCells[i].x < maze.Width - 1 && !isAnswerCell(maze, shuffledCells[i].x + 1, shuffledCells[i].y))
                 {
                     directions[directionCount++] = 2;
                 }
                 // North
-                if (cell.HasWall(0) && shuffledCells[i].y < maze.Height - 1 && !isAnswerCell(maze, shuffledCells[i].x, shuffledCells[i].y + 1))
+                if (cell.HasWall(MazeGenerator.kNorthWall) && shuffledCells[i].y < maze.Height - 1 && !isAnswerCell(maze, shuffledCells[i].x, shuffledCells[i].y + 1))
                 {
                     directions[directionCount++] = 0;
                 }
                 // South
-                if (cell.HasWall(1) && shuffledCells[i].y > 0 && !isAnswerCell(maze, shuffledCells[i].x, shuffledCells[i].y - 1))
+                if (cell.HasWall(MazeGenerator.kSouthWall) && shuffledCells[i].y > 0 && !isAnswerCell(maze, shuffledCells[i].x, shuffledCells[i].y - 1))
                 {
                     directions[directionCount++] = 1;
                 }

@@ -38,30 +38,30 @@ public class AdventureGuardMazeTileController : AdventureTileController {
 
     switch (EntrySide) {
       case TileSideEnum.NorthSide:
-        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(0);
+        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(kNorthWall);
         break;
       case TileSideEnum.SouthSide:
-        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(1);
+        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(kSouthWall);
         break;
       case TileSideEnum.EastSide:
-        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(2);
+        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(kEastWall);
         break;
       case TileSideEnum.WestSide:
-        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(3);
+        maze.CellAt(EntryPosition.X, EntryPosition.Y).KnockDownWall(kWestWall);
         break;
     }
     switch (ExitSide) {
       case TileSideEnum.NorthSide:
-        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(0);
+        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(kNorthWall);
         break;
       case TileSideEnum.SouthSide:
-        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(1);
+        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(kSouthWall);
         break;
       case TileSideEnum.EastSide:
-        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(2);
+        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(kEastWall);
         break;
       case TileSideEnum.WestSide:
-        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(3);
+        maze.CellAt(ExitPosition.X, ExitPosition.Y).KnockDownWall(kWestWall);
         break;
     }
 
@@ -165,28 +165,28 @@ public class AdventureGuardMazeTileController : AdventureTileController {
 
     switch (side) {
       case TileSideEnum.NorthSide:
-        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, 0);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 0);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 3);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 2);
+        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, kNorthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kNorthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kWestWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kEastWall);
         break;
       case TileSideEnum.SouthSide:
-        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, 1);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 1);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 3);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 2);
+        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, kSouthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kSouthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kWestWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kEastWall);
         break;
       case TileSideEnum.WestSide:
-        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, 3);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 3);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 0);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 1);
+        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, kWestWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kWestWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kNorthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kSouthWall);
         break;
       case TileSideEnum.EastSide:
-        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, 2);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 2);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 0);
-        maze.AddWall(guardCellPosition.x, guardCellPosition.y, 1);
+        maze.KnockDownWall(solutionCellPosition.x, solutionCellPosition.y, kEastWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kEastWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kNorthWall);
+        maze.AddWall(guardCellPosition.x, guardCellPosition.y, kSouthWall);
         break;
     }
 

@@ -73,7 +73,7 @@ public class AdventureGuardKeyTileController : AdventureTileEmptyController {
     Maze maze = mazeController.Maze;
     for (int x = 1; x < maze.Width - 1; x++) {
       for (int y = 0; y < maze.Height - 1; y++) {
-        maze.AddWall(x, y, 0);
+        maze.AddWall(x, y, kNorthWall);
       }
     }
 
