@@ -29,11 +29,11 @@ public class StencilBeeBugController : FlyingBugController, IStencilBug, Paralla
 	
 	#region ParallaxController implementation
 	void ParallaxController.UpdateParallax(Vector3 cameraPosition, float cameraZoom) {
-		Vector3 birdPosition = transform.position;
-		Vector3 parallaxOffset = birdPosition - cameraPosition;
+		Vector3 bugPosition = transform.position;
+		Vector3 parallaxOffset = bugPosition - cameraPosition;
 		parallaxOffset.z = 1.0f;
 		if (shadowTransform != null) {
-			shadowTransform.position = birdPosition + parallaxOffset * 0.4f;
+			shadowTransform.position = bugPosition + parallaxOffset * 0.4f;
 			shadowTransform.eulerAngles = transform.eulerAngles;
 		}
 	}

@@ -11,10 +11,10 @@ public class StencilDragonflyBugController : DragonflyController, IStencilBug, P
 		if (shadowTransform == null)
 			return;		// no parallax for this one
 		
-		Vector3 birdPosition = transform.position;
-		Vector3 parallaxOffset = birdPosition - cameraPosition;
+		Vector3 bugPosition = transform.position;
+		Vector3 parallaxOffset = bugPosition - cameraPosition;
 		parallaxOffset.z = 1.0f;
-		shadowTransform.position = birdPosition + parallaxOffset * 0.4f;
+		shadowTransform.position = bugPosition + parallaxOffset * 0.4f;
 		shadowTransform.eulerAngles = transform.eulerAngles;
 	}
 	

@@ -54,32 +54,32 @@ public class ActorController : MonoBehaviour
 		
 		if ((walkingBugController == null) && (flyingBugController == null))
 		{
-			walkingBugController = gameObject.GetComponent<WalkingBugController>() as WalkingBugController;
+			walkingBugController = gameObject.GetComponent<WalkingBugController>();
 		}
 		
 		if ((flyingBugController == null) && (walkingBugController == null))
 		{
-			flyingBugController = gameObject.GetComponent<FlyingBugController>() as FlyingBugController;
+			flyingBugController = gameObject.GetComponent<FlyingBugController>();
 		}
 		
 		if (hitController == null)
 		{
-			hitController = gameObject.GetComponent<BugHitController>() as BugHitController;
+			hitController = gameObject.GetComponent<BugHitController>();
 		}
 		
 		if (sleepController == null)
 		{
-			sleepController = gameObject.GetComponent<BugSleepController>() as BugSleepController;
+			sleepController = gameObject.GetComponent<BugSleepController>();
 		}
 		
 		if (guardController == null)
 		{
-			guardController = gameObject.GetComponent<BugGuardController>() as BugGuardController;
+			guardController = gameObject.GetComponent<BugGuardController>();
 		}
 
 		if (touchController == null)
 		{
-			touchController = gameObject.GetComponent<BugTouchController>() as BugTouchController;
+			touchController = gameObject.GetComponent<BugTouchController>();
 		}
 		
 		isGroundBug = walkingBugController != null;

@@ -63,14 +63,14 @@ public class BeeController : FlyingBugController
 	{
 		this.flyingIsFlapOut = !this.flyingIsFlapOut;
 		
-		float attributeOffset = UnityEngine.Random.value * 20;
+		float randomAngle = UnityEngine.Random.value * 20;
 		
 		Vector3 temp = this.transformWingLeftBlurREF.localEulerAngles;
-		temp.z = (this.flyingIsFlapOut ? 0 : -15) + attributeOffset;
+		temp.z = (this.flyingIsFlapOut ? 0 : -15) + randomAngle;
 		this.transformWingLeftBlurREF.localEulerAngles = temp;
 		
 		temp = this.transformWingRightBlurREF.localEulerAngles;
-		temp.z = (this.flyingIsFlapOut ? 0 : 15) - attributeOffset;
+		temp.z = (this.flyingIsFlapOut ? 0 : 15) - randomAngle;
 		this.transformWingRightBlurREF.localEulerAngles = temp;
 	}
 	
@@ -79,9 +79,9 @@ public class BeeController : FlyingBugController
 		float angleOffset = UnityEngine.Random.Range(3f, 4f);
 		this.waggleDuration = UnityEngine.Random.Range(0.15f, 0.25f);
 		
-		float deltaZ = this.transformREF.eulerAngles.z;
-		this.waggleAngle1 = deltaZ - angleOffset;
-		this.waggleAngle2 = deltaZ + angleOffset;
+		float currentAngle = this.transformREF.eulerAngles.z;
+		this.waggleAngle1 = currentAngle - angleOffset;
+		this.waggleAngle2 = currentAngle + angleOffset;
 	}
 	
 	public void WaggleOnce()
@@ -169,9 +169,9 @@ public class BeeController : FlyingBugController
 				float angleOffset = UnityEngine.Random.Range(3f, 4f);
 				this.waggleDuration = UnityEngine.Random.Range(0.15f, 0.25f);
 				
-				float deltaZ = this.transformREF.eulerAngles.z;
-				this.waggleAngle1 = deltaZ - angleOffset;
-				this.waggleAngle2 = deltaZ + angleOffset;
+				float currentAngle = this.transformREF.eulerAngles.z;
+				this.waggleAngle1 = currentAngle - angleOffset;
+				this.waggleAngle2 = currentAngle + angleOffset;
 				
 				StartCoroutine(_update());
 			}

@@ -247,8 +247,7 @@ public class BugGuardController : MonoBehaviour
 						Vector3 offset = hit.point - transform.position;
 						
 						// Compute angle from offset.
-						const float toDegrees = (180.0f / Mathf.PI);
-						float angleSight = Mathf.Atan2(offset.y, offset.x) * toDegrees;
+						float angleSight = Mathf.Atan2(offset.y, offset.x) * Mathf.Rad2Deg;
 						float angleFacing = transformRef.eulerAngles.z + 90;
 						float deltaAngle = Mathf.Abs(Mathf.DeltaAngle(angleSight, angleFacing));
 						if (deltaAngle <= SightAngle)

@@ -341,15 +341,14 @@ public class BugTouchController : MonoBehaviour {
 	private bool hitsCollider(Vector3 position, float angle, float distance) {
 		
 		// OPTIMIZATION - Derive angle cached instead of remaking it.
-		const float kAngleToRadians = 0.017453292f;
-		float radians = angle * kAngleToRadians;
-		Vector3 derivedAngle = new Vector3(Mathf.Cos(radians), Mathf.Sin(radians), 0);
+		float radians = angle * Mathf.Deg2Rad;
+		Vector3 direction = new Vector3(Mathf.Cos(radians), Mathf.Sin(radians), 0);
 		
 				
 		// OPTIMIZATION - Raycast is faster than iterating collider boundary points
-		const int finalMask = 1 << 10; // BARRIER
+		const int barrierMask = 1 << 10; // BARRIER
 		RaycastHit hit;
-		if (Physics.Raycast(position, derivedAngle, out hit, distance, finalMask)) return true;
+		if (Physics.Raycast(position, direction, out hit, distance, barrierMask)) return true;
 		return false;
 	}
 	

@@ -22,7 +22,7 @@ public class BumbleTopDownController : FlyingBugController
 	private Transform shadowTransform;
 	private float shadowOffset;
 	private Vector3 shadowAngle = new Vector3(1, -0.66f, 0);
-	private float shadowHeightFactor = 8;
+	private float shadowHeightFactor = kShadowFlyHeightFactor;
 	
 	public void Awake()
 	{

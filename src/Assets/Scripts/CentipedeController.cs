@@ -177,10 +177,10 @@ public class CentipedeController : WalkingBugController {
 	private Vector3 ProjectPoint(Vector3 position, float angle, float distance) {
 		
 		// Find the distance between two body parts facing opposite angles
-		Vector3 offset = position;
-		offset.x += (float)Mathf.Cos(0.017453292f * angle) * distance;
-		offset.y += (float)Mathf.Sin(0.017453292f * angle) * distance;
-		return offset;
+		Vector3 projection = position;
+		projection.x += Mathf.Cos(Mathf.Deg2Rad * angle) * distance;
+		projection.y += Mathf.Sin(Mathf.Deg2Rad * angle) * distance;
+		return projection;
 	}
 	
 	/// <summary>

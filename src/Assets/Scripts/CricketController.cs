@@ -145,9 +145,7 @@ public class CricketController : WalkingBugController
         {
             time = Mathf.Clamp01(time + Time.deltaTime / duration);
             
-            Vector3 destinationPosition = endPosition;
-
-            this.transform.position = Vector3.Lerp(startPosition, destinationPosition, time);
+            this.transform.position = Vector3.Lerp(startPosition, endPosition, time);
             
             float scaleCurve = 1 - Mathf.Abs(time-0.5f)*2;
             this.transform.localScale = bugScale * (1 + (scaleCurve * 0.5f));

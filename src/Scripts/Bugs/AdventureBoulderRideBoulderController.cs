@@ -23,7 +23,7 @@ public class AdventureBoulderRideBoulderController : AdventureBoulderController
 	{
 	    base.Awake();
 	    
-        bugTransform = transfromRef.FindChild("BugPivot");
+        bugTransform = transformRef.FindChild("BugPivot");
         bugController = bugTransform.GetComponentInChildren<WalkingBugController>();
 	}
 
@@ -72,7 +72,7 @@ public class AdventureBoulderRideBoulderController : AdventureBoulderController
                 vector = chasingTarget.position;
             }
     
-            Vector3 direction = vector - transfromRef.position;
+            Vector3 direction = vector - transformRef.position;
             direction.z = 0f;
             direction.Normalize();
             Vector3 force = direction * trackForce;

@@ -114,8 +114,8 @@ public class SwarmingBugController : BugController {
             swarmVelocity.Normalize();
             swarmVelocity *= swarmSpeed;
     
-            float changeInAngle = Mathf.Atan2(swarmVelocity.y, swarmVelocity.x) * Mathf.Rad2Deg + facingAngle;
-            transformREF.localEulerAngles = new Vector3(0, 0, changeInAngle);
+            float headingAngle = Mathf.Atan2(swarmVelocity.y, swarmVelocity.x) * Mathf.Rad2Deg + facingAngle;
+            transformREF.localEulerAngles = new Vector3(0, 0, headingAngle);
     
             Vector3 position = transformREF.position;
             position += swarmVelocity * Time.deltaTime;
@@ -180,8 +180,8 @@ public class SwarmingBugController : BugController {
             velocity.Normalize();
             velocity *= speed;
 
-            float changeInAngle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg + facingAngle;
-            transformREF.localEulerAngles = new Vector3(0, 0, changeInAngle);
+            float headingAngle = Mathf.Atan2(velocity.y, velocity.x) * Mathf.Rad2Deg + facingAngle;
+            transformREF.localEulerAngles = new Vector3(0, 0, headingAngle);
 
             Vector3 position = transformREF.position;
             position += velocity * Time.deltaTime;

@@ -31,7 +31,7 @@ public class AdventureBoulderRollBoulderController : AdventureBoulderController 
 
     private void FixedUpdate() {
         if (isChasing) {
-            Vector3 position = transfromRef.position;
+            Vector3 position = transformRef.position;
 
             Vector3 difference = targetPosition - position;
             difference.z = 0;
