@@ -542,9 +542,9 @@ public class MazeGenerator
 			for (int i = 0; i < pathSolution.CellPositionArray.Length; ++i)
 				pathSolution.CellPositionArray[i] = new CellPosition(-1, -1);
 			
-			for (int x = 0; x < 20; ++x)
+			for (int x = 0; x < kMaxWidth; ++x)
 			{
-				for (int y = 0; y < 20;++y)
+				for (int y = 0; y < kMaxHeight;++y)
 					solutionWeightArray[x, y] = 9999;
 			}
 			pathSolution.CellPositionArray[pathSolution.CellPositionCount++] = pathSolution.StartCellPosition;
@@ -656,9 +656,9 @@ public class MazeGenerator
 			Solution.CellPositionCount = 0;
 			Solution.PossibleMistakeCount = 0;
 			
-			for (int x = 0; x < 20; ++x)
+			for (int x = 0; x < kMaxWidth; ++x)
 			{
-				for (int y = 0; y < 20;++y)
+				for (int y = 0; y < kMaxHeight;++y)
 					solutionWeightArray[x, y] = 9999;
 			}
 			

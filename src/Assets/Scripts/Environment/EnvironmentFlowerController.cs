@@ -71,8 +71,8 @@ public class DesertCactusController : EnvironmentFlowerController, ParallaxContr
             var sprite = parts.GetComponent<tk2dSprite>();
             sprite.SetSprite(spriteName);
 
-            ShadowController xxx = parts.GetComponent<ShadowController>();
-            xxx.ReinitializeShadow();
+            ShadowController shadow = parts.GetComponent<ShadowController>();
+            shadow.ReinitializeShadow();
         }
     }
 }

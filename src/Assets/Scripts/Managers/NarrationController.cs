@@ -422,18 +422,18 @@ public class NarrationController : MonoBehaviour
 		}
 	}
 		
-	static byte gettindeCloseIndex = 99; // invalid enum
+	static byte gettingCloseIndex = 99; // invalid enum
 	
 	public IEnumerator GettingClose(float delay) 
 	{				
 		yield return new WaitForSeconds(delay);
 	
-		if (gettindeCloseIndex > 1) 
+		if (gettingCloseIndex > 1) 
 		{
-			gettindeCloseIndex = (byte) Random.Range(0, 2);
+			gettingCloseIndex = (byte) Random.Range(0, 2);
 		}
 		
-		switch (gettindeCloseIndex) 
+		switch (gettingCloseIndex) 
 		{
 			case 0:
 				yield return StartCoroutine(resourcePlay("en/You're getting close", kVolume));
@@ -444,7 +444,7 @@ public class NarrationController : MonoBehaviour
 				break;		
 		}
 		
-		gettindeCloseIndex = (byte) ((gettindeCloseIndex + 1) % 2);
+		gettingCloseIndex = (byte) ((gettingCloseIndex + 1) % 2);
 	}					
 	
 	// VictoryScene

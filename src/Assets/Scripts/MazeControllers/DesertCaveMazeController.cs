@@ -134,11 +134,11 @@ public class DesertCaveMazeController : MazeController
             float percent = ((float)i) / ((float)count);
             Vector3 boundaryPosition = fromPosition + vectorForBoundary * percent;
             
-            bool tooCloseToOtherObstacle = true;
+            bool canPlace = true;
             foreach (Transform neighborTransform in boundaryTransform) {
                 Vector3 vectorToBoundary = neighborTransform.localPosition - boundaryPosition;
                 if (vectorToBoundary.magnitude < itemSpacing * 0.5f) {
-                    tooCloseToOtherObstacle = false;
+                    canPlace = false;
                     break;
                 }
             }
@@ -150,7 +150,7 @@ public class DesertCaveMazeController : MazeController
                 isCloseToEnd = true;
             }
             
-            if (tooCloseToOtherObstacle) {
+            if (canPlace) {
                 randomObstacleForPosition(boundaryPosition, isCloseToEnd);
             }
         }

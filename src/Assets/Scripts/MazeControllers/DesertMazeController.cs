@@ -144,14 +144,14 @@ public class DesertMazeController : MazeController
 
         // Set parallax view manager
         if (obstacleType == ObstacleTypeEnum.CactusObstacle) {
-            EnvironmentFlowerController xxx = instance.GetComponent<EnvironmentFlowerController>();
-            if (xxx != null) {
-                xxx.ParallaxManager = DefaultParallaxManager;
+            EnvironmentFlowerController flowerController = instance.GetComponent<EnvironmentFlowerController>();
+            if (flowerController != null) {
+                flowerController.ParallaxManager = DefaultParallaxManager;
             }
         } else {
-            ShadowController xxx = instance.GetComponent<ShadowController>();
-            if (xxx != null) {
-                xxx.ParallaxManager = DefaultParallaxManager;
+            ShadowController shadowController = instance.GetComponent<ShadowController>();
+            if (shadowController != null) {
+                shadowController.ParallaxManager = DefaultParallaxManager;
             }
         }
 
@@ -207,11 +207,11 @@ public class DesertMazeController : MazeController
             float percent = ((float)i) / ((float)count);
             Vector3 boundaryPosition = fromPosition + vectorForBoundary * percent;
             
-            bool tooCloseToOtherObstacle = true;
+            bool canPlace = true;
             foreach (Transform neighborTransform in boundaryTransform) {
                 Vector3 vectorToBoundary = neighborTransform.localPosition - boundaryPosition;
                 if (vectorToBoundary.magnitude < itemSpacing * 0.5f) {
-                    tooCloseToOtherObstacle = false;
+                    canPlace = false;
                     break;
                 }
             }
@@ -223,7 +223,7 @@ public class DesertMazeController : MazeController
                 isCloseToEnd = true;
             }
             
-            if (tooCloseToOtherObstacle) {
+            if (canPlace) {
                 randomObstacleForPosition(boundaryPosition, isCloseToEnd);
             }
         }

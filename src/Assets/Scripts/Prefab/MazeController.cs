@@ -243,7 +243,7 @@ public class MazeController : MonoBehaviour
             boundaryBuild(boundary);
         
         shadowLayer = 
-            GetComponentInChildren<ShadowLayerController>() as ShadowLayerController;
+            GetComponentInChildren<ShadowLayerController>();
 
         if (shadowLayer != null)
             shadowLayer.ParallaxManager = DefaultParallaxManager;

@@ -290,7 +290,7 @@ public class GardenRingController : MonoBehaviour {
 		
 		for (int i = 0; i <= steps; i++)
 		{
-			float distanceFactor = (float)i / (float)steps;
+			float distanceFactor = (float)i / steps;
 			
 			Vector3 stepPosition = fromPosition + (vectorInTarget * distanceFactor);
 			bool validOption = true;

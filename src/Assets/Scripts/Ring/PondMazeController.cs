@@ -105,9 +105,9 @@ public class PondMazeController : MazeController {
 	{
 		ObstacleTypeEnum randomizedObstacleType = randomObstacleTypeForPosition(position);
 		
-		bool canPlaceFlower = (closestDistanceToObstacleTypeFromPoint(ObstacleTypeEnum.RockObstacle, position) > kMinRockDistance);
+		bool canPlaceRock = (closestDistanceToObstacleTypeFromPoint(ObstacleTypeEnum.RockObstacle, position) > kMinRockDistance);
 		
-		if (! canPlaceFlower)
+		if (! canPlaceRock)
 		{
 			return;
 		}
@@ -128,7 +128,7 @@ public class PondMazeController : MazeController {
 		
 		for (int i = 0; i <= steps; i++)
 		{
-			float distanceFactor = (float)i / (float)steps;
+			float distanceFactor = (float)i / steps;
 			
 			Vector3 stepPosition = fromPosition + (vectorInTarget * distanceFactor);
 			bool validOption = true;

@@ -265,7 +265,7 @@ public class PraireMazeController : MazeController {
 		
 		for (int i = 0; i <= steps; i++)
 		{
-			float distanceFactor = (float)i / (float)steps;
+			float distanceFactor = (float)i / steps;
 			
 			Vector3 stepPosition = fromPosition + (vectorInTarget * distanceFactor);
 			bool validOption = true;

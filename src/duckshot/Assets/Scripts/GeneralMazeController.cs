@@ -411,9 +411,9 @@ public class GeneralMazeController : MonoBehaviour {
 		float count = Mathf.Round(distance/spacing);
 		float spaceSize = distance/count;
 		for (int i = 0; i <= count; i++) {
-			float distanceFromCenter = i/count;
+			float fraction = i/count;
 			
-			Vector3 subPosition = from + delta*distanceFromCenter;
+			Vector3 subPosition = from + delta*fraction;
 			
 			bool overlaps = false;
 			foreach (Transform child in boundaryTransform) {

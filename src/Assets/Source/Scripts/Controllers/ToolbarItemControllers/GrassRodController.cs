@@ -58,13 +58,13 @@ public class GrassRodController : MonoBehaviour
 	
 	private void addWeed(Vector3 position)
 	{
-		var sparklePrefab = WeedPrefabs[Random.Range(0, WeedPrefabs.Length)];
-		var sparkle = Instantiate(sparklePrefab) as GameObject;
-		sparkle.SetActive(true);
-		sparkle.transform.parent = weedsTransform;
+		var weedPrefab = WeedPrefabs[Random.Range(0, WeedPrefabs.Length)];
+		var weed = Instantiate(weedPrefab) as GameObject;
+		weed.SetActive(true);
+		weed.transform.parent = weedsTransform;
 
-		sparkle.transform.localPosition = position;
-		sparkle.transform.Rotate(0, 0, Random.value * 360);
-		sparkle.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
+		weed.transform.localPosition = position;
+		weed.transform.Rotate(0, 0, Random.value * 360);
+		weed.transform.localScale = new Vector3(1.0f, 1.0f, 1.0f);
 	}
 }
