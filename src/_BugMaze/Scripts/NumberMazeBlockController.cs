@@ -14,8 +14,8 @@ public class NumberMazeBlockController : MonoBehaviour {
 
     public GameObject[] RockPrefabs;
 
-    private const float kChanceOfCornerWeed = 0.5f;
-    private const float kChanceOfLinearWeed = 0.8f;
+    private const float kChanceOfCornerRock = 0.5f;
+    private const float kChanceOfLinearRock = 0.8f;
 
     public Color HighlightColor = Color.white;
 
@@ -96,42 +96,42 @@ public class NumberMazeBlockController : MonoBehaviour {
         BorderBottom.Translate(0, 0, -Random.value);
         BorderTop.Translate(0, 0, -Random.value);
 
-        if (Random.value < 0.5f)
+        if (Random.value < kChanceOfCornerRock)
         {
             addRock(BorderTop, new Vector3(225, 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < 0.5f)
+        if (Random.value < kChanceOfCornerRock)
         {
             addRock(BorderRight, new Vector3(225, 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < 0.5f)
+        if (Random.value < kChanceOfCornerRock)
         {
             addRock(BorderBottom, new Vector3(225, 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < 0.5f)
+        if (Random.value < kChanceOfCornerRock)
         {
             addRock(BorderLeft, new Vector3(225, 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < kChanceOfLinearWeed)
+        if (Random.value < kChanceOfLinearRock)
         {
             addRock(BorderTop, new Vector3(Random.Range(-100, 100), 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < kChanceOfLinearWeed)
+        if (Random.value < kChanceOfLinearRock)
         {
             addRock(BorderRight, new Vector3(Random.Range(-100, 100), 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < kChanceOfLinearWeed)
+        if (Random.value < kChanceOfLinearRock)
         {
             addRock(BorderBottom, new Vector3(Random.Range(-100, 100), 0, 0), Random.Range(0, RockPrefabs.Length));
         }
 
-        if (Random.value < kChanceOfLinearWeed)
+        if (Random.value < kChanceOfLinearRock)
         {
             addRock(BorderLeft, new Vector3(Random.Range(-100, 100), 0, 0), Random.Range(0, RockPrefabs.Length));
         }

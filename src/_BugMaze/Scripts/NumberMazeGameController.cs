@@ -9,10 +9,10 @@ public class NumberMazeGameController : AdventureGameController {
 
     protected override void initialize()
     {
-        GameObject loader = GameObject.Find("UI Camera");
-        if (loader != null)
+        GameObject uiObject = GameObject.Find("UI Camera");
+        if (uiObject != null)
         {
-            uiCamera = loader.camera;
+            uiCamera = uiObject.camera;
         }
 
         GameObject bug = GameObject.Find("Bug");
@@ -50,22 +50,22 @@ public class NumberMazeGameController : AdventureGameController {
         Pause = GameObject.FindObjectOfType<PauseController>();
 
 
-        loader = GameObject.Find("UI Camera/Pause");
-        if (loader != null)
+        uiObject = GameObject.Find("UI Camera/Pause");
+        if (uiObject != null)
         {
-            pauseCollider = loader.collider;
+            pauseCollider = uiObject.collider;
         }
 
-        loader = GameObject.Find("UI Camera/Explore");
-        if (loader != null)
+        uiObject = GameObject.Find("UI Camera/Explore");
+        if (uiObject != null)
         {
-            exploreCollider = loader.collider;
+            exploreCollider = uiObject.collider;
         }
 
-        loader = GameObject.Find("UI Camera/Help");
-        if (loader != null)
+        uiObject = GameObject.Find("UI Camera/Help");
+        if (uiObject != null)
         {
-            helpCollider = loader.collider;
+            helpCollider = uiObject.collider;
         }
 
         // audio

@@ -269,10 +269,10 @@ public class ColorMazeMazeController : MazeController {
         endCellY = maze.Solution.EndCellPosition.y;
         
         MazeGenerator.CellPosition cellPosition = maze.Solution.CellPositionArray [1];
-        Vector3 positionBefore = PositionOfCellLocal (cellPosition.x, cellPosition.y);
+        Vector3 positionNext = PositionOfCellLocal (cellPosition.x, cellPosition.y);
         Vector3 positionNow = PositionOfCellLocal (currentCellX, currentCellY);
         
-        float angleToNextTile = PathController.AngleBetween (positionNow, positionBefore);
+        float angleToNextTile = PathController.AngleBetween (positionNow, positionNext);
         GameObject obj = Instantiate (ArrowPrefab) as GameObject;
         obj.transform.parent = transform;
         obj.transform.localPosition = positionNow + new Vector3 (0.0f, 0.0f, -5.0f);

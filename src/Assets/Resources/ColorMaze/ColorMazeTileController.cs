@@ -172,15 +172,15 @@ public class ColorMazeTileController : AdventureTileController {
         controller.IsEnabled = false;
         
         HistoryBarController.Bar.SpacerInterval = levelPattern.Length;
-        ((ColorMazeMazeController)controller).Highlight (levelShowCount);
+        controller.Highlight (levelShowCount);
         
         sizeWidth = mazeWidth;
         sizeHeight = mazeHeight;
         
-       ((ColorMazeMazeController)controller).AddColors ();
+       controller.AddColors ();
         
-        ((ColorMazeMazeController)controller).GameController = gameController;
-        ((ColorMazeMazeController)controller).Bug = gameController.Bug.GetComponent <WalkingBugController> ();
+        controller.GameController = gameController;
+        controller.Bug = gameController.Bug.GetComponent <WalkingBugController> ();
     
         gameController.Bug.IsEnabled = false;
         
@@ -211,7 +211,7 @@ public class ColorMazeTileController : AdventureTileController {
         yield return new WaitForSeconds (0.5f);
         
         Vector3 homePosition = CellPosition (EntryPosition.X, EntryPosition.Y);
-        homePosition.z = -50.0f;
+        homePosition.z = kEnvironmentBugZ;
         yield return StartCoroutine (HelperPickupAndMove (homePosition));
         gameController.IsEnabled = true;
     }

@@ -410,8 +410,8 @@ public class LetterMazeMazeController : MazeController
             }
         }
 
-        LetterMazeBlockController[] directAncestor = new LetterMazeBlockController[4];
-        int ancestorCount = 0;
+        LetterMazeBlockController[] neighbors = new LetterMazeBlockController[4];
+        int neighborCount = 0;
 
         for (int x = 0; x < maze.Width; x++)
         {
@@ -420,23 +420,23 @@ public class LetterMazeMazeController : MazeController
                 if (blocks[x, y].IsAnswer)
                     continue;
 
-                ancestorCount = 0;
+                neighborCount = 0;
 
                 if (x > 0)
                 {
-                    directAncestor[ancestorCount++] = blocks[x - 1, y];
+                    neighbors[neighborCount++] = blocks[x - 1, y];
                 }
                 if (x < maze.Width - 1)
                 {
-                    directAncestor[ancestorCount++] = blocks[x + 1, y];
+                    neighbors[neighborCount++] = blocks[x + 1, y];
                 }
                 if (y > 0)
                 {
-                    directAncestor[ancestorCount++] = blocks[x, y - 1];
+                    neighbors[neighborCount++] = blocks[x, y - 1];
                 }
                 if (y < maze.Height - 1)
                 {
-                    directAncestor[ancestorCount++] = blocks[x, y + 1];
+                    neighbors[neighborCount++] = blocks[x, y + 1];
                 }
 
                 string answer = null;
@@ -444,12 +444,12 @@ public class LetterMazeMazeController : MazeController
                 {
                     answer = PossibleAnswers[Random.Range(0, PossibleAnswers.Length)];
 
-                    for (int i = 0; i < ancestorCount; i++)
+                    for (int i = 0; i < neighborCount; i++)
                     {
-                        if (directAncestor[i].AnswerIndex < Answers.Length - 1)
+                        if (neighbors[i].AnswerIndex < Answers.Length - 1)
                         {
-                            string ancestorAnswer = Answers[directAncestor[i].AnswerIndex + 1];
-                            if (string.Equals(answer, ancestorAnswer, System.StringComparison.OrdinalIgnoreCase))
+                            string neighborNextAnswer = Answers[neighbors[i].AnswerIndex + 1];
+                            if (string.Equals(answer, neighborNextAnswer, System.StringComparison.OrdinalIgnoreCase))
                             {
                                 answer = null;
                             }

@@ -209,8 +209,7 @@ public class LetterMazeGameController : AdventureGameController
       g.SetActive(true);
       Transform t = g.transform;
       
-      // Always cast to a type so we can control configuration
-      LetterMazeTileController tc = g.GetComponent<LetterMazeTileController>() as LetterMazeTileController;
+      LetterMazeTileController tc = g.GetComponent<LetterMazeTileController>();
       
       tc.GameController = this;
       tc.TileIndex = index;

@@ -35,8 +35,8 @@ public class TraceMazeMazeController : MazeController {
 		{
 			if (childTransform.name == "Connector")
 			{
-				var offet = localPosition - childTransform.localPosition;
-				if (offet.magnitude < 20f)
+				var offset = localPosition - childTransform.localPosition;
+				if (offset.magnitude < 20f)
 				{
 					return;
 				}

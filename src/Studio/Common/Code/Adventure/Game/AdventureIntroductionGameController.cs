@@ -27,7 +27,7 @@ public class AdventureIntroductionGameController : AdventureGameController
     {
         get
         {
-            AdventureTileController tileController = FindObjectOfType<AdventureTileController>() as AdventureTileController;
+            AdventureTileController tileController = FindObjectOfType<AdventureTileController>();
             tileController.GameController = this;
             tileController.EntrySide = TileSideEnum.SouthSide;
             tileController.ExitSide = TileSideEnum.WestSide;
@@ -40,7 +40,7 @@ public class AdventureIntroductionGameController : AdventureGameController
     {
         get
         {
-            AdventureTransitionController transition = FindObjectOfType<AdventureTransitionController>() as AdventureTransitionController;
+            AdventureTransitionController transition = FindObjectOfType<AdventureTransitionController>();
             if (transition != null)
             {
                 transition.GameController = this;

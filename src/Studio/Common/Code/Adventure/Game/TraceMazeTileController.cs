@@ -48,7 +48,7 @@ public class TraceMazeTileController : AdventureTileController
     private const float kLineZ = -150f;
     private const int kMaxTracePoints = 1000;
     private const float kMinTraceDistance = 50f;
-    private const int kMaxSwitches = 20;
+    private const int kMazeCandidateCount = 20;
     private const float kCellWidth = 450f;
     private const float kCellHeight = 450f;
     private const float kDizzyDetectDuration = 1.5f;
@@ -76,7 +76,7 @@ public class TraceMazeTileController : AdventureTileController
         }
 
         Maze mazeSolution = null;
-        for (int i = 0; i < kMaxSwitches; i++)
+        for (int i = 0; i < kMazeCandidateCount; i++)
         {
             TileSideEnum theExitSide = this.ExitSide;
             if (theExitSide == TileSideEnum.Unknown)
@@ -104,8 +104,8 @@ public class TraceMazeTileController : AdventureTileController
             }
         }
 
-        exitPosition = new TilePositionStruct((int)mazeSolution.Solution.EndCellPosition.x,
-                                              (int)mazeSolution.Solution.EndCellPosition.y);
+        exitPosition = new TilePositionStruct(mazeSolution.Solution.EndCellPosition.x,
+                                              mazeSolution.Solution.EndCellPosition.y);
 
         if (EntrySide == TileSideEnum.EastSide)
         {
@@ -217,29 +217,29 @@ public class TraceMazeTileController : AdventureTileController
             trapObject.SetActive(true);
 
             MazeGenerator.CellPosition randomCellPosition = randomSwitchPositions[i + switchCount];
-            Vector3 switchPosition = CellPosition(randomCellPosition.x,
-                                                  randomCellPosition.y);
-            switchPosition.z = -25f;
+            Vector3 trapPosition = CellPosition(randomCellPosition.x,
+                                                randomCellPosition.y);
+            trapPosition.z = -25f;
             switch (UnityEngine.Random.Range(0, 4))
             {
             case 0:
-                switchPosition.x += CellWidth * 0.25f;
-                switchPosition.y += CellHeight * 0.25f;
+                trapPosition.x += CellWidth * 0.25f;
+                trapPosition.y += CellHeight * 0.25f;
                 break;
             case 1:
-                switchPosition.x -= CellWidth * 0.25f;
-                switchPosition.y += CellHeight * 0.25f;
+                trapPosition.x -= CellWidth * 0.25f;
+                trapPosition.y += CellHeight * 0.25f;
                 break;
             case 2:
-                switchPosition.x += CellWidth * 0.25f;
-                switchPosition.y -= CellHeight * 0.25f;
+                trapPosition.x += CellWidth * 0.25f;
+                trapPosition.y -= CellHeight * 0.25f;
                 break;
             case 3:
-                switchPosition.x -= CellWidth * 0.25f;
-                switchPosition.y -= CellHeight * 0.25f;
+                trapPosition.x -= CellWidth * 0.25f;
+                trapPosition.y -= CellHeight * 0.25f;
                 break;
             }
-            trapObject.transform.position = switchPosition;
+            trapObject.transform.position = trapPosition;
 
             AdventureTrapFloorController trapController = trapObject.GetComponent<AdventureTrapFloorController>();
             trapController.OnSprung += OnSprung;

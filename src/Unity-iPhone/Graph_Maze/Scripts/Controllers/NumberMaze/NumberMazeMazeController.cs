@@ -347,12 +347,12 @@ public class NumberMazeMazeController : MazeController
 
         // Starting arrow
         MazeGenerator.CellPosition cellPosition = maze.Solution.CellPositionArray[1];
-        Vector3 entryPositon = PositionOfCellLocal(cellPosition.x, cellPosition.y);
-        Vector3 exitPositon = PositionOfCellLocal(currentCellX, currentCellY);
-        float angle = PathController.AngleBetween(exitPositon, entryPositon);
+        Vector3 firstAnswerPosition = PositionOfCellLocal(cellPosition.x, cellPosition.y);
+        Vector3 startCellPosition = PositionOfCellLocal(currentCellX, currentCellY);
+        float angle = PathController.AngleBetween(startCellPosition, firstAnswerPosition);
         GameObject arrow = Instantiate(ArrowPrefab) as GameObject;
         arrow.transform.parent = transform;
-        arrow.transform.localPosition = exitPositon + new Vector3(0f, 0f, -5f);
+        arrow.transform.localPosition = startCellPosition + new Vector3(0f, 0f, -5f);
         arrow.transform.eulerAngles = new Vector3(0f, 0f, angle);
 
         // Ending Reward?
@@ -425,8 +425,8 @@ public class NumberMazeMazeController : MazeController
     {
         blocks = new NumberMazeBlockController[maze.Width, maze.Height];
 
-        float cellWidth = 0.925f;
-        float cellHeight = 0.9f;
+        float blockScaleX = 0.925f;
+        float blockScaleY = 0.9f;
         for (int i = 0; i < maze.Width; i++)
         {
             for (int j = 0; j < maze.Height; j++)
@@ -439,7 +439,7 @@ public class NumberMazeMazeController : MazeController
                 cube.SetActive(true);
                 cube.transform.parent = transform;
                 cube.transform.localPosition = position;
-                cube.transform.localScale = new Vector3(cellWidth, cellHeight, 1f);
+                cube.transform.localScale = new Vector3(blockScaleX, blockScaleY, 1f);
 
                 NumberMazeBlockController blockController = cube.GetComponent<NumberMazeBlockController>();
                 blockController.HasBorderTop = cell.HasWall(MazeGenerator.kNorthWall);
