@@ -19,8 +19,7 @@ public class AdventurePropertyBagController : MonoBehaviour
 
     public static AdventurePropertyBagController Bag {
         get {
-            AdventurePropertyBagController controller = (AdventurePropertyBagController) FindObjectOfType(typeof(AdventurePropertyBagController));
-            return controller;
+            return (AdventurePropertyBagController) FindObjectOfType(typeof(AdventurePropertyBagController));
         }
     }
     

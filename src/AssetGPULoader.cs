@@ -64,8 +64,7 @@ public class AssetGPULoader : MonoBehaviour {
 	
 	private void snapshotPosition(Vector3 position) {
 		position.z -= 500.0f;
-		Vector3 pos = position;
- 		activeCamera.transform.position = pos;
+ 		activeCamera.transform.position = position;
 		activeCamera.Render();
 	}
 	

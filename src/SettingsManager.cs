@@ -109,8 +109,7 @@ public static class SettingsManager
 	
 	static int getIntProperty(string propertyName, int defaultPropertyValue)
 	{
-		int result = (int)PlayerPrefs.GetInt(propertyName, defaultPropertyValue);
-		return result;
+		return PlayerPrefs.GetInt(propertyName, defaultPropertyValue);
 	}
 
 	static void setFloatProperty(string propertyName, float propertyValue)
@@ -120,8 +119,7 @@ public static class SettingsManager
 	
 	static float getFloatProperty(string propertyName, float defaultPropertyValue)
 	{
-		float result = (float)PlayerPrefs.GetFloat(propertyName, defaultPropertyValue);
-		return result;
+		return PlayerPrefs.GetFloat(propertyName, defaultPropertyValue);
 	}
 
 
@@ -132,8 +130,7 @@ public static class SettingsManager
 	
 	static string getStringProperty(string propertyName, string defaultPropertyValue)
 	{
-		string result = (string)PlayerPrefs.GetString(propertyName, defaultPropertyValue);
-		return result;
+		return PlayerPrefs.GetString(propertyName, defaultPropertyValue);
 	}
 
     
@@ -291,8 +288,7 @@ public static class SettingsManager
 			return DateTime.Now;
 		}
 		
-		DateTime dt = new DateTime(ticks);
-	   	return dt;
+		return new DateTime(ticks);
 	}
 	
 	public const float kMinSecondsBetweenAppIntroductions = 12 * 60 * 60;

@@ -9,7 +9,7 @@ public static class TileHistoryController
 	private const char kSeparator = ',';
 
 	private static List<TileIdEnum> history = null;
-	private static int historyIndex = -1;			// the profile the history was loaded for
+	private static int historyProfileIndex = -1;			// the profile the history was loaded for
 
 	public static void RecordTilePlayed(TileIdEnum tileId)
 	{
@@ -53,9 +53,9 @@ public static class TileHistoryController
 
 	private static void load()
 	{
-		if (history != null && historyIndex == ProfileManager.SignedInIndex) return;
+		if (history != null && historyProfileIndex == ProfileManager.SignedInIndex) return;
 
-		historyIndex = ProfileManager.SignedInIndex;
+		historyProfileIndex = ProfileManager.SignedInIndex;
 		history = new List<TileIdEnum>();
 		string stored = ProfileManagerExtensions.ProfileTileHistory();
 		foreach (string id in stored.Split(new char[] { kSeparator }, StringSplitOptions.RemoveEmptyEntries))

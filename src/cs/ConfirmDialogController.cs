@@ -74,15 +74,15 @@ namespace com.galbevex.toolkit.common
 			var textMesh = transform.FindChild("MessageText").GetComponent<TextMesh>();
 			Localization.LocalizeTextMeshAsIs(textMesh, text, Color.clear, new Vector2(4f,4f), 900f);
 
-			var start = Camera.main.transform.position;
-			start.z = transform.position.z;
+			var endPosition = Camera.main.transform.position;
+			endPosition.z = transform.position.z;
 						
-			var startPosition = start;
+			var startPosition = endPosition;
 			startPosition.x += common.CameraController.kDesignScreenX;
 			
 			transform.position = startPosition;
 			
-			StartCoroutine(Vector3Easing.MoveTo(transform, start, .5f, Vector3Easing.EaseTypeEnum.EaseOutQuad));
+			StartCoroutine(Vector3Easing.MoveTo(transform, endPosition, .5f, Vector3Easing.EaseTypeEnum.EaseOutQuad));
 		}
 
 		private IEnumerator hide()

@@ -60,16 +60,16 @@ namespace com.galbevex.toolkit.common
 			textMesh.text = text;
 			Localization.ShrinkToFit(textMesh, 950f);
 
-			var start = Camera.main.transform.position;
-			start.z = transform.position.z;
+			var endPosition = Camera.main.transform.position;
+			endPosition.z = transform.position.z;
 						
-			var startPosition = start;
+			var startPosition = endPosition;
 			startPosition.x += common.CameraController.kDesignScreenX;
 			
 			gameObject.SetActive(true);
 			transform.position = startPosition;
 			
-			StartCoroutine(Vector3Easing.MoveTo(transform, start, .5f, Vector3Easing.EaseTypeEnum.EaseOutQuad));
+			StartCoroutine(Vector3Easing.MoveTo(transform, endPosition, .5f, Vector3Easing.EaseTypeEnum.EaseOutQuad));
 		}
 
 		private IEnumerator hide()

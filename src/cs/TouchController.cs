@@ -13,9 +13,7 @@ namespace com.galbevex.toolkit.common
 
 		private void Update()
 		{
-			var t = Input.touches;
-			
-			foreach (var v in t)
+			foreach (var v in Input.touches)
 			{
 				switch (v.phase)
 				{

@@ -169,10 +169,10 @@ public class ProfileEditController : MonoBehaviour
 	}
 		
 	public void Edit(int index) {
-		NameButton.renderer.enabled = (index!=0);
-		PictureButton.gameObject.SetActive((index!=0));
-		PictureText.renderer.enabled = (index!=0);
-		DeleteButton.gameObject.SetActive((index!=0));
+		NameButton.renderer.enabled = (index!=ProfileManager.kGuestIndex);
+		PictureButton.gameObject.SetActive((index!=ProfileManager.kGuestIndex));
+		PictureText.renderer.enabled = (index!=ProfileManager.kGuestIndex);
+		DeleteButton.gameObject.SetActive((index!=ProfileManager.kGuestIndex));
 		DeleteText.gameObject.SetActive(DeleteButton.gameObject.activeInHierarchy);
 			
 		profileIndex = index;

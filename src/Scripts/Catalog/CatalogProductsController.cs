@@ -213,9 +213,7 @@ namespace com.galbevex.toolkit.catalog
                 Vector3 position = dragStartPosition;
                 position.y = Mathf.Clamp(position.y + dragDelta.y, positionMin.y, positionMax.y);
 
-                float scrollPercent = Mathf.InverseLerp(positionMin.y, positionMax.y, position.y);
-
-                ScrollBar.ScrollPercent = scrollPercent;
+                ScrollBar.ScrollPercent = Mathf.InverseLerp(positionMin.y, positionMax.y, position.y);
             }
         }
 

@@ -129,9 +129,7 @@ namespace com.galbevex.toolkit.catalog
                 float y = transform.InverseTransformPoint(touch.lastPosition).y;
                 y = Mathf.Clamp(y, -length, 0f);
 
-                float percent = 1f - Mathf.InverseLerp(-length, 0f, y);
-
-                ScrollPercent = percent;
+                ScrollPercent = 1f - Mathf.InverseLerp(-length, 0f, y);
             }
         }
 

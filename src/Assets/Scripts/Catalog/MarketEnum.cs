@@ -8,13 +8,13 @@ namespace com.galbevex.toolkit.catalog
         {
             get
             {
-                string deviceName = SystemInfo.deviceModel;
+                string deviceModel = SystemInfo.deviceModel;
 
-                if (deviceName != null)
+                if (deviceModel != null)
                 {
-                    deviceName = deviceName.ToUpper();
+                    deviceModel = deviceModel.ToUpper();
 
-                    if (deviceName.StartsWith("AMAZON"))
+                    if (deviceModel.StartsWith("AMAZON"))
                     {
                         return MarketEnum.Amazon;
                     }

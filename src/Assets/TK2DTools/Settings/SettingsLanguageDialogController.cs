@@ -143,8 +143,7 @@ namespace com.galbevex.toolkit.settings
 				string deviceLanguageCode = Localization.DeviceLanguageCode;
 				if (deviceLanguageCode == null)
 					deviceLanguageCode = "en";
-				string str = string.Format(Localization.LocalizedString("(settings)", "Automatic ({0})"), Localization.LanguageName(deviceLanguageCode));
-				tm.text = str;
+				tm.text = string.Format(Localization.LocalizedString("(settings)", "Automatic ({0})"), Localization.LanguageName(deviceLanguageCode));
 			}
 		}
 	}	  

@@ -210,11 +210,11 @@ namespace com.galbevex.toolkit.kidlock
                     if (AnswerText.text.Length >= answer.ToString().Length)
                     {
                         isCorrect = false;
-                        int answerText = 0;
+                        int typedAnswer = 0;
 
-                        if (int.TryParse(AnswerText.text, out answerText))
+                        if (int.TryParse(AnswerText.text, out typedAnswer))
                         {
-                            if (answerText == answer)
+                            if (typedAnswer == answer)
                             {
                                 isCorrect = true;
                             }

@@ -48,8 +48,7 @@ namespace com.galbevex.toolkit.catalog
                 return System.DateTime.Now;
             }
 
-            System.DateTime result = new System.DateTime(ticks);
-            return result;
+            return new System.DateTime(ticks);
         }
 
         #endregion

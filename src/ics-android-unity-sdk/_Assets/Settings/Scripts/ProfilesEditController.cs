@@ -143,14 +143,14 @@ namespace com.galbevex.toolkit.profiles
 			// instantiate profiles
 			for (int i = 0; i < profileCount; i++){
 				float positionX = itemPaddingLeft + i * itemWidth + itemWidth * 0.5f;
-				GameObject profilePrefab =(GameObject)GameObject.Instantiate(ProfilePrefab);
-				profilePrefab.SetActive(true);
-				profilePrefab.transform.parent = Profiles.transform;
-				profilePrefab.transform.localPosition = new Vector3(positionX, 0f, 0f);
+				GameObject profileObject =(GameObject)GameObject.Instantiate(ProfilePrefab);
+				profileObject.SetActive(true);
+				profileObject.transform.parent = Profiles.transform;
+				profileObject.transform.localPosition = new Vector3(positionX, 0f, 0f);
 				if (!admin){
-					profilePrefab.transform.FindChild("EditButton").gameObject.SetActive(false);
+					profileObject.transform.FindChild("EditButton").gameObject.SetActive(false);
 				}
-				ProfilesProfileController profileController = profilePrefab.GetComponent<ProfilesProfileController>();
+				ProfilesProfileController profileController = profileObject.GetComponent<ProfilesProfileController>();
 				profileController.Name = profileNameArray[i];
 				profileController.transform.FindChild("Picture").renderer.material = ProfileManager.ProfilePictureMaterial(profileIndexArray[i]);
 				profileControllerArray[i] = profileController;
