@@ -184,8 +184,7 @@ public class AdventureMineCaveTileController : AdventureTileEmptyController
         gateSignMineCart.transform.localScale = new Vector3(0.6f, 0.6f, 0.6f);
         gate.SignDisplayItem = gateSignMineCart;
 
-        var lastCell = mazeController.Maze;
-        lastCell.AddWall(2, 2, MazeGenerator.kWestWall); // West
+        mazeController.Maze.AddWall(2, 2, MazeGenerator.kWestWall); // West
 
         ShackEntry.GameController = gameController;
         ShackEntry.CanLoad = true;

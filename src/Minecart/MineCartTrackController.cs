@@ -168,13 +168,13 @@ public class MineCartTrackController : MonoBehaviour
             }
         }
 
-        var isforward = !isForward;
+        var isReversing = !isForward;
         if (isPathReversed)
         {
-            isforward = !isforward;
+            isReversing = !isReversing;
         }
 
-        if (isforward)
+        if (isReversing)
         {
             path = PathController.Reverse(path);
         }

@@ -157,7 +157,7 @@ public class AdventureDragonflyBoatController : MonoBehaviour {
       // translation
       Vector3 boatPosition = transformRef.position;
       
-      Vector3 touchPosition = (Vector3)cameraRef.ScreenToWorldPoint(dragLastPositionScreen);
+      Vector3 touchPosition = cameraRef.ScreenToWorldPoint(dragLastPositionScreen);
       
       Vector3 offset = touchPosition - boatPosition;
       offset.z = 0;

@@ -180,8 +180,8 @@ public class AdventureHelperPathController : MonoBehaviour
 				Vector3 position = jesterTransform.position;
 				position.z = pathZ;
 
-				var Crumb = CrumbPrefabs[Random.Range(0, CrumbPrefabs.Length)];
-				GameObject crumb = Instantiate(Crumb) as GameObject;
+				var crumbPrefab = CrumbPrefabs[Random.Range(0, CrumbPrefabs.Length)];
+				GameObject crumb = Instantiate(crumbPrefab) as GameObject;
 				crumb.SetActive(true);
 				crumb.transform.parent = crumbTransform;
 				crumb.transform.position = position;
@@ -298,8 +298,8 @@ public class AdventureHelperPathController : MonoBehaviour
 				Vector3 position = jesterTransform.position;
 				position.z = pathZ;
 
-				var Crumb = CrumbPrefabs[Random.Range(0, CrumbPrefabs.Length)];
-				GameObject crumb = Instantiate(Crumb) as GameObject;
+				var crumbPrefab = CrumbPrefabs[Random.Range(0, CrumbPrefabs.Length)];
+				GameObject crumb = Instantiate(crumbPrefab) as GameObject;
 				crumb.SetActive(true);
 				crumb.transform.parent = crumbTransform;
 				crumb.transform.position = position;

@@ -88,11 +88,11 @@ public class AdventureBoulderRideTileController : AdventureTileEmptyController
                 break;
         }
 
-        float attackChance = Mathf.Clamp01((float)gameController.Adventure.Level / 5f);
-		float towerScore = Mathf.Lerp(0.3f, 1f, attackChance);
-		levelingMosquitoAttackDelay = (1f - attackChance) * 2f + 1f;
-		levelingMosquitoLockDelay = (1f - attackChance) * 0.75f + 0.25f;
-		levelingMosquitoAttackSpeed = 2048f + attackChance * 2048f;    
+        float levelingPercent = Mathf.Clamp01((float)gameController.Adventure.Level / 5f);
+		float levelingMosquitoPercent = Mathf.Lerp(0.3f, 1f, levelingPercent);
+		levelingMosquitoAttackDelay = (1f - levelingPercent) * 2f + 1f;
+		levelingMosquitoLockDelay = (1f - levelingPercent) * 0.75f + 0.25f;
+		levelingMosquitoAttackSpeed = 2048f + levelingPercent * 2048f;    
 		
 	    exitPosition = base.FurthestExitPosition(ExitSide, EntrySide, EntryPosition);
 
@@ -186,7 +186,7 @@ public class AdventureBoulderRideTileController : AdventureTileEmptyController
             AdventureBoulderRideMosquitoController mosquitoController = desertObstacle.GetComponentInChildren<AdventureBoulderRideMosquitoController>();
             if (mosquitoController != null)
             {
-                if (UnityEngine.Random.value > towerScore)
+                if (UnityEngine.Random.value > levelingMosquitoPercent)
 				{
 				    GameObject.Destroy(mosquitoController.gameObject);
 				}
@@ -320,11 +320,11 @@ public class AdventureBoulderRideTileController : AdventureTileEmptyController
     
     private AdventureBoulderRideBoulderController AddEnemy(Vector3 worldPosition)
     {
-        worldPosition.z = -200f;
-        GameObject enemuObject = GameObject.Instantiate(BoulderPrefab) as GameObject;
-        enemuObject.transform.parent = transform;
-        enemuObject.transform.position = worldPosition;
-        AdventureBoulderRideBoulderController boulderController = enemuObject.GetComponent<AdventureBoulderRideBoulderController>();
+        worldPosition.z = kEnvironmentBoulderZ;
+        GameObject enemyObject = GameObject.Instantiate(BoulderPrefab) as GameObject;
+        enemyObject.transform.parent = transform;
+        enemyObject.transform.position = worldPosition;
+        AdventureBoulderRideBoulderController boulderController = enemyObject.GetComponent<AdventureBoulderRideBoulderController>();
         boulderController.SetTarget(GameController.Bug.transform);
         boulderController.IsPaused = true;
         boulderController.Chase();

@@ -391,7 +391,7 @@ public class AdventureBeesEyeTileController : AdventureTileEmptyController {
 
             // Move bug above water
             var bugPosition = gameController.Bug.transform.position;
-            bugPosition.z = -50f;
+            bugPosition.z = kEnvironmentBugZ;
             gameController.Bug.transform.position = bugPosition;
 
             // Place bug back at catapult
@@ -412,7 +412,7 @@ public class AdventureBeesEyeTileController : AdventureTileEmptyController {
             Catapult.CanPull = false;
             hasLanded = true;
             var bugPosition = GameController.Bug.transform.position;
-            bugPosition.z = -50f;
+            bugPosition.z = kEnvironmentBugZ;
             GameController.Bug.transform.position = bugPosition;
             StartCoroutine(gameController.CameraController.MoveToWithoutConstraint(GameController.Bug.transform.position, 3f, Vector3Easing.EaseTypeEnum.EaseInOutQuad));
             yield return StartCoroutine(gameController.CameraController.ZoomTo(1f, 3f, FloatEasing.EaseTypeEnum.EaseInOutQuad));

@@ -58,7 +58,7 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 		MazeGenerator.CellPosition entrance = new MazeGenerator.CellPosition(0, 0);
 		MazeGenerator.CellPosition end = new MazeGenerator.CellPosition(5, 5);
 
-		this.trackMaze = MazeFactory.CreateLongest(6, 6, entrance, end, trackLength, 80);
+		this.trackMaze = MazeFactory.CreateLongest(kTrackMazeDimensionX, kTrackMazeDimensionY, entrance, end, trackLength, 80);
 		if (!hasMistakes)
 			this.trackMaze.RemovePossibleMistakes();
 
@@ -155,8 +155,7 @@ public class AdventureBoulderTrackTileController : AdventureTileEmptyController
 
 		GameObject gatePrefab = this.GatePrefabs[Random.Range(0, this.GatePrefabs.Length)];
 		GameObject gateInstance = GameObject.Instantiate(gatePrefab) as GameObject;
-		Transform target = gateInstance.transform;
-		this.addGateToTransition(target);
+		this.addGateToTransition(gateInstance.transform);
 		this.gate = gateInstance.GetComponent<AdventureGateController>();
 		this.gate.OnSignApproached += this.GateSignApproached;
 		this.gate.OnOpened += this.GateOpened;

@@ -148,8 +148,7 @@ public class AdventureTileController : MonoBehaviour
     {
         get
         {
-            TileMetaDataStruct metaData = new TileMetaDataStruct(TileIdEnum.None, TileIdEnum.None, 0, LevelEnum.NONE, false, false, false, null);
-            return metaData;
+            return new TileMetaDataStruct(TileIdEnum.None, TileIdEnum.None, 0, LevelEnum.NONE, false, false, false, null);
         }
     }
 
@@ -335,30 +334,30 @@ public class AdventureTileController : MonoBehaviour
     {
         get
         {
-            List<string> preferries = new List<string>();
+            List<string> mazePrefabNames = new List<string>();
             if (EnvironmentDesert)
             {
-                preferries.Add("DesertMaze");
+                mazePrefabNames.Add("DesertMaze");
             }
             if (EnvironmentForest)
             {
-                preferries.Add("ForestMaze");
+                mazePrefabNames.Add("ForestMaze");
             }
             if (EnvironmentGarden)
             {
-                preferries.Add("GardenMaze");
+                mazePrefabNames.Add("GardenMaze");
             }
             if (EnvironmentPraire)
             {
-                preferries.Add("PraireMaze");
+                mazePrefabNames.Add("PraireMaze");
             }
 
-            if (preferries.Count < 1)
+            if (mazePrefabNames.Count < 1)
             {
                 return null;
             }
 
-            return preferries[UnityEngine.Random.Range(0, preferries.Count)];
+            return mazePrefabNames[UnityEngine.Random.Range(0, mazePrefabNames.Count)];
         }
     }
 
@@ -397,29 +396,25 @@ public class AdventureTileController : MonoBehaviour
             switch (ExitSide) {
                 case TileSideEnum.EastSide: {
                     float length = (CellWidth * 0.5f) + 256.0f;
-                    Vector3 vector = exitPositionLocal + new Vector3(length, 0.0f, 0.0f);
-                    transitionTransform.localPosition = vector;
+                    transitionTransform.localPosition = exitPositionLocal + new Vector3(length, 0.0f, 0.0f);
                     transitionTransform.localEulerAngles = new Vector3(0.0f, 0.0f, 0.0f);
                     break;
                 }
                 case TileSideEnum.WestSide: {
                     float length = (CellWidth * 0.5f) + 256.0f;
-                    Vector3 vector = exitPositionLocal + new Vector3(-length, 0.0f, 0.0f);
-                    transitionTransform.localPosition = vector;
+                    transitionTransform.localPosition = exitPositionLocal + new Vector3(-length, 0.0f, 0.0f);
                     transitionTransform.localEulerAngles = new Vector3(0.0f, 0.0f, 180.0f);
                     break;
                 }
                 case TileSideEnum.NorthSide: {
                     float length = (CellHeight * 0.5f) + 256.0f;
-                    Vector3 vector = exitPositionLocal + new Vector3(0.0f, length, 0.0f);
-                    transitionTransform.localPosition = vector;
+                    transitionTransform.localPosition = exitPositionLocal + new Vector3(0.0f, length, 0.0f);
                     transitionTransform.localEulerAngles = new Vector3(0.0f, 0.0f, 90.0f);
                     break;
                 }
                 case TileSideEnum.SouthSide: {
                     float length = (CellHeight * 0.5f) + 256.0f;
-                    Vector3 vector = exitPositionLocal + new Vector3(0.0f, -length, 0.0f);
-                    transitionTransform.localPosition = vector;
+                    transitionTransform.localPosition = exitPositionLocal + new Vector3(0.0f, -length, 0.0f);
                     transitionTransform.localEulerAngles = new Vector3(0.0f, 0.0f, -90.0f);
                     break;
                 }
@@ -664,17 +659,17 @@ public class AdventureTileController : MonoBehaviour
             }
         }
 
-        Vector3[] closingPositions = new Vector3[stayingPositionsCount];
+        Vector3[] remainingPositions = new Vector3[stayingPositionsCount];
         int jj = 0;
         for (int ii = 0; ii < positions.Length; ii++)
         {
             if (stays[ii])
             {
-                closingPositions[jj++] = positions[ii];
+                remainingPositions[jj++] = positions[ii];
             }
         }
 
-        return closingPositions;
+        return remainingPositions;
     }
 
     protected void RemoveTransformsCloseToTransform(Transform parentTransform, Transform obj, float minDistance)
@@ -769,28 +764,28 @@ public class AdventureTileController : MonoBehaviour
 
     public TilePositionStruct FurthestExitPosition(TileSideEnum exitSide, TileSideEnum entrySide, TilePositionStruct entryPosition)
     {
-        TilePositionStruct randomPosition = new TilePositionStruct();
+        TilePositionStruct furthestPosition = new TilePositionStruct();
 
-        randomPosition.X = 4 - entryPosition.X;
-        randomPosition.Y = 4 - entryPosition.Y;
+        furthestPosition.X = 4 - entryPosition.X;
+        furthestPosition.Y = 4 - entryPosition.Y;
 
         switch (exitSide)
         {
             case TileSideEnum.WestSide:
-                randomPosition.X = 0;
+                furthestPosition.X = 0;
                 break;
             case TileSideEnum.EastSide:
-                randomPosition.X = 4;
+                furthestPosition.X = 4;
                 break;
             case TileSideEnum.SouthSide:
-                randomPosition.Y = 0;
+                furthestPosition.Y = 0;
                 break;
             case TileSideEnum.NorthSide:
-                randomPosition.Y = 4;
+                furthestPosition.Y = 4;
                 break;
         }
 
-        return randomPosition;
+        return furthestPosition;
     }
 
     public TilePositionStruct RandomExitPosition(TileSideEnum exitSide, TileSideEnum entrySide, TilePositionStruct entryPosition)
@@ -898,8 +893,7 @@ public class AdventureTileController : MonoBehaviour
 
         float angle = PathController.AngleBetween(pos, cellPosition);
         angle += 90.0f;
-        Vector3 localEulerAngles = new Vector3(0.0f, 0.0f, angle);
-        sign.transform.eulerAngles = localEulerAngles;
+        sign.transform.eulerAngles = new Vector3(0.0f, 0.0f, angle);
         sign.transform.position = pos;
     }
 

@@ -277,7 +277,7 @@ public class AdventureCountingSwitchesTileController : AdventureTileController
                 break;
         }
 
-        mazeController.Build(new Vector2(5120f, 5120f), maze);
+        mazeController.Build(new Vector2(kTileWidth, kTileHeight), maze);
         
         this.addGuards(guardCount, this.GuardPositions1, this.questions[0].transform.position);
         this.addGuards(guard2Count, this.GuardPositions2, this.questions[1].transform.position);
@@ -338,7 +338,7 @@ public class AdventureCountingSwitchesTileController : AdventureTileController
     private IEnumerator returnToStart()
     {
         Vector3 homePosition = this.CellPosition(this.EntryPosition.X, this.EntryPosition.Y);
-        homePosition.z = -50f;
+        homePosition.z = kEnvironmentBugZ;
         yield return StartCoroutine(this.HelperPickupAndMove(homePosition));
     }
     

@@ -3,7 +3,7 @@ using UnityEngine;
 
 public class CountingSwitchesQuestionController : MonoBehaviour
 {
-    private const float kShowGridSpacing = 20.0f;
+    private const float kTapCountScale = 20.0f;
     private const int kSwitchCount = 3;
 
     public AdventureSwitchFloorController[] Switches;
@@ -114,7 +114,7 @@ public class CountingSwitchesQuestionController : MonoBehaviour
         countedSprite.transform.position = jewelCollider.transform.position + new Vector3(0, 0, 2);
 
         yield return StartCoroutine(Vector3Easing.ScaleTo(countObject.transform,
-                                                          new Vector3(kShowGridSpacing, kShowGridSpacing, kShowGridSpacing),
+                                                          new Vector3(kTapCountScale, kTapCountScale, kTapCountScale),
                                                           1.0f, Vector3Easing.EaseTypeEnum.EaseOutQuad));
         Destroy(countObject);
     }

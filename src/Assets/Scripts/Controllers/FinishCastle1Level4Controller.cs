@@ -55,25 +55,25 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 		StartCoroutine(NarrationController.Manager.AdventureIntroduction(18.0f, LevelEnum.PlatinumLevel, 2));
 		
 		// enter camera
-		float cameraEnterDuration = (float)PathController.PathLength(cameraEnterPath) / 512f;
+		float cameraEnterDuration = PathController.PathLength(cameraEnterPath) / 512f;
 		StartCoroutine(gameController.CameraController.MovePath(cameraEnterPath, cameraEnterDuration, FloatEasing.EaseTypeEnum.EaseInOutQuad));
 		yield return new WaitForSeconds(cameraEnterDuration * 0.5f);
 		yield return StartCoroutine(gameController.CameraController.ZoomTo(0.5f, cameraEnterDuration * 0.5f, FloatEasing.EaseTypeEnum.EaseInOutQuad));
 		
 		badGuard1Actor.StartMoving();
-		float badGuard1EnterDuration = (float)PathController.PathLength(badGuard1EnterPath) / 768f;
+		float badGuard1EnterDuration = PathController.PathLength(badGuard1EnterPath) / 768f;
 		StartCoroutine(Vector3Easing.MovePath(badGuard1Actor.transform, badGuard1EnterPath, badGuard1EnterDuration));
 
 		badGuard2Actor.StartMoving();
-		float badGuard2EnterDuration = (float)PathController.PathLength(badGuard2EnterPath) / 768f;
+		float badGuard2EnterDuration = PathController.PathLength(badGuard2EnterPath) / 768f;
 		StartCoroutine(Vector3Easing.MovePath(badGuard2Actor.transform, badGuard2EnterPath, badGuard2EnterDuration));
 
 		badGuyActor.StartMoving();
-		float badGuyEnterDuration = (float)PathController.PathLength(badGuyEnterPath) / 700f;
+		float badGuyEnterDuration = PathController.PathLength(badGuyEnterPath) / 700f;
 		yield return StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyEnterPath, badGuyEnterDuration));
 		yield return new WaitForSeconds(0.5f);
 
-		float badGuyAttackDuration = (float)PathController.PathLength(badGuyAttackPath) / 1024f;
+		float badGuyAttackDuration = PathController.PathLength(badGuyAttackPath) / 1024f;
 		yield return StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyAttackPath, badGuyAttackDuration, FloatEasing.EaseTypeEnum.EaseInQuad));
 
 		TileController.AudioManager.Play("Fighting");
@@ -82,18 +82,18 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 		TileController.AudioManager.Play("WhoaWhoaWhoa");
 		kingActor.StartMoving();
 		kingActor.HitController.ShowStars();
-		float kingEjectDuration = (float)PathController.PathLength(kingEjectPath) / 1024f;
+		float kingEjectDuration = PathController.PathLength(kingEjectPath) / 1024f;
 		StartCoroutine(Vector3Easing.RotateBy(kingActor.transform, new Vector3(0f, 0f, 1080f), kingEjectDuration, Vector3Easing.EaseTypeEnum.EaseOutQuad));
 		yield return StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingEjectPath, kingEjectDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 
 		yield return new WaitForSeconds(0.25f);
 		TileController.AudioManager.Play("KingOhNo");
 
-		float kingFleeDuration = (float)PathController.PathLength(kingFleePath) / 512f;
+		float kingFleeDuration = PathController.PathLength(kingFleePath) / 512f;
 		StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingFleePath, kingFleeDuration, FloatEasing.EaseTypeEnum.EaseInQuad));
 
 		yield return new WaitForSeconds(0.25f);
-		float badGuyEmergeDuration = (float)PathController.PathLength(badGuyEmergePath) / 300f;
+		float badGuyEmergeDuration = PathController.PathLength(badGuyEmergePath) / 300f;
 		yield return StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyEmergePath, badGuyEmergeDuration, FloatEasing.EaseTypeEnum.EaseInOutQuad));
 
 		yield return StartCoroutine(gameController.CameraController.ZoomTo(1.0f, 2f, FloatEasing.EaseTypeEnum.EaseInOutQuad));
@@ -161,10 +161,10 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 		gameController.Bug.Actor.StartMoving();
 		kingActor.StartMoving();
 		
-		float userEnterDuration = (float)PathController.PathLength(userEnterPath) / 512f;
+		float userEnterDuration = PathController.PathLength(userEnterPath) / 512f;
 		yield return StartCoroutine(Vector3Easing.MovePath(gameController.Bug.transform, userEnterPath, userEnterDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 
-		float kingEnterDuration = (float)PathController.PathLength(kingEnterPath) / 350f;
+		float kingEnterDuration = PathController.PathLength(kingEnterPath) / 350f;
 		yield return StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingEnterPath, kingEnterDuration, FloatEasing.EaseTypeEnum.EaseInQuad));
 		
 		kingJewel.SetActive(true);
@@ -173,7 +173,7 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 
 		yield return new WaitForSeconds(1f);
 		
-		float kingPresentDuration = (float)PathController.PathLength(kingPresentPath) / 350f;
+		float kingPresentDuration = PathController.PathLength(kingPresentPath) / 350f;
 		yield return StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingPresentPath, kingPresentDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		yield return new WaitForSeconds(0.5f);
 		
@@ -226,16 +226,16 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 		yield return null;
 		yield return null;
 		
-		float userApproachDuration = (float)PathController.PathLength(userApproachPath) / 512f;
+		float userApproachDuration = PathController.PathLength(userApproachPath) / 512f;
 		yield return StartCoroutine(Vector3Easing.MovePath(gameController.Bug.transform, userApproachPath, userApproachDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		badGuyActor.EmitExclamation(0.35f, gameController.Bug.transform.position, 140);
 		yield return new WaitForSeconds(0.5f);
 		
-		float badGuyEnterDuration = (float)PathController.PathLength(badGuyEnterPath) / 512f;
+		float badGuyEnterDuration = PathController.PathLength(badGuyEnterPath) / 512f;
 		StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyEnterPath, badGuyEnterDuration, FloatEasing.EaseTypeEnum.EaseInQuad));
 		
 		yield return new WaitForSeconds(0.25f);
-		float userEnterDuration = (float)PathController.PathLength(userEnterPath) / 512f;
+		float userEnterDuration = PathController.PathLength(userEnterPath) / 512f;
 		StartCoroutine(Vector3Easing.MovePath(gameController.Bug.transform, userEnterPath, userEnterDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 
 		yield return new WaitForSeconds(userEnterDuration);
@@ -245,29 +245,29 @@ public class FinishCastle1Level4Controller : FinishCastleCastleController, Adven
 		
 
 		badGuyActor.HitController.ShowStars();
-		float badGuyEjectDuration = (float)PathController.PathLength(badGuyEjectPath) / 850f;
+		float badGuyEjectDuration = PathController.PathLength(badGuyEjectPath) / 850f;
 		badGuyActor.transform.localEulerAngles = new Vector3(0f, 0f, -90f);
 		StartCoroutine(Vector3Easing.RotateBy(badGuyActor.transform, new Vector3(0f, 0f, 1080f), badGuyEjectDuration, Vector3Easing.EaseTypeEnum.EaseOutQuad));
 		yield return StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyEjectPath, badGuyEjectDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		
 		yield return new WaitForSeconds(0.5f);
-		float badGuyFleeDuration = (float)PathController.PathLength(badGuyFleePath) / 512f;
+		float badGuyFleeDuration = PathController.PathLength(badGuyFleePath) / 512f;
 		StartCoroutine(Vector3Easing.MovePath(badGuyActor.transform, badGuyFleePath, badGuyFleeDuration, FloatEasing.EaseTypeEnum.EaseInQuad));
 		
 		yield return new WaitForSeconds(0.5f);
-		float userEmergeDuration = (float)PathController.PathLength(userEmergePath) / 350f;
+		float userEmergeDuration = PathController.PathLength(userEmergePath) / 350f;
 		StartCoroutine(Vector3Easing.MovePath(gameController.Bug.transform, userEmergePath, userEmergeDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		
 		yield return new WaitForSeconds(1f);
 		
 		StartCoroutine(NarrationController.Manager.AdventureComplete(2.5f, true));
-		float kingEnterDuration = (float)PathController.PathLength(kingEnterPath) / 512f;
+		float kingEnterDuration = PathController.PathLength(kingEnterPath) / 512f;
 		yield return StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingEnterPath, kingEnterDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		yield return new WaitForSeconds(0.5f);
 		
 		kingCoinObject.SetActive(true);
 		
-		float kingPresentDuration = (float)PathController.PathLength(kingPresentPath) / 512f;
+		float kingPresentDuration = PathController.PathLength(kingPresentPath) / 512f;
 		yield return StartCoroutine(Vector3Easing.MovePath(kingActor.transform, kingPresentPath, kingPresentDuration, FloatEasing.EaseTypeEnum.EaseOutQuad));
 		
 		yield return new WaitForSeconds(0.25f);

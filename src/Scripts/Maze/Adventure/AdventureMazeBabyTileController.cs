@@ -42,8 +42,7 @@ public class AdventureMazeBabyTileController : AdventureMazeTileController {
 
 		GameObject prefab = GatePrefabs[Random.Range(0, GatePrefabs.Length)];
 		GameObject gateObject = Instantiate(prefab) as GameObject;
-		Transform transform = gateObject.transform;
-		addGateToTransition(transform);
+		addGateToTransition(gateObject.transform);
 		gateController = gateObject.GetComponent<AdventureGateController>();
 		gateController.OnOpened += new System.Action(GateOpened);
 

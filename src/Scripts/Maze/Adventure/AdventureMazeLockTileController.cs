@@ -25,9 +25,7 @@ public class AdventureMazeLockTileController : AdventureMazeTileController {
 		// create gate inside transition // facing toward entrance
 		GameObject prefab = GatePrefabs[Random.Range(0, GatePrefabs.Length)];
 		GameObject gateObject = Instantiate(prefab) as GameObject;
-		Transform transform = gateObject.transform;
-		
-		addGateToTransition(transform);
+		addGateToTransition(gateObject.transform);
 		
 		gate = gateObject.GetComponent<AdventureGateController>();
 		gate.OnSignApproached += new System.Action<AdventureSignController>(GateSignApproached);

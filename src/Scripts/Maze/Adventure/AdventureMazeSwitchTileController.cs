@@ -37,9 +37,7 @@ public class AdventureMazeSwitchTileController : AdventureMazeTileController {
 		// create gate inside transition // facing toward entrance
 		GameObject prefab = GatePrefabs[Random.Range(0, GatePrefabs.Length)];
 		GameObject gateObject = Instantiate(prefab) as GameObject;
-		Transform transform = gateObject.transform;
-		
-		addGateToTransition(transform);
+		addGateToTransition(gateObject.transform);
 		
 		gateController = gateObject.GetComponent<AdventureGateController>();
 		gateController.OnSignApproached += new System.Action<AdventureSignController>(GateSignApproached);

@@ -119,7 +119,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
         //---
         GameObject lockedGatePrefab = LockedGatePrefabs[UnityEngine.Random.Range(0, LockedGatePrefabs.Length)];
         GameObject gateInstance = Instantiate(lockedGatePrefab) as GameObject;
-        Transform gateTransform = gateInstance.transform; addGateToTransition(gateTransform);
+        addGateToTransition(gateInstance.transform);
         gate = gateInstance.GetComponent<AdventureGateController>();
         gate.OnSignApproached += GateSignApproached;
         gate.OnOpened += GateOpened;
@@ -250,7 +250,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
     private IEnumerator rollieFlee(Transform rollieTransform)
     {
         Vector3 position = rollieTransform.position;
-        position.z = -50;
+        position.z = kEnvironmentBugZ;
         Rigidbody rollieRigidbody = rollieTransform.rigidbody;
 
         //---
@@ -290,7 +290,7 @@ public class AdventureRolliePenTileController : AdventureMazeTileController
         if (remainingCount < 1)
         {
             key.transform.parent = transform;
-            key.transform.position = new Vector3(position.x, position.y, -60);
+            key.transform.position = new Vector3(position.x, position.y, kEnvironmentKeyZ);
             key.collider.enabled = true;
             key.SetActive(true);
         }

@@ -50,7 +50,7 @@ public class AdventureMazeTileController : AdventureTileController
 			break;
 		}
 
-		mazeController.Build(new Vector2(5120, 5120), maze);
+		mazeController.Build(new Vector2(kTileWidth, kTileHeight), maze);
 
 		base.OnTileBuild();
 	}

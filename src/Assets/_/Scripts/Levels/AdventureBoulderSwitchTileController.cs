@@ -29,7 +29,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 	{
 		get
 		{
-			TileMetaDataStruct metaData = new TileMetaDataStruct
+			return new TileMetaDataStruct
 			(
 				TileIdEnum.BoulderSwitchTileId,
 				TileIdEnum.BoulderSwitchTileId,
@@ -40,18 +40,16 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 				true,
 				null
 			);
-
-			return metaData;
 		}
 	}
 
 	protected override void OnTileBuild()
 	{
-		float rockIndex = (int)gameController.Adventure.Level / 5.0f;
+		float levelingPercent = (int)gameController.Adventure.Level / 5.0f;
 
-		float foliageGridSpacing = 256 + (1 - rockIndex) * 128;
-		float foliageMinSpacing = 400 + (1 - rockIndex) * 200;
-		float switchMinSpacing = 2048 + rockIndex * kCameraPanSpeed;
+		float foliageGridSpacing = 256 + (1 - levelingPercent) * 128;
+		float foliageMinSpacing = 400 + (1 - levelingPercent) * 200;
+		float switchMinSpacing = 2048 + levelingPercent * kCameraPanSpeed;
 
 		TilePositionStruct endPosition = FurthestExitPosition(ExitSide, EntrySide, EntryPosition);
 		MazeGenerator.Maze maze = MazeFactory.CreateRandom(EntryPosition, endPosition);
@@ -81,7 +79,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 			}
 			int indexA = UnityEngine.Random.Range(1, maze.Width - 1);
 			maze.KnockDownWall(indexA, maze.Height - 1, MazeGenerator.kSouthWall);
-			boulderLocalPosition = CellPositionLocal(indexA, maze.Height - 2) + new Vector3(0, CellHeight * 0.5f, -200);
+			boulderLocalPosition = CellPositionLocal(indexA, maze.Height - 2) + new Vector3(0, CellHeight * 0.5f, kEnvironmentBoulderZ);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(indexA, maze.Height - 2);
 			boulderOutterCellPosition = new MazeGenerator.CellPosition(indexA, maze.Height - 1);
@@ -102,7 +100,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 			}
 			int indexB = UnityEngine.Random.Range(1, maze.Width - 1);
 			maze.KnockDownWall(indexB, 1, MazeGenerator.kSouthWall);
-			boulderLocalPosition = CellPositionLocal(indexB, 1) + new Vector3(0, -CellHeight * 0.5f, -200);
+			boulderLocalPosition = CellPositionLocal(indexB, 1) + new Vector3(0, -CellHeight * 0.5f, kEnvironmentBoulderZ);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(indexB, 1);
 			boulderOutterCellPosition = new MazeGenerator.CellPosition(indexB, 0);
@@ -124,7 +122,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 			int indexC = UnityEngine.Random.Range(1, maze.Height - 1);
 			maze.KnockDownWall(maze.Width - 1, indexC, MazeGenerator.kWestWall);
 			
-			boulderLocalPosition = CellPositionLocal(maze.Width - 2, indexC) + new Vector3(+CellWidth * 0.5f, 0, -200);
+			boulderLocalPosition = CellPositionLocal(maze.Width - 2, indexC) + new Vector3(+CellWidth * 0.5f, 0, kEnvironmentBoulderZ);
 			boulderLocalEulerAngles = new Vector3(0, 0, 90);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(maze.Width - 2, indexC);
@@ -147,7 +145,7 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 			int indexD = UnityEngine.Random.Range(1, maze.Height - 1);
 			maze.KnockDownWall(1, indexD, MazeGenerator.kWestWall);
 
-			boulderLocalPosition = CellPositionLocal(1, indexD) + new Vector3(-CellWidth * 0.5f, 0, -200);
+			boulderLocalPosition = CellPositionLocal(1, indexD) + new Vector3(-CellWidth * 0.5f, 0, kEnvironmentBoulderZ);
 			boulderLocalEulerAngles = new Vector3(0, 0, 90);
 
 			boulderInnerCellPosition = new MazeGenerator.CellPosition(1, indexD);
@@ -198,33 +196,33 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 	Vector3[] createPath()
 	{
 		Vector3 entranceOutterPosition = CellPosition(EntryPosition.X, EntryPosition.Y);
-		entranceOutterPosition.z = -15;
+		entranceOutterPosition.z = kEnvironmentGroundPatchZ;
 		Vector3 entranceInnerPosition = entranceOutterPosition;
 		switch (EntrySide)
 		{
 		case TileSideEnum.SouthSide:
 			entranceInnerPosition = CellPosition(EntryPosition.X, EntryPosition.Y + 1);
-			entranceOutterPosition.z = -15;
+			entranceOutterPosition.z = kEnvironmentGroundPatchZ;
 			break;
 		case TileSideEnum.NorthSide:
 			entranceInnerPosition = CellPosition(EntryPosition.X, EntryPosition.Y - 1);
-			entranceOutterPosition.z = -15;
+			entranceOutterPosition.z = kEnvironmentGroundPatchZ;
 			break;
 		case TileSideEnum.WestSide:
 			entranceInnerPosition = CellPosition(EntryPosition.X + 1, EntryPosition.Y);
-			entranceOutterPosition.z = -15;
+			entranceOutterPosition.z = kEnvironmentGroundPatchZ;
 			break;
 		case TileSideEnum.EastSide:
 			entranceInnerPosition = CellPosition(EntryPosition.X - 1, EntryPosition.Y);
-			entranceOutterPosition.z = -15;
+			entranceOutterPosition.z = kEnvironmentGroundPatchZ;
 			break;
 		}
 
 		Vector3 centerPosition = transform.TransformPoint(new Vector3(2560, 2560, 0));
-		centerPosition.z = -15;
+		centerPosition.z = kEnvironmentGroundPatchZ;
 
 		Vector3 boulderPosition = boulder.transform.position;
-		boulderPosition.z = -15;
+		boulderPosition.z = kEnvironmentGroundPatchZ;
 
 		Vector3[] path = {
 			entranceOutterPosition,
@@ -242,10 +240,10 @@ public class AdventureBoulderSwitchTileController : AdventureMazeTileController
 			CellPosition(exitPosition.X, exitPosition.Y),
 		};
 
-		path[4].z = -15;
-		path[6].z = -15;
-		path[path.Length - 2].z = -15;
-		path[path.Length - 1].z = -15;
+		path[4].z = kEnvironmentGroundPatchZ;
+		path[6].z = kEnvironmentGroundPatchZ;
+		path[path.Length - 2].z = kEnvironmentGroundPatchZ;
+		path[path.Length - 1].z = kEnvironmentGroundPatchZ;
 
 		path = PathController.EqualizeBezierPath(path);
 

@@ -263,11 +263,11 @@ public class AdventureBoulderPlinkoTileController : AdventureTileController {
 	//# Content Methods
 	
 	private void prelaunch() {
-		float rangeX = -launchLocalPosition.y * 2f;
+		float rangeY = -launchLocalPosition.y * 2f;
 		float stepDistance = levelingLaunchDelay * 550f;
 		Vector3[] rockPositions = RockPositions.Points(0f);
 		
-		for(float y = stepDistance; y < rangeX; y += stepDistance) {
+		for(float y = stepDistance; y < rangeY; y += stepDistance) {
 			bool isValid = false;
 			Vector3 startLocalPosition = Vector3.zero;
 			Vector3 endLocalPosition = Vector3.zero;

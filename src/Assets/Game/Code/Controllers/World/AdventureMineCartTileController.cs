@@ -99,13 +99,13 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 			}
 			tmpTrackMaze.RemovePossibleMistakes();
 					
-			bool outOfBounds = true;
+			bool startsStraight = true;
 			if (!trackCellIsStraightAnswer(tmpTrackMaze, tmpTrackMaze.Solution.CellPositionArray[1].x, tmpTrackMaze.Solution.CellPositionArray[1].y, false))
 			{
-				outOfBounds = false;
+				startsStraight = false;
 			}
 			
-			if (outOfBounds)
+			if (startsStraight)
 			{			
 				if (this.trackMaze == null)
 				{							
@@ -423,16 +423,16 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 		
 		// Add props to fill in the blanks:
 		List<MazeGenerator.CellPosition> propCellPositions = new List<MazeGenerator.CellPosition>();
-		for (int width = 0; width < this.trackMaze.Width; ++width)
+		for (int x = 0; x < this.trackMaze.Width; ++x)
 		{
-			for (int height = 0; height < this.trackMaze.Height; ++height)
+			for (int y = 0; y < this.trackMaze.Height; ++y)
 			{
-				bool isUsed = this.trackMaze.IsAnswerCell(width, height);
+				bool isUsed = this.trackMaze.IsAnswerCell(x, y);
 				if (!isUsed)
 				{
 					foreach (MazeGenerator.CellPosition cell in switchPositions)
 					{
-						if (cell.x == width && cell.y == height)
+						if (cell.x == x && cell.y == y)
 						{
 							isUsed = true;
 							break;
@@ -443,7 +443,7 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 				if (!isUsed)
 				{
 					// This is an unused cell
-					propCellPositions.Add(new MazeGenerator.CellPosition(width, height));
+					propCellPositions.Add(new MazeGenerator.CellPosition(x, y));
 				}
 			}
 		}
@@ -564,8 +564,7 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 						
 		GameObject gatePrefab = this.GatePrefabs[Random.Range(0, this.GatePrefabs.Length)];
 		GameObject gateObject = Instantiate(gatePrefab) as GameObject;		
-		Transform gateTransform = gateObject.transform;						
-		this.addGateToTransition(gateTransform);
+		this.addGateToTransition(gateObject.transform);
 		this.gate = gateObject.GetComponent<AdventureGateController>();		
 		this.gate.OnSignApproached += GateSignApproached;
 		this.gate.OnOpened += GateOpened;				
@@ -576,10 +575,10 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 		displayItem.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
 		this.gate.SignDisplayItem = displayItem;						
 		
-		GameObject displayItemPrefab2 = Instantiate(displayItemPrefab) as GameObject;	
-		displayItemPrefab2.transform.eulerAngles = Vector3.zero;
-		displayItemPrefab2.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
-		this.TrackEnd.Sign.DisplayItem = displayItemPrefab2;
+		GameObject displayItem2 = Instantiate(displayItemPrefab) as GameObject;	
+		displayItem2.transform.eulerAngles = Vector3.zero;
+		displayItem2.transform.localScale = new Vector3(0.85f, 0.85f, 0.85f);
+		this.TrackEnd.Sign.DisplayItem = displayItem2;
 		
 		this.PlaceEntrySign(this.Sign, this.CellPosition(this.EntryPosition), this.CellAt(this.EntryPosition), this.EntrySide);		
 	}		
@@ -631,12 +630,12 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 	{
 		// Highlight the next switch.
 		
-		MineCartTrackController incompletedSwitch = null;
+		MineCartTrackController incompleteTrack = null;
 		for (int i = 0; i < this.tracks.Length; ++i)
 		{
 			if (!this.tracks[i].IsCompleted)
 			{
-				incompletedSwitch = this.tracks[i];
+				incompleteTrack = this.tracks[i];
 				break;
 			}
 		}						
@@ -646,7 +645,7 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 					
 		yield return new WaitForSeconds(2);
 		
-		Vector3 endPosition = incompletedSwitch.transform.position;
+		Vector3 endPosition = incompleteTrack.transform.position;
 		yield return StartCoroutine(this.HelperPanAndReturn(endPosition));
 								
 		this.gameController.IsEnabled = true;
@@ -856,7 +855,7 @@ public class AdventureMineCartTileController : AdventureTileEmptyController
 		{						
 			float distance = 350;
 			Vector3 endPosition = actor.transform.position;			
-			endPosition.z = -2 * 25;	
+			endPosition.z = kEnvironmentBugZ;	
 			endPosition += PathController.ProjectedOffset(actor.transform.eulerAngles.z + 90, distance);			
 			yield return StartCoroutine(Vector3Easing.MoveTo(actor.transform, endPosition, 0.25f, Vector3Easing.EaseTypeEnum.Linear));
 			yield return StartCoroutine(actor.HitAndWait());

@@ -111,8 +111,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 			// Instantiate gate
 			GameObject gatePrefab = GatePrefabs[UnityEngine.Random.Range(0, GatePrefabs.Length)];
 			GameObject gateObject = Instantiate(gatePrefab) as GameObject;
-			Transform gateTransform = gateObject.transform;	
-			addGateToTransition(gateTransform);
+			addGateToTransition(gateObject.transform);
 			gate = gateObject.GetComponent<AdventureGateController>();
 			gate.OnSignApproached += GateSignApproached;
 			gate.OnOpened += GateOpened;
@@ -238,7 +237,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 		yield return new WaitForSeconds(0.35f);
 
 		// Add collection goal to property bag
-		gameController.PropertyBag.AddItem("CollectionGoal", goalObject, new Vector3(0.5f, 0.5f, 0.5f), Vector3.zero);
+		gameController.PropertyBag.AddItem(CollectionGoalController.kPropertyBagItemName, goalObject, new Vector3(0.5f, 0.5f, 0.5f), Vector3.zero);
 
 		// Add goal to sign
 		GameObject pieceCopy = Instantiate(collectionPieces[0].gameObject) as GameObject;
@@ -307,10 +306,10 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 			StartCoroutine(locatePiece(signController));
 	}
 	
-	private Transform closestCollectionGoal()
+	private Transform closestCollectionPiece()
 	{
 		Transform result = null;
-		float maxDistanceSquared = -1.0f;
+		float closestDistanceSquared = -1.0f;
 		foreach (Transform traverseTransform in collectionPieces)
 		{
 			// Check if piece has been added
@@ -318,9 +317,9 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 			if (pieceController.collider.enabled)
 			{
 				float distanceSquared = (traverseTransform.position - gameController.Bug.transform.position).sqrMagnitude;
-				if (distanceSquared < maxDistanceSquared || maxDistanceSquared == -1.0f)
+				if (distanceSquared < closestDistanceSquared || closestDistanceSquared == -1.0f)
 				{
-					maxDistanceSquared = distanceSquared;
+					closestDistanceSquared = distanceSquared;
 					result = traverseTransform;
 				}
 			}
@@ -336,7 +335,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 		yield return new WaitForSeconds(2.00f);
 		
 		// Find closest piece to player
-		Transform piece = closestCollectionGoal();
+		Transform piece = closestCollectionPiece();
 		
 		// Zoom to find
 		Vector3 endPosition = cameraController.ConstrainPosition(piece.position);
@@ -362,9 +361,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 		gameController.AudioManager.Play("Right");
 		
 		// Move collection goal to the center
-		Vector3 position = gameController.UICameraController.camera.WorldToScreenPoint(collectionGoal.transform.position);
-		position = gameController.CameraController.camera.ScreenToWorldPoint(position);
-		yield return StartCoroutine(gameController.PropertyBag.RemoveItemToCenter("CollectionGoal"));
+		yield return StartCoroutine(gameController.PropertyBag.RemoveItemToCenter(CollectionGoalController.kPropertyBagItemName));
 		
 		// Disappear panel
 		yield return new WaitForSeconds(0.5f);
@@ -375,7 +372,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 	private AdventureBoulderRideBoulderController AddEnemy(Vector3 worldPosition, float attackForce)
 	{
 		// Setup boulder
-		worldPosition.z = -200.0f;
+		worldPosition.z = kEnvironmentBoulderZ;
 		GameObject enemyObject = Instantiate(BoulderPrefab) as GameObject;
 		enemyObject.transform.parent = transform;
 		enemyObject.transform.position = worldPosition;
@@ -434,7 +431,7 @@ public class AdventureBoulderRunTileController : AdventureTileEmptyController
 		path = PathController.EqualizeBezierPath(path);
 		
 		// Show navigation help
-		yield return StartCoroutine(HelperPathShow(path, -20.0f, false));
+		yield return StartCoroutine(HelperPathShow(path, kEnvironmentCrumbZ, false));
 	}
 
 	public void Attack()

@@ -84,7 +84,7 @@ public class FinishCastleCastleController : MonoBehaviour {
 
     protected IEnumerator fireworks(float duration) {
         Vector3 centerPosition = transform.position;
-        centerPosition.z = -1500.0f;
+        centerPosition.z = AdventureTileController.kEnvironmentFireworkZ;
 
         float time = 0.0f;
         while (time < duration) {

@@ -25,7 +25,7 @@ public class AdventureMosquitoWaterTileController : AdventureTileEmptyController
 	protected override void OnTileBuild() {
 
 		float t = Mathf.Clamp01((int)(gameController.Adventure.Level) / 5f);
-		int additionalWalls = 5 + (int)(22 * t);
+		int maxSolutionLength = 5 + (int)(22 * t);
 		int mosquitoCount = 2 + (int)(t * 15);
 		float prefireDuration = 0.4f - (t * 0.3f);
 		float prepareDuration = 0.4f - (t * 0.3f);
@@ -37,7 +37,7 @@ public class AdventureMosquitoWaterTileController : AdventureTileEmptyController
 
 		MazeGenerator.CellPosition maze_entry_position = new MazeGenerator.CellPosition(Random.Range(1, kPondMazeWidth + -1), 0);
 		MazeGenerator.CellPosition maze_exit_position = new MazeGenerator.CellPosition(Random.Range(1, kPondMazeWidth + -1), kPondMazeHeight + -1);
-		MazeGenerator.Maze maze = MazeFactory.CreateLongest(kPondMazeWidth, kPondMazeHeight, maze_entry_position, maze_exit_position, additionalWalls, 20);
+		MazeGenerator.Maze maze = MazeFactory.CreateLongest(kPondMazeWidth, kPondMazeHeight, maze_entry_position, maze_exit_position, maxSolutionLength, MazeFactory.kStandardBestOfCount);
 		maze.RemovePossibleMistakes();
 
 		switch (EntrySide) {
@@ -87,14 +87,14 @@ public class AdventureMosquitoWaterTileController : AdventureTileEmptyController
 		var sourceBackgroundTransform = mazeController.transform.FindChild("Background");
 		if (sourceBackgroundTransform != null) {
 			var backgroundBottomTransform = transform.FindChild("Content/BackgroundBottom");
-			var top_scale = backgroundBottomTransform.renderer.material.mainTextureScale;
+			var textureScale = backgroundBottomTransform.renderer.material.mainTextureScale;
 			backgroundBottomTransform.renderer.material = sourceBackgroundTransform.renderer.material;
-			backgroundBottomTransform.renderer.material.mainTextureScale = top_scale;
+			backgroundBottomTransform.renderer.material.mainTextureScale = textureScale;
 
 			var backgroundTopTransform = transform.FindChild("Content/BackgroundTop");
-			top_scale = backgroundTopTransform.renderer.material.mainTextureScale;
+			textureScale = backgroundTopTransform.renderer.material.mainTextureScale;
 			backgroundTopTransform.renderer.material = sourceBackgroundTransform.renderer.material;
-			backgroundTopTransform.renderer.material.mainTextureScale = top_scale;
+			backgroundTopTransform.renderer.material.mainTextureScale = textureScale;
 
 			Destroy(sourceBackgroundTransform.gameObject);
 		}

@@ -49,25 +49,25 @@ public class AdventureBoulderRiverTileController : AdventureTileEmptyController 
         Vector3[] boulderPoints = boulderPointsPath.Points(-200);
         boulderPoints = randomSpacedPoints(boulderPoints, boulderCount);
         boulders = new AdventureBoulderRiverBoulderController[boulderCount];
-        for (int carryIndex = 0; carryIndex < boulderPoints.Length; carryIndex++) {
-			Vector3 point = boulderPoints[carryIndex];
+        for (int boulderIndex = 0; boulderIndex < boulderPoints.Length; boulderIndex++) {
+			Vector3 point = boulderPoints[boulderIndex];
 	        GameObject boulder = Instantiate(BoulderPrefab) as GameObject;
 	        boulder.transform.parent = contentTransform;
 	        boulder.transform.position = point;
-	        boulders[carryIndex] = boulder.GetComponent<AdventureBoulderRiverBoulderController>();
-			boulders[carryIndex].TileController = this;
+	        boulders[boulderIndex] = boulder.GetComponent<AdventureBoulderRiverBoulderController>();
+			boulders[boulderIndex].TileController = this;
 		}
 
         PathController holePointsPath = transform.FindChild("Content/HolePoints").GetComponent<PathController>();
         Vector3[] holePoints = holePointsPath.Points(-20);
         holePoints = randomSpacedPoints(holePoints, holesCount);
         holes = new AdventureBoulderRiverHoleController[holesCount];
-        for (int carryIndex = 0; carryIndex < holePoints.Length; carryIndex++) {
-			Vector3 point = holePoints[carryIndex];
+        for (int holeIndex = 0; holeIndex < holePoints.Length; holeIndex++) {
+			Vector3 point = holePoints[holeIndex];
 	        GameObject hole = Instantiate(HolePrefab) as GameObject;
 	        hole.transform.parent = contentTransform;
 	        hole.transform.position = point;
-	        holes[carryIndex] = hole.GetComponent<AdventureBoulderRiverHoleController>();
+	        holes[holeIndex] = hole.GetComponent<AdventureBoulderRiverHoleController>();
 		}
 
         for (int xIndex = 1; xIndex < mazeController.Maze.Width; xIndex++) {

@@ -88,11 +88,11 @@ public class AdventureHideRunTileController : AdventureTileEmptyController
 		Vector3 entryPosition = mushroomsTransform.InverseTransformPoint(CellPosition(EntryPosition.X, EntryPosition.Y));
 		Vector3 exitPosition = mushroomsTransform.InverseTransformPoint(CellPosition(ExitPosition.X, ExitPosition.Y));
 
-		for (int y = 0; y < cellCountX; y++)
+		for (int x = 0; x < cellCountX; x++)
 		{
-			for (int x = 0; x < cellCountY; x++)
+			for (int y = 0; y < cellCountY; y++)
 			{
-				Vector3 position = basePosition + new Vector3(y * cellSize + UnityEngine.Random.Range(jitterMin, jitterMax), x * cellSize + UnityEngine.Random.Range(jitterMin, jitterMax), 0);
+				Vector3 position = basePosition + new Vector3(x * cellSize + UnityEngine.Random.Range(jitterMin, jitterMax), y * cellSize + UnityEngine.Random.Range(jitterMin, jitterMax), 0);
 				
 				bool add = true;
 
@@ -148,12 +148,12 @@ public class AdventureHideRunTileController : AdventureTileEmptyController
 		// Instantiate mushrooms.
 		foreach (Vector3 position in patchList)
 		{
-			GameObject patch = Instantiate(MushroomPrefabs[UnityEngine.Random.Range(0, MushroomPrefabs.Length)]) as GameObject;
-			patch.SetActive(true);
-			patch.name = "Mushroom";
-			patch.transform.parent = mushroomsTransform;
-			patch.transform.localPosition = position + new Vector3(0, 0, kEnvironmentFlowerZ);
-			ForestMushroomController mushroomController = patch.GetComponent<ForestMushroomController>();
+			GameObject mushroom = Instantiate(MushroomPrefabs[UnityEngine.Random.Range(0, MushroomPrefabs.Length)]) as GameObject;
+			mushroom.SetActive(true);
+			mushroom.name = "Mushroom";
+			mushroom.transform.parent = mushroomsTransform;
+			mushroom.transform.localPosition = position + new Vector3(0, 0, kEnvironmentFlowerZ);
+			ForestMushroomController mushroomController = mushroom.GetComponent<ForestMushroomController>();
 			if (UnityEngine.Random.value < chanceOfSmallMushroom)
 			{
 				mushroomController.CapType = (ForestMushroomController.CapTypeEnum)((UnityEngine.Random.value < 0.5F) ? (int)ForestMushroomController.CapTypeEnum.CapType5 : (int)ForestMushroomController.CapTypeEnum.CapType1);
@@ -318,7 +318,7 @@ public class AdventureHideRunTileController : AdventureTileEmptyController
 		offset.z = 0;
 		float currentPositionToExitDistance = offset.magnitude;
 
-		Vector3 bestOffset = Vector3.zero;
+		Vector3 bestPosition = Vector3.zero;
 		float shortestDistance = -1;
 		foreach (Transform mushroomTransform in mushroomsTransform)
 		{
@@ -340,14 +340,14 @@ public class AdventureHideRunTileController : AdventureTileEmptyController
 				{
 					if (mushroomToExitDistance < currentPositionToExitDistance)
 					{
-						bestOffset = mushroomPosition;
+						bestPosition = mushroomPosition;
 						shortestDistance = totalDistance;
 					}
 				}
 			}
 		}
 
-		return bestOffset;
+		return bestPosition;
 	}
 
 	private Vector3[] pathToExit() 

@@ -244,7 +244,7 @@ public class AdventureGuardMazeTileController : AdventureTileController {
 
   IEnumerator rescue() {
     Vector3 homePosition = CellPosition(EntryPosition.X, EntryPosition.Y);
-    homePosition.z = -50f;
+    homePosition.z = kEnvironmentBugZ;
     yield return StartCoroutine(HelperPickupAndMove(homePosition));
   }
 

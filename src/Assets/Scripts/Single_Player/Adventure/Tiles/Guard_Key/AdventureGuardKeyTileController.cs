@@ -59,8 +59,7 @@ public class AdventureGuardKeyTileController : AdventureTileEmptyController {
 
     GameObject gatePrefab = GatePrefabs[UnityEngine.Random.Range(0, GatePrefabs.Length)];
     GameObject gateGameObject = Instantiate(gatePrefab) as GameObject;
-    Transform gateTransform = gateGameObject.transform;
-    addGateToTransition(gateTransform);
+    addGateToTransition(gateGameObject.transform);
 
     gate = gateGameObject.GetComponent<AdventureGateController>();
     gate.OnSignApproached += GateSignApproached;
@@ -191,7 +190,7 @@ public class AdventureGuardKeyTileController : AdventureTileEmptyController {
 
   IEnumerator rescue() {
     Vector3 homePosition = CellPosition(EntryPosition.X, EntryPosition.Y);
-    homePosition.z = -50f;
+    homePosition.z = kEnvironmentBugZ;
     yield return StartCoroutine(HelperPickupAndMove(homePosition));
   }
 
