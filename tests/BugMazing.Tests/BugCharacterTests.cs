@@ -57,13 +57,14 @@ public class BugCharacterTests : IDisposable
 		// three seconds of swaying under the stars, then the drag is let go though the finger is still down
 		Assert.True(Host.RunUntil(() => !stars.enabled, 200));
 		Vector3 dizzyPosition = bug.position;
-		Host.Touch(1, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Moved);
+		Vector2 aside = BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f));
+		Host.Touch(1, aside, TouchPhase.Moved);
 		Host.Frames(30);
 		Assert.Equal(dizzyPosition, bug.position);
 		Assert.False(hero.TouchController.IsEnabled);
-		Host.Touch(1, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Ended);
+		Host.Touch(1, aside, TouchPhase.Ended);
 		Host.Frame();
-		Host.Touch(2, BugScene.ScreenPoint(center + new Vector3(400f, 0f, 0f)), TouchPhase.Began);
+		Host.Touch(2, aside, TouchPhase.Began);
 		Host.Frames(30);
 		Assert.Equal(dizzyPosition, bug.position);
 		Assert.Empty(Host.Errors);

@@ -354,8 +354,7 @@ public class MusicManager : MonoBehaviour
 			fadeOutRoutine = StartCoroutine(fadeOut(false));
 		}
 		
-		UnityEngine.Object previousAsset = activeAsset;
-		activeAsset = Resources.Load(trackName) as AudioClip;
+		UnityEngine.Object nextAsset = Resources.Load(trackName) as AudioClip;
 		GameObject nextTrack = new GameObject(trackName);		
 		nextTrack.transform.parent = transform;
         AudioSource trackAudioSource = nextTrack.AddComponent("AudioSource") as AudioSource;  
@@ -364,7 +363,7 @@ public class MusicManager : MonoBehaviour
 		trackAudioSource.bypassReverbZones = true;					
 		trackAudioSource.loop = true;
 		trackAudioSource.playOnAwake = false;
-		trackAudioSource.clip = activeAsset as AudioClip; // clip to play by default. this track can override this clip if needed.		
+		trackAudioSource.clip = nextAsset as AudioClip; // clip to play by default. this track can override this clip if needed.		
 		trackAudioSource.volume = kDefaultVolume;
 		
 		if (activeTrack != null) 
@@ -373,8 +372,6 @@ public class MusicManager : MonoBehaviour
 		}
 
 		bool isStartUp = (activeTrack == null);
-		UnityEngine.Object nextAsset = activeAsset;
-		activeAsset = previousAsset;
 		trackStop();			
 		activeTrack = null;		
 		
